@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class LineToPipeImporter : MonoBehaviour
+{
+	public PipeType pipeType;
+
+	public bool snapEnd;
+}

@@ -1,0 +1,9 @@
+public interface IAmStackGrabZone : IAmMovable
+{
+    PropHandle GetStackHandle();
+
+    int GetGrabIndex()
+    {
+        return 1;
+    }
+}

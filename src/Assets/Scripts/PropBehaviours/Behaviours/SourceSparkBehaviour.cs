@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.Serialization;
+
+using Random = UnityEngine.Random;
+
+public class SourceSparkBehaviour : MultiSourceBehaviour
+{
+    public SourceSparkBehaviour() : base(PropPrototypeId.SourceSpark) { }
+}

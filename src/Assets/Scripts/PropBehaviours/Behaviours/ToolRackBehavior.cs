@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class ToolRackBehavior : RefreshableLootBehavior
+{
+    public ToolRackBehavior() : base(PropPrototypeId.ToolRack) { }
+}

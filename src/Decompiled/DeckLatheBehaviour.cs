@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class DeckLatheBehaviour : MultiPartCollectable
+{
+	public DeckLatheBehaviour()
+		: base(PropPrototypeId.DeckLathe)
+	{
+	}
+}

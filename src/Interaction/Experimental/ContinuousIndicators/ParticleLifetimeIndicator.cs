@@ -1,0 +1,19 @@
+using UnityEngine;
+
+public class ParticleLifetimeIndicator : BaseContinuousIndicator
+{
+    private ParticleSystem _system;
+    private float _baseLifetime;
+
+    protected override void Initialize()
+    {
+        _system = GetComponent<ParticleSystem>();
+        _baseLifetime = _system.main.startLifetime.constant;
+    }
+
+    protected override void ApplyState()
+    {
+        var main = _system.main;
+        main.startLifetimeMultiplier = state * _baseLifetime;
+    }
+}

@@ -1,0 +1,7 @@
+public class HabPanel6Behaviour : PropBehaviour
+{
+	public HabPanel6Behaviour()
+		: base(PropPrototypeId.HabPanel6)
+	{
+	}
+}

@@ -1,0 +1,7 @@
+public class LifeSupportBehaviour : PropBehaviour
+{
+	public LifeSupportBehaviour()
+		: base(PropPrototypeId.LifeSupport)
+	{
+	}
+}

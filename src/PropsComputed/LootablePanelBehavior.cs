@@ -1,0 +1,7 @@
+public class LootablePanelBehavior : RefreshableLootBehavior
+{
+	public LootablePanelBehavior()
+		: base(PropPrototypeId.LootablePanel)
+	{
+	}
+}

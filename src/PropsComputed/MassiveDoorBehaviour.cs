@@ -1,0 +1,7 @@
+public class MassiveDoorBehaviour : DoorBehaviour
+{
+	public MassiveDoorBehaviour()
+		: base(PropPrototypeId.MassiveDoor)
+	{
+	}
+}

@@ -1,0 +1,7 @@
+public class MonitorDomeBehaviour : MultiPartCollectable
+{
+	public MonitorDomeBehaviour()
+		: base(PropPrototypeId.MonitorDome)
+	{
+	}
+}

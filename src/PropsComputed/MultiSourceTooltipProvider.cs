@@ -1,0 +1,44 @@
+using System.Collections.Generic;
+using UnityEngine.UIElements;
+
+public class MultiSourceTooltipProvider : PropTooltipProvider
+{
+	public MultiSourceTooltipProvider(PropHandle propHandle)
+		: base(propHandle)
+	{
+	}
+
+    /// <summary>
+    /// Describes what tooltips to show and the contents of those tooltips for a specific prop
+    /// </summary>
+    /// <param name="requestedTags">Informs us as to which subset of tooltips we should fetch</param>
+    /// <returns>The view of the tooltips we wish to be shown</returns>
+	public override System.Collections.Generic.List<VisualElement> createTooltips(TooltipRequestTags requestedTags)
+	{
+        System.Collections.Generic.List<VisualElement> list = base.createTooltips(requestedTags);
+		if (!requestedTags.HasFlag(TooltipRequestTags.Normal))
+		{
+			return list;
+		}
+		PropTooltipProvider.addActiveStatusTooltip(_propTooltip);
+		PropTooltipProvider.addFluidOnlyNeedTooltip(propHandle, _propTooltip, true);
+		return list;
+	}
+
+    /// <summary>
+    /// Updates the tooltips for a specific prop
+    /// </summary>
+    /// <param name="requestedTags">Informs us as to which subset of tooltips we should update</param>
+	public unsafe override void updateTooltips(TooltipRequestTags requestedTags)
+	{
+		base.updateTooltips(requestedTags);
+		if (!requestedTags.HasFlag(TooltipRequestTags.Normal))
+		{
+			return;
+		}
+		PropTooltipProvider.updateFluidOnlyNeedTooltip(propHandle, _propTooltip);
+		Node* ptr = propHandle.p->getNode(0).p;
+		_propTooltip.Q<StatusElement>("satisfied").status = (ptr->satisfied ? "Active" : "Inactive");
+		_propTooltip.Q<StatusElement>("satisfied").SetCorrectness(ptr->satisfied);
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine.UIElements;
+using UnityEngine;
+
+public class ScreenUIHolder : MonoBehaviour
+{
+    public PanelSettings panelSettings;
+}

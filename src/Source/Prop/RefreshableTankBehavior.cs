@@ -1,0 +1,6 @@
+public class RefreshableTankBehavior : PlayerBuiltRefreshableLootBehavior
+{
+    public RefreshableTankBehavior() : base(PropPrototypeId.RefreshableTank)
+    {
+    }
+}

@@ -1,0 +1,6 @@
+public class SourceFluxBehaviour : PropBehaviour
+{
+    public SourceFluxBehaviour() : base(PropPrototypeId.SourceFlux)
+    {
+    }
+}

@@ -1,0 +1,6 @@
+public class SourceMatterBehaviour : PropBehaviour
+{
+    public SourceMatterBehaviour() : base(PropPrototypeId.SourceMatter)
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class AreaFluidSourceAetherBehaviour : AreaFluidSourceBehaviour
+{
+    public AreaFluidSourceAetherBehaviour() : base(PropPrototypeId.AreaFluidSourceAether)
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class AreaFluidSourceFixFoamSmallBehaviour : AreaFluidSourceBehaviour
+{
+    public AreaFluidSourceFixFoamSmallBehaviour() : base(PropPrototypeId.AreaFluidSourceFixFoamSmall)
+    {
+    }
+}

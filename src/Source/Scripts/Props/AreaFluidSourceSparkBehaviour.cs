@@ -1,0 +1,6 @@
+public class AreaFluidSourceSparkBehaviour : AreaFluidSourceBehaviour
+{
+    public AreaFluidSourceSparkBehaviour() : base(PropPrototypeId.AreaFluidSourceSpark)
+    {
+    }
+}

@@ -1,0 +1,6 @@
+public class BoxCrateBehavior : OpenableBehavior
+{
+    public BoxCrateBehavior() : base(PropPrototypeId.BoxCrate)
+    {
+    }
+}

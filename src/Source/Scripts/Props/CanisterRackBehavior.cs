@@ -1,0 +1,6 @@
+public class CanisterRackBehavior : RefreshableLootBehavior
+{
+    public CanisterRackBehavior() : base(PropPrototypeId.CanisterRack)
+    {
+    }
+}

@@ -1,0 +1,127 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UIElements;
+
+public class InteractionModeSelector : MonoBehaviour {
+    public List<InteractionMode> allModes;
+    private int currentModeIndex = -1;
+    private VisualElement hudRoot;
+    public InteractionMode CurrentMode {
+        get {
+            if (currentModeIndex == -1) {
+                return null;
+            } else {
+                return allModes[currentModeIndex];
+            }
+        }
+    }
+    public bool interactionActive = true;
+
+    public bool DEBUG_UNLOCK;
+
+    public void setupUi() {
+
+        Debug.Log("Setup UI");
+        hudRoot = FindFirstObjectByType<GameHud>().Root;
+        foreach (InteractionMode mode in allModes) {
+            mode.SetupMode(hudRoot);
+        }
+    }
+
+    public void doUpdate() {
+        World world = PiperMain.p.game.world;
+
+        if (currentModeIndex == -1) {
+            SkipToMode(0);
+            return;
+        }
+
+        if (!interactionActive)
+            return;
+
+        if (!DEBUG_UNLOCK && !allModes[currentModeIndex].IsUnlocked()) {
+            SkipToMode(0);
+            return;
+        }
+
+        if (InputFixed.GetKeyDown(KeyCode.V)) {
+            for (int i = 0; i < allModes.Count; i++) {
+                if (allModes[i] is PipeVisionInteractionMode) {
+                    if (currentModeIndex == i) {
+                        SkipToMode(0);
+                    } else {
+                        SkipToMode(i);
+                    }
+                    break;
+                }
+            }
+        }
+
+        // T → start portable workshop placement (once unlocked)
+        if (InputFixed.GetKeyDown(KeyCode.T)) {
+            StartPortableWorkshopPlacement();
+        }
+        
+        PiperMain.p.game.hud.SetCrosshairStyle(CrosshairStyle.Default);
+        
+        if (allModes[currentModeIndex] != null) {
+            allModes[currentModeIndex].ModeUpdate();
+        }
+    }
+
+    // Switch into the two-point placer pre-locked to the portable workshop.
+    private void StartPortableWorkshopPlacement() {
+        bool unlocked = PiperMain.p.game.world.data.researchData.getUnlocked(ResearchId.PortableWorkshop);
+        if (!unlocked) {
+            return;
+        }
+
+        int tpIdx = allModes.FindIndex(m => m is TwoPointPlacerInteraction);
+        if (tpIdx == -1) {
+            return;
+        }
+
+        TwoPointPlacerInteraction placer = (TwoPointPlacerInteraction)allModes[tpIdx];
+        if (currentModeIndex == tpIdx
+            && placer.currentlyPlacing == PropPrototypeId.PortableWorkshop) {
+            return; // already in portable workshop mode
+        }
+
+        placer.currentlyPlacing = PropPrototypeId.PortableWorkshop;
+        placer.cameFromSuperTool = true;
+        SkipToMode(tpIdx);
+    }
+
+    public void SkipToMode(int mode) {
+        int newModeIndex = mode % allModes.Count;
+        if (currentModeIndex != -1) {
+            allModes[currentModeIndex].DeactivateMode();
+        }
+
+        InteractionMode m = allModes[mode];
+        if (currentModeIndex != -1 && !m.IsUnlocked()) {
+            return;
+        }
+
+        m.ActivateMode();
+        currentModeIndex = newModeIndex;
+    }
+
+    public void SkipToMode(InteractionMode mode) {
+        for (int i = 0; i < allModes.Count; i++) {
+            if (allModes[i] == mode) {
+                SkipToMode(i);
+                return;
+            }
+        }
+    }
+
+    public void ResetMode() {
+        if (currentModeIndex == -1) {
+            return;
+        }
+        InteractionMode mode = allModes[currentModeIndex];
+        mode.DeactivateMode();
+        mode.ActivateMode();
+    }
+}

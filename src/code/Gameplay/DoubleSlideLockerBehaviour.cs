@@ -1,0 +1,6 @@
+public class DoubleSlideLockerBehaviour : PropBehaviour
+{
+    public DoubleSlideLockerBehaviour() : base(PropPrototypeId.DoubleSlideLocker)
+    {
+    }
+}

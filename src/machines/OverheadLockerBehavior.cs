@@ -1,0 +1,3 @@
+public class OverheadLockerBehavior : RefreshableLootBehavior {
+    public OverheadLockerBehavior() : base(PropPrototypeId.OverheadLocker) { }
+}

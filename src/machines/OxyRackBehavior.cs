@@ -1,0 +1,3 @@
+public class OxyRackBehavior : RefreshableLootBehavior {
+    public OxyRackBehavior() : base(PropPrototypeId.OxyRack) { }
+}

@@ -1,0 +1,6 @@
+public class PanelCover2x3Behaviour : SectorPanel
+{
+    public PanelCover2x3Behaviour() : base(PropPrototypeId.PanelCover2x3)
+    {
+    }
+}

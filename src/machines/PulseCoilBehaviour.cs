@@ -1,0 +1,6 @@
+public class PulseCoilBehaviour : MultiPartCollectable
+{
+    public PulseCoilBehaviour() : base(PropPrototypeId.PulseCoil)
+    {
+    }
+}

@@ -1,0 +1,3 @@
+public class PumpCapBoxBehaviour : DeconstructableSingleItemBehavior {
+    public PumpCapBoxBehaviour() : base(PropPrototypeId.PumpCapBox) {}
+}

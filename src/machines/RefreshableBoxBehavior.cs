@@ -1,0 +1,3 @@
+public class RefreshableBoxBehavior : PlayerBuiltRefreshableLootBehavior {
+    public RefreshableBoxBehavior() : base(PropPrototypeId.RefreshableBox) { }
+}

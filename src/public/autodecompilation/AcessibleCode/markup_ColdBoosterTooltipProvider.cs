@@ -1,0 +1,41 @@
+using System.Collections.Generic;
+using UnityEngine.UIElements;
+
+public class ColdBoosterTooltipProvider : PropTooltipProvider
+{
+	public ColdBoosterTooltipProvider(PropHandle propHandle)
+		: base(propHandle)
+	{
+	}
+
+	public override List<VisualElement> createTooltips(TooltipRequestTags requestedTags)
+	{
+		List<VisualElement> list = base.createTooltips(requestedTags);
+		if (!requestedTags.HasFlag(TooltipRequestTags.Normal))
+		{
+			return list;
+		}
+		addActiveStatusTooltip(_propTooltip);
+		addFluidOnlyNeedTooltip(propHandle, _propTooltip);
+		Label label = new Label
+		{
+			name = "capacityContribution"
+		};
+		label.AddToClassList("hudtext");
+		_propTooltip.extraContent.Add(label);
+		return list;
+	}
+
+	public unsafe override void updateTooltips(TooltipRequestTags requestedTags)
+	{
+		base.updateTooltips(requestedTags);
+		if (requestedTags.HasFlag(TooltipRequestTags.Normal))
+		{
+			updateFluidOnlyNeedTooltip(propHandle, _propTooltip);
+			bool satisfied = propHandle.p->getNode(0).p->satisfied;
+			_propTooltip.Q<StatusElement>("satisfied").status = (satisfied ? "Active" : "Inactive");
+			_propTooltip.Q<StatusElement>("satisfied").SetCorrectness(satisfied);
+			_propTooltip.Q<Label>("capacityContribution").text = (satisfied ? $"Contributing +{3} Fridge Zone capacity" : $"Would contribute +{3} Fridge Zone capacity");
+		}
+	}
+}

@@ -1,0 +1,7 @@
+public class CollectableCanisterCrateBehaviour : MultiPartCollectable
+{
+	public CollectableCanisterCrateBehaviour()
+		: base(PropPrototypeId.CollectableCanisterCrate)
+	{
+	}
+}

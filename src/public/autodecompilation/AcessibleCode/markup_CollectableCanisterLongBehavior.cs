@@ -1,0 +1,7 @@
+public class CollectableCanisterLongBehavior : DeconstructableSingleItemBehavior
+{
+	public CollectableCanisterLongBehavior()
+		: base(PropPrototypeId.CollectableCanisterLong)
+	{
+	}
+}

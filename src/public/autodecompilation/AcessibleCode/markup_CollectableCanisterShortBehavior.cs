@@ -1,0 +1,7 @@
+public class CollectableCanisterShortBehavior : DeconstructableSingleItemBehavior
+{
+	public CollectableCanisterShortBehavior()
+		: base(PropPrototypeId.CollectableCanisterShort)
+	{
+	}
+}

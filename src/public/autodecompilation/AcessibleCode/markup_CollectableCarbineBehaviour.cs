@@ -1,0 +1,7 @@
+public class CollectableCarbineBehaviour : MultiPartCollectable
+{
+	public CollectableCarbineBehaviour()
+		: base(PropPrototypeId.CollectableCarbine)
+	{
+	}
+}

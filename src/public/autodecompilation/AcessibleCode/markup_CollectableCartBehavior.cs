@@ -1,0 +1,7 @@
+public class CollectableCartBehavior : DeconstructableSingleItemBehavior
+{
+	public CollectableCartBehavior()
+		: base(PropPrototypeId.CollectableCart)
+	{
+	}
+}

@@ -1,0 +1,7 @@
+public class CollectableChairBackedBehavior : DeconstructableSingleItemBehavior
+{
+	public CollectableChairBackedBehavior()
+		: base(PropPrototypeId.CollectableChairBacked)
+	{
+	}
+}

@@ -1,0 +1,7 @@
+public class CollectableChairControlBehavior : DeconstructableSingleItemBehavior
+{
+	public CollectableChairControlBehavior()
+		: base(PropPrototypeId.CollectableChairControl)
+	{
+	}
+}

@@ -1,0 +1,7 @@
+public class CollectableControlDeskLongBehaviour : MultiPartCollectable
+{
+	public CollectableControlDeskLongBehaviour()
+		: base(PropPrototypeId.CollectableControlDeskLong)
+	{
+	}
+}

@@ -1,0 +1,7 @@
+public class CollectableControlDeskSingleBehaviour : MultiPartCollectable
+{
+	public CollectableControlDeskSingleBehaviour()
+		: base(PropPrototypeId.CollectableControlDeskSingle)
+	{
+	}
+}

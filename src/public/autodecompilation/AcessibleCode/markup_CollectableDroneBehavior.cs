@@ -1,0 +1,7 @@
+public class CollectableDroneBehavior : MultiPartCollectable
+{
+	public CollectableDroneBehavior()
+		: base(PropPrototypeId.CollectableDrone)
+	{
+	}
+}

@@ -1,0 +1,7 @@
+public class CollectableGreenSlateBehavior : CollectableItemBehavior
+{
+	public CollectableGreenSlateBehavior()
+		: base(PropPrototypeId.CollectableGreenSlate)
+	{
+	}
+}

@@ -1,0 +1,7 @@
+public class CollectableHackSpikeBehavior : CollectableItemBehavior
+{
+	public CollectableHackSpikeBehavior()
+		: base(PropPrototypeId.CollectableHackSpike)
+	{
+	}
+}

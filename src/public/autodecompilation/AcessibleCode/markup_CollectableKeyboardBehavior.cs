@@ -1,0 +1,7 @@
+public class CollectableKeyboardBehavior : DeconstructableSingleItemBehavior
+{
+	public CollectableKeyboardBehavior()
+		: base(PropPrototypeId.CollectableKeyboard)
+	{
+	}
+}

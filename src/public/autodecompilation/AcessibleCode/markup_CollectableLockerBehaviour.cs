@@ -1,0 +1,7 @@
+public class CollectableLockerBehaviour : MultiPartCollectable
+{
+	public CollectableLockerBehaviour()
+		: base(PropPrototypeId.CollectableLocker)
+	{
+	}
+}

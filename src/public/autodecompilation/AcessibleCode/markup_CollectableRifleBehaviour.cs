@@ -1,0 +1,7 @@
+public class CollectableRifleBehaviour : MultiPartCollectable
+{
+	public CollectableRifleBehaviour()
+		: base(PropPrototypeId.CollectableRifle)
+	{
+	}
+}

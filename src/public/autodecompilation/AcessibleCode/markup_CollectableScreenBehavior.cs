@@ -1,0 +1,7 @@
+public class CollectableScreenBehavior : DeconstructableSingleItemBehavior
+{
+	public CollectableScreenBehavior()
+		: base(PropPrototypeId.CollectableScreen)
+	{
+	}
+}

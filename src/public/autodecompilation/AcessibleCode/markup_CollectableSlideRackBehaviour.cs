@@ -1,0 +1,7 @@
+public class CollectableSlideRackBehaviour : MultiPartCollectable
+{
+	public CollectableSlideRackBehaviour()
+		: base(PropPrototypeId.CollectableSlideRack)
+	{
+	}
+}

@@ -1,0 +1,7 @@
+public class CollectableWorkshopTableBehaviour : MultiPartCollectable
+{
+	public CollectableWorkshopTableBehaviour()
+		: base(PropPrototypeId.CollectableWorkshopTable)
+	{
+	}
+}

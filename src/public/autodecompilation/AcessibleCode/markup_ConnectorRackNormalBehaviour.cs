@@ -1,0 +1,7 @@
+public class ConnectorRackNormalBehaviour : ConnectorRackBehaviour
+{
+	public ConnectorRackNormalBehaviour()
+		: base(PropPrototypeId.ConnectorRackNormal)
+	{
+	}
+}

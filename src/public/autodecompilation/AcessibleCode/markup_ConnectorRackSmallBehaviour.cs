@@ -1,0 +1,7 @@
+public class ConnectorRackSmallBehaviour : ConnectorRackBehaviour
+{
+	public ConnectorRackSmallBehaviour()
+		: base(PropPrototypeId.ConnectorRackSmall)
+	{
+	}
+}
