@@ -1,0 +1,86 @@
+// Stand-in for UnityEngine.Color and Color32.
+using System;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct Color : IEquatable<Color>
+    {
+        public float r, g, b, a;
+
+        public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+        public Color(float r, float g, float b) : this(r, g, b, 1f) { }
+
+        public float this[int i]
+        {
+            get => i switch { 0 => r, 1 => g, 2 => b, 3 => a, _ => throw new IndexOutOfRangeException("Invalid Color index(" + i + ")!") };
+            set
+            {
+                switch (i)
+                {
+                    case 0: r = value; break;
+                    case 1: g = value; break;
+                    case 2: b = value; break;
+                    case 3: a = value; break;
+                    default: throw new IndexOutOfRangeException("Invalid Color index(" + i + ")!");
+                }
+            }
+        }
+
+        public static Color white => new Color(1f, 1f, 1f);
+        public static Color black => new Color(0f, 0f, 0f);
+        public static Color clear => new Color(0f, 0f, 0f, 0f);
+        public static Color red => new Color(1f, 0f, 0f);
+        public static Color green => new Color(0f, 1f, 0f);
+        public static Color cyan => new Color(0f, 1f, 1f);
+        public static Color yellow => new Color(1f, 0.92156863f, 0.015686275f);
+        public static Color gray => new Color(0.5f, 0.5f, 0.5f);
+        public static Color orange => new Color(1f, 0.64705884f, 0f);
+        public static Color lawnGreen => new Color(0.4862745f, 0.9882353f, 0f);
+        public static Color darkGreen => new Color(0f, 0.39215687f, 0f);
+
+        public float grayscale => 0.299f * r + 0.587f * g + 0.114f * b;
+
+        public static Color Lerp(Color a, Color b, float t)
+        {
+            t = Mathf.Clamp01(t);
+            return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
+        }
+
+        public static implicit operator Vector4(Color c) => new Vector4(c.r, c.g, c.b, c.a);
+        public static implicit operator Color(Vector4 v) => new Color(v.x, v.y, v.z, v.w);
+
+        public static Color operator +(Color a, Color b) => new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a);
+        public static Color operator -(Color a, Color b) => new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a);
+        public static Color operator *(Color a, Color b) => new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a);
+        public static Color operator *(Color a, float f) => new Color(a.r * f, a.g * f, a.b * f, a.a * f);
+        public static Color operator *(float f, Color a) => a * f;
+        public static Color operator /(Color a, float f) => new Color(a.r / f, a.g / f, a.b / f, a.a / f);
+        public static bool operator ==(Color a, Color b) => (Vector4)a == (Vector4)b;
+        public static bool operator !=(Color a, Color b) => !(a == b);
+
+        public bool Equals(Color o) => r == o.r && g == o.g && b == o.b && a == o.a;
+        public override bool Equals(object o) => o is Color c && Equals(c);
+        public override int GetHashCode() => HashCode.Combine(r, g, b, a);
+        public override string ToString() =>
+            string.Format(System.Globalization.CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
+    }
+
+    [Serializable]
+    public struct Color32 : IEquatable<Color32>
+    {
+        public byte r, g, b, a;
+
+        public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+
+        static byte ToByte(float f) => (byte)MathF.Round(Mathf.Clamp01(f) * 255f);
+
+        public static implicit operator Color32(Color c) => new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a));
+        public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
+
+        public bool Equals(Color32 o) => r == o.r && g == o.g && b == o.b && a == o.a;
+        public override bool Equals(object o) => o is Color32 c && Equals(c);
+        public override int GetHashCode() => HashCode.Combine(r, g, b, a);
+        public override string ToString() => $"RGBA({r}, {g}, {b}, {a})";
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for Unity.Mathematics.Random: the game only names the type (an unused alias).
+namespace Unity.Mathematics
+{
+    public struct Random
+    {
+        public uint state;
+    }
+}
