@@ -37,7 +37,7 @@ public sealed class InputScript
         string[] a = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         switch (cmd)
         {
-            case "wait": waitFrames = int.Parse(a[0]) - 1; return true;
+            case "wait": waitFrames = int.Parse(a[0]) - 1; return waitFrames >= 0;
             case "key": Hold(Key(a[0]), 1); return true;
             case "hold": Hold(Key(a[0]), int.Parse(a[1])); return false;
             case "mouse": Hold(KeyCode.Mouse0 + int.Parse(a[0]), 1); return true;

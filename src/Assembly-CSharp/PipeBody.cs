@@ -55,7 +55,7 @@ public class PipeBody : PipeBase, TooltipProvider
         var emissive =
               (Vector4)FluidPrototypes.instance[currentItemType].color
             * 2f;
-        emissive.w = currentItemType == FluidPrototypeId.Null ? 0f : 1f;
+        emissive.w = currentItemType == FluidPrototypeId.None ? 0f : 1f;
 
         foreach (var renderer in GetComponentsInChildren<MeshRenderer>())
         {

@@ -141,6 +141,37 @@ public static class PipeSlice
     }
 
     /// <summary>
+    /// Removes every pipe of the run that the pipe at <paramref name="point"/> belongs to: outward through
+    /// intermediate spheres on both sides, up to the first other points. Each pipe is refunded as by a disconnect,
+    /// and the emptied spheres go. A closed loop of spheres is removed whole.
+    /// </summary>
+    public static unsafe void DeleteRun(World world, ConnectionPoint* point)
+    {
+        var other = world.tryGet(point->connectedTo);
+        if (other == null)
+        {
+            return;
+        }
+
+        var segments = new List<ConnectionPointHandle> { point->getHandleToSelf() };
+        if (WalkRun(world, point, point, other, segments))
+        {
+            WalkRun(world, other, point, other, segments);
+        }
+
+        foreach (var handle in segments)
+        {
+            var cp = world.tryGet(handle);
+            if (cp != null)
+            {
+                PropLogic.disconnect(world, cp);
+            }
+        }
+
+        world.data.unpackerDirty = true;
+    }
+
+    /// <summary>
     /// Walks outward from <paramref name="cur"/> along intermediates until reaching a
     /// non-intermediate point. Records each segment's other-side connection point into
     /// <paramref name="segments"/>. Returns false if the walk passes through either stop point.

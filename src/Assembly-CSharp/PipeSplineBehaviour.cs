@@ -419,7 +419,7 @@ public class PipeSplineBehaviour : MonoBehaviour
         var currentItemType = firstPoint->currentItemType;
         FluidPrototype prototype = FluidPrototypes.instance[currentItemType];
         var emissive = (Vector4)prototype.color * 2f;
-        emissive.w = currentItemType == FluidPrototypeId.Null ? 0f : 1f;
+        emissive.w = currentItemType == FluidPrototypeId.None ? 0f : 1f;
 
         // Update overlay shaders
         {

@@ -2,7 +2,7 @@ using UnityEngine.UIElements;
 
 public class LightPlacerInteraction : InteractionMode
 {
-    public override ResearchId requiredResearch => ResearchId.Lights;
+    public override ResearchId requiredResearch => ResearchId.LightPlacement;
     public override string GetUIID() => "light-mode";
     public override string GetEnglishName() => "Spawn Light mode";
 

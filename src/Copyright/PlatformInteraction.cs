@@ -26,7 +26,7 @@ public class PlatformInteraction : InteractionMode
         platformHologramEnd.landing.SetActive(false);
         platformHologramEnd.strip.SetActive(false);
     }
-    public override ResearchId requiredResearch => ResearchId.Platforms;
+    public override ResearchId requiredResearch => ResearchId.PlatformConstruction;
 
     public override string GetUIID()
     {

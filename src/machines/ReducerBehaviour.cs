@@ -15,7 +15,7 @@ public class ReducerBehaviour : AnimatedMachineBehaviour, IAmMovable {
     protected unsafe override bool IsSatisfied() {
         Node* node = propHandle.p->getNode(0).p;
         for(int i=0;i<node->connectionPointCount;i++) {
-            if(PiperMain.p.game.world.get(node->getConnectionPoint(i)).consuming) {
+            if(PiperMain.p.game.world.get(node->getConnectionPoint(i))->consuming) {
                 return true;
             }
         }

@@ -45,7 +45,7 @@ public partial class Server : NetworkManager {
 
     bool newDumpRequested = false;
     byte[] lastDump = null;
-    PlayerDataList lastPlayerDataList = null;
+    PlayerDataList lastPlayerDataList = default;
     byte[] worldData = null;
     uint packetIndex = 0;
     Int64 lastSendStartTimeMs = 0;

@@ -35,7 +35,7 @@ public abstract class DoorBehaviour : PropBehaviour, IInteractable, IGetHighligh
         switch (legacyResearch)
         {
             case ResearchId.TemperatureSplitting:
-                return (SectorId.SectorA, 1);
+                return (SectorId.Maintenance, 1);
             default:
                 return (editorSector, editorAccessLevel);
         }

@@ -14,7 +14,7 @@ namespace UnityEngine
         public int layer;
         public string tag = "Untagged";
 
-        public GameObject() : this("GameObject") { }
+        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false) { }
         public GameObject(string name, params Type[] components) : this(name, false)
         {

@@ -19,8 +19,8 @@ namespace UnityEngine
 
     public class Object
     {
-        static ulong nextId;
-        internal readonly ulong instanceId = ++nextId;
+        static long nextId;
+        internal readonly ulong instanceId = (ulong)System.Threading.Interlocked.Increment(ref nextId);
         internal bool destroyed, destroyQueued;
         string m_name = "";
 
@@ -55,13 +55,10 @@ namespace UnityEngine
             => (T)Cloner.Clone(original, null, true, position, rotation);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
             => (T)Cloner.Clone(original, parent, true, position, rotation);
-        public static Object Instantiate(Object original) => Cloner.Clone(original, null, false, null, null);
 
         // Destroy
         public static void Destroy(Object obj) => PlayerLoopRunner.QueueDestroy(obj);
-        public static void Destroy(Object obj, float t) => PlayerLoopRunner.QueueDestroy(obj, t);
         public static void DestroyImmediate(Object obj) => PlayerLoopRunner.DestroyNow(obj);
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => PlayerLoopRunner.DestroyNow(obj);
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;

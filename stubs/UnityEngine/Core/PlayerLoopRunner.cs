@@ -13,7 +13,6 @@ namespace UnityEngine
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         static readonly List<Object> pendingDestroy = new List<Object>();
-        static readonly List<(Object obj, float at)> timedDestroy = new List<(Object, float)>();
         static List<Component> deferred;
         static bool orderDirty, listsDirty;
         static long sequence;
@@ -147,10 +146,9 @@ namespace UnityEngine
             else Disable(b);
         }
 
-        internal static void QueueDestroy(Object obj, float delay = 0)
+        internal static void QueueDestroy(Object obj)
         {
             if (obj is null || obj.destroyed || obj.destroyQueued) return;
-            if (delay > 0) { timedDestroy.Add((obj, Time.time + delay)); return; }
             obj.destroyQueued = true;
             pendingDestroy.Add(obj);
         }
@@ -255,8 +253,6 @@ namespace UnityEngine
         {
             if (pendingScene != null) LoadPendingScene();
             Time.BeginFrame();
-            for (int i = timedDestroy.Count - 1; i >= 0; i--)
-                if (timedDestroy[i].at <= Time.time) { QueueDestroy(timedDestroy[i].obj); timedDestroy.RemoveAt(i); }
             RunStarts();
             fixedAccumulator += Time.deltaTime;
             while (Time.fixedDeltaTime > 0 && fixedAccumulator >= Time.fixedDeltaTime - 1e-6)
@@ -290,7 +286,6 @@ namespace UnityEngine
             foreach (var go in liveObjects.ToArray())
                 if (!go.destroyed && go.transform.m_parent == null) DestroyNow(go);
             pendingDestroy.Clear();
-            timedDestroy.Clear();
             pendingScene = null;
             CleanLists();
         }

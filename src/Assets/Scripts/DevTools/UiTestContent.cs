@@ -127,7 +127,7 @@ public static class UiTestContent
         row.style.paddingTop = 20f;
         scroll.Add(row);
 
-        SectorId sector = SectorId.Cryo;
+        SectorId sector = SectorId.Cryogenics;
         InventoryItemPrototypeId item = InventoryItemPrototypeId.Lattice;
         List<(InventoryItemPrototypeId, int)> refundItems = new List<(InventoryItemPrototypeId, int)>
         {

@@ -69,9 +69,9 @@ public static class Constants
     public const int shardsPerFinalSubstrate = 20;
     public static Dictionary<PipeType, float> pipeTypeRadii = new()
     {
-        { PipeType.B, portableWorkshopSlotWidth },
-        { PipeType.M, 0.1f },
-        { PipeType.S, 0.7f }     
+        { PipeType.Big, portableWorkshopSlotWidth },
+        { PipeType.Normal, 0.1f },
+        { PipeType.Small, 0.7f }     
     };
     private static readonly FluidPrototypeId[] SludgeFluid = new[] { FluidPrototypeId.Sludge, FluidPrototypeId.None, FluidPrototypeId.None, FluidPrototypeId.None, FluidPrototypeId.None };
     private static readonly FluidPrototypeId[] ExoFluid = new[] { FluidPrototypeId.Exo, FluidPrototypeId.None, FluidPrototypeId.None, FluidPrototypeId.None, FluidPrototypeId.None };

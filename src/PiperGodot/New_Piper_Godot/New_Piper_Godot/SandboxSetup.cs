@@ -48,7 +48,7 @@ public sealed class SandboxSetup
             {
                 r = resourceNames.Count;
                 resourceIndex[(fluid, pipe)] = r;
-                resourceNames.Add(pipe == PipeType.Regular ? fluid.ToString() : fluid + "(" + pipe + ")");
+                resourceNames.Add(pipe == PipeType.Normal ? fluid.ToString() : fluid + "(" + pipe + ")");
                 resourceFluids.Add(fluid);
             }
             return r;

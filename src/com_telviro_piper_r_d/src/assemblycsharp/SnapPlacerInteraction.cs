@@ -21,9 +21,9 @@ public class SnapPlacerInteraction : InteractionMode {
     [System.NonSerialized]
     private float[] _spacings;
     private float[] Spacings => _spacings ?? (_spacings = new[] {
-        Constants.pipeTypeRadii[PipeType.White] * 2f + PipeGap,
-        Constants.pipeTypeRadii[PipeType.Aqua] * 2f + PipeGap,
-        Constants.pipeTypeRadii[PipeType.Red] * 2f + PipeGap,
+        Constants.pipeTypeRadii[PipeType.Small] * 2f + PipeGap,
+        Constants.pipeTypeRadii[PipeType.Normal] * 2f + PipeGap,
+        Constants.pipeTypeRadii[PipeType.Big] * 2f + PipeGap,
         2f, 4f, 8f });
 
     // 0 = corner, 1 = first axis, 2 = second axis.

@@ -30,7 +30,7 @@ public class UpgradeAddPart : MachinePart, IInteractable, IGetHighlighted
             return "Requires research: " + (researchInfo?.name ?? requirements.researchId.ToString());
         }
 
-        if (requirements.itemType == InventoryItemPrototypeId.none)
+        if (requirements.itemType == InventoryItemPrototypeId.None)
         {
             return "";
         }

@@ -149,7 +149,7 @@ public class ConnectionPointBody : MonoBehaviour, TooltipProvider
         color.z *= 2;
 
         //nothing has no emission
-        color.w = iType == FluidPrototypeId.Nothing ? 0 : 1;
+        color.w = iType == FluidPrototypeId.None ? 0 : 1;
 
         fluidRenderer.GetPropertyBlock(contentsBlock,fluidMatIndex);
         contentsBlock.SetFloat("_ScrollSpeed", 0f);

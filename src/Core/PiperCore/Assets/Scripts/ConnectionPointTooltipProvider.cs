@@ -63,7 +63,7 @@ public class ConnectionPointTooltipProvider : TooltipProvider
         else if (!useResourceTooltips
                  && prop->prototypeId != PropPrototypeId.HabPanel3
                  && point->connectionType == ConnectionPointType.Input
-                 && point->staticItemType != FluidPrototypeId.Nothing)
+                 && point->staticItemType != FluidPrototypeId.None)
         {
             tooltipList.Add(FluidInfoTooltip.Create(point->staticItemType));
         }

@@ -19,7 +19,7 @@ public class UpgradeTTP : MonoBehaviour, TooltipProvider
         _tooltip = UpgradeTooltip.Create(prop.propHandle, upgradeIndex);
 
         var itemType = PropPrototypes.instance[prop.propHandle.p->prototypeId].upgradeSlots[upgradeIndex].itemType;
-        if (itemType == InventoryItemPrototypeId.Null)
+        if (itemType == InventoryItemPrototypeId.None)
         {
             return new List<VisualElement> { _tooltip };
         }

@@ -35,7 +35,7 @@ public class UpgradeWorkshopTTP : MonoBehaviour, TooltipProvider
         AddBuiltHerePill(pillRow, built1);
 
         var built2 = (*prop.propHandle.p).data.workshop.builtHere2;
-        if (built2 != PropPrototypeId.Null)
+        if (built2 != PropPrototypeId.None)
         {
             AddBuiltHerePill(pillRow, built2);
         }

@@ -1,0 +1,7 @@
+// Link a collector to a scrubber.
+public struct LinkCollectorData {
+    public PropNetworkIdentifier collector;
+    public PropNetworkIdentifier scrubber;
+
+    public static implicit operator InputAction(LinkCollectorData d) => new InputAction { type = InputActionType.LinkCollector, data = { linkCollector = d } };
+}

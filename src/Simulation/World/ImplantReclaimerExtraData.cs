@@ -1,0 +1,4 @@
+// Implant reclaimer: the tick its reclamation began.
+public struct ImplantReclaimerExtraData {
+    public ulong tickOffset;
+}

@@ -1,0 +1,4 @@
+// Research node: the research it unlocks.
+public struct ResearchNodeExtraData {
+    public ResearchId researchId;
+}
