@@ -1,12 +1,12 @@
 using System.Collections.Generic;
 
 // The pipe network. Every connection point joins at most one other (connectedTo, both ways). Inputs and outputs belong
-// to machines; every other type is a pass-through whose points pair up inside their node (0-1, 2-3, ...): fluid entering
-// one leaves by the other. So each network is a chain from one end to the other.
-// updateIfNeeded works out, from scratch, which outputs produce (PropLogic.outputPointSatisfied), where their fluid
-// flows, which inputs it satisfies, which chains end in a consuming input, and which nodes are satisfied.
-// A big-pipe splitter's node 1 pairs outer ports (even) with inner points (odd); while its big port (node 0, point 0)
-// is piped, through intermediate spheres only, to another splitter's big port, their inner points join pairwise.
+// to machines; every other type passes fluid on, its points paired inside their node (0-1, 2-3, ...), so each network
+// is a chain. Hidden inner points link the two sides of a pass-through prop, and the channels of big-pipe splitters:
+// a splitter's node 1 pairs outer ports (even) with inner points (odd), and while its big port (node 0, point 0) is
+// piped, through joints only, to another splitter's, their inner points join pairwise.
+// updateIfNeeded works out from scratch which outputs produce (PropLogic.outputPointSatisfied), where their fluid flows,
+// which inputs it satisfies, which chains end in a consuming input, and which nodes are satisfied.
 public static unsafe class NodeLogic {
     public static NodeHandle addNode(World world, List<ConnectionPointPrototype> connections, AllocatorContext allocator) {
         NodeHandle handle = world.nodes.allocate(allocator);
@@ -56,25 +56,36 @@ public static unsafe class NodeLogic {
         point->connectedTo = ConnectionPointHandle.Null;
     }
 
-    static bool passesOn(ConnectionPoint* point) =>
-        point->connectionType != ConnectionPointType.Input && point->connectionType != ConnectionPointType.Output;
+    // Every point that isn't a machine's input or output passes fluid on (pipe joints, pass-through props, splitters).
+    public static bool isPassThrough(ConnectionPointType type) =>
+        type != ConnectionPointType.Input && type != ConnectionPointType.Output;
 
-    public static bool isPassThrough(ConnectionPointType type) => type == ConnectionPointType.HiddenIntermediateOuter;
+    // The point paired with this one in its node; null when it has none.
+    static ConnectionPoint* pairOf(World world, ConnectionPoint* point) {
+        Node* node = world.get(point->owner);
+        int other = point->indexInOwner ^ 1;
+        return other < node->connectionPointCount ? world.get(node->getConnectionPoint(other)) : null;
+    }
 
     // The point paired with this one in its node; the point itself when it has no pair.
     public static ConnectionPoint* intermediateGetOtherSide(World world, ConnectionPoint* point) {
-        Node* node = world.get(point->owner);
-        int other = point->indexInOwner ^ 1;
-        return other < node->connectionPointCount ? world.get(node->getConnectionPoint(other)) : point;
+        ConnectionPoint* other = pairOf(world, point);
+        return other != null ? other : point;
     }
 
-    // Through a pass-through prop: from one outer port, across its hidden inner link, to the outer port on the far side.
-    // The inner point when the link is open.
+    // Where a pipe walk goes on after arriving at a pass-through point: the paired point, or, where that is a hidden
+    // inner point, across its hidden link to the far side's outer point. A point without a pair leads nowhere:
+    // an unconnected, unowned point.
     public static ConnectionPoint* passThroughOtherSide(World world, ConnectionPoint* point) {
-        ConnectionPoint* inner = intermediateGetOtherSide(world, point);
-        ConnectionPoint* far = world.tryGet(inner->connectedTo);
-        return far == null || inner == point ? inner : intermediateGetOtherSide(world, far);
+        ConnectionPoint* other = pairOf(world, point);
+        if (other == null) return nowhere;
+        if (other->connectionType != ConnectionPointType.HiddenIntermediateInner) return other;
+        ConnectionPoint* far = world.tryGet(other->connectedTo);
+        ConnectionPoint* beyond = far != null ? pairOf(world, far) : null;
+        return beyond != null ? beyond : other;
     }
+
+    static readonly ConnectionPoint* nowhere = (ConnectionPoint*)System.Runtime.InteropServices.NativeMemory.AllocZeroed((nuint)sizeof(ConnectionPoint));
 
     public static bool ownInputsSatisfied(World world, Node* node) {
         for (int i = 0; i < node->connectionPointCount; i++) {
@@ -106,12 +117,11 @@ public static unsafe class NodeLogic {
         return result;
     }
 
-    // Following intermediate spheres, the first point that isn't one; null at an open end.
+    // Following pipe joints, the first point that isn't one; null at an open end.
     static ConnectionPoint* pipeEnd(World world, ConnectionPoint* point) {
         for (int guard = world.connectionPoints.slabs.size; point != null && guard > 0; guard--) {
-            if (point->connectionType != ConnectionPointType.IntermediateConnection) return point;
-            ConnectionPoint* other = intermediateGetOtherSide(world, point);
-            if (other == point) return null;
+            ConnectionPoint* other = pairOf(world, point);
+            if (point->connectionType != ConnectionPointType.IntermediateConnection || other == null) return point;
             point = world.tryGet(other->connectedTo);
         }
         return null;
@@ -215,8 +225,8 @@ public static unsafe class NodeLogic {
                 break;
             }
             next->satisfied = true;
-            ConnectionPoint* other = intermediateGetOtherSide(world, next);
-            if (other == next || other->distanceFromProducer >= 0 || !passesOn(other)) break;
+            ConnectionPoint* other = pairOf(world, next);
+            if (other == null || other->distanceFromProducer >= 0 || !isPassThrough(other->connectionType)) break;
             other->distanceFromProducer = distance + (other->connectionType == ConnectionPointType.HiddenIntermediateInner ? 0 : 1);
             other->currentItemType = fluid;
             other->satisfied = true;
@@ -257,11 +267,12 @@ public static unsafe class NodeLogic {
             }
         }
 
-        // A chain consumes when the input at its end does, which in turn may depend on its machine's outputs consuming.
+        // A chain consumes when the input at its end does, which in turn may depend on its machine's outputs consuming
+        // (latest chains first: they are mostly downstream).
         progress = true;
         while (progress) {
             progress = false;
-            for (int c = 0; c < chains.Count; c++) {
+            for (int c = chains.Count - 1; c >= 0; c--) {
                 Chain chain = chains[c];
                 if (chain.consuming || chain.end == null || !PropLogic.inputPointConsuming(world, chain.end)) continue;
                 chain.consuming = true;

@@ -63,7 +63,11 @@ namespace Steamworks
         public static bool operator !=(HSteamNetPollGroup a, HSteamNetPollGroup b) => !a.Equals(b);
     }
 
-    public struct SteamNetworkingIdentity { }
+    public struct SteamNetworkingIdentity
+    {
+        ulong m_steamID64;
+        public void SetSteamID(CSteamID steamID) => m_steamID64 = steamID.m_SteamID;
+    }
 
     public struct SteamNetworkingConfigValue_t { }
 

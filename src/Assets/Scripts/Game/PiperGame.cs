@@ -8,6 +8,7 @@ using UnityEngine.Rendering;
 using UnityEngine.Rendering.Universal;
 using UnityEngine.SceneManagement;
 using DG.Tweening;
+using Debug = UnityEngine.Debug;
 
 public class PiperGame : MonoBehaviour
 {
