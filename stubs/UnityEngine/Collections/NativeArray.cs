@@ -6,10 +6,7 @@ namespace Unity.Collections
 {
     public enum Allocator
     {
-        Invalid = 0,
-        None = 1,
         Temp = 2,
-        TempJob = 3,
         Persistent = 4
     }
 
@@ -27,13 +24,12 @@ namespace Unity.Collections
         public NativeArray(int length, Allocator allocator, NativeArrayOptions options = NativeArrayOptions.ClearMemory)
         {
             if (length < 0) throw new ArgumentOutOfRangeException(nameof(length), "Length must be >= 0");
-            if (allocator <= Allocator.None) throw new ArgumentException("Allocator must be Temp, TempJob or Persistent", nameof(allocator));
+            if (allocator != Allocator.Temp && allocator != Allocator.Persistent) throw new ArgumentException("Allocator must be Temp or Persistent", nameof(allocator));
             nuint bytes = (nuint)length * (nuint)sizeof(T);
             m_Buffer = (T*)(options == NativeArrayOptions.ClearMemory ? NativeMemory.AllocZeroed(bytes) : NativeMemory.Alloc(bytes));
             m_Length = length;
         }
 
-        public bool IsCreated => m_Buffer != null;
         public int Length => m_Length;
 
         public T this[int index]

@@ -49,12 +49,6 @@ namespace UnityEngine
             return lo.x <= bhi.x && hi.x >= blo.x && lo.y <= bhi.y && hi.y >= blo.y && lo.z <= bhi.z && hi.z >= blo.z;
         }
 
-        public Vector3 ClosestPoint(Vector3 p)
-        {
-            Vector3 lo = min, hi = max;
-            return new Vector3(Mathf.Clamp(p.x, lo.x, hi.x), Mathf.Clamp(p.y, lo.y, hi.y), Mathf.Clamp(p.z, lo.z, hi.z));
-        }
-
         public static bool operator ==(Bounds a, Bounds b) => a.center == b.center && a.extents == b.extents;
         public static bool operator !=(Bounds a, Bounds b) => !(a == b);
         public bool Equals(Bounds o) => m_Center.Equals(o.m_Center) && m_Extents.Equals(o.m_Extents);

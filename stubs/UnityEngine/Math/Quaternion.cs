@@ -49,8 +49,6 @@ namespace UnityEngine
             return mag < Mathf.Epsilon ? identity : new Quaternion(q.x / mag, q.y / mag, q.z / mag, q.w / mag);
         }
 
-        public Quaternion normalized => Normalize(this);
-
         public static Quaternion AngleAxis(float angle, Vector3 axis)
         {
             float mag = axis.magnitude;

@@ -18,7 +18,5 @@ namespace UnityEngine
         public Vector3 direction { get => m_Direction; set => m_Direction = value.normalized; }
 
         public Vector3 GetPoint(float distance) => m_Origin + m_Direction * distance;
-
-        public override string ToString() => $"Origin: {m_Origin}, Dir: {m_Direction}";
     }
 }

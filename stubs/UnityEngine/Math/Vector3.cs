@@ -4,13 +4,12 @@ using System;
 namespace UnityEngine
 {
     [Serializable]
-    public struct Vector3 : IEquatable<Vector3>, IFormattable
+    public struct Vector3 : IEquatable<Vector3>
     {
         public const float kEpsilon = 1e-5f;
         public float x, y, z;
 
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-        public Vector3(float x, float y) { this.x = x; this.y = y; z = 0f; }
 
         public float this[int i]
         {
@@ -40,7 +39,6 @@ namespace UnityEngine
         public float sqrMagnitude => x * x + y * y + z * z;
         public Vector3 normalized => Normalize(this);
 
-        public void Set(float newX, float newY, float newZ) { x = newX; y = newY; z = newZ; }
         public void Normalize() { this = Normalize(this); }
 
         public static Vector3 Normalize(Vector3 value)
@@ -89,13 +87,7 @@ namespace UnityEngine
         public bool Equals(Vector3 o) => x == o.x && y == o.y && z == o.z;
         public override bool Equals(object o) => o is Vector3 v && Equals(v);
         public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2);
-        public override string ToString() => ToString(null, null);
-        public string ToString(string format) => ToString(format, null);
-        public string ToString(string format, IFormatProvider provider)
-        {
-            provider ??= System.Globalization.CultureInfo.InvariantCulture;
-            format = string.IsNullOrEmpty(format) ? "F2" : format;
-            return $"({x.ToString(format, provider)}, {y.ToString(format, provider)}, {z.ToString(format, provider)})";
-        }
+        public override string ToString() =>
+            string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2})", x, y, z);
     }
 }

@@ -3,6 +3,5 @@ namespace Unity.Mathematics
 {
     public struct Random
     {
-        public uint state;
     }
 }

@@ -21,9 +21,9 @@ public static class WorldDiff
 
     /// <summary>
     /// Encode newBytes as a diff relative to anchorBytes. If anchorId == NoAnchor, or anchorBytes
-    /// or anchorChunkIndex is null, falls back to a single Literal containing all of newBytes.
+    /// or anchorIndex is null, falls back to a single Literal containing all of newBytes.
     /// </summary>
-    public static unsafe byte[] encode(uint anchorId, byte[] anchorBytes, Dictionary<ulong, ContentDefinedChunkRef> anchorChunkIndex, uint newId, byte[] newBytes, List<ContentDefinedChunkRef> scratchChunks)
+    public static unsafe byte[] encode(uint anchorId, byte[] anchorBytes, Dictionary<ulong, ContentDefinedChunkRef> anchorIndex, uint newId, byte[] newBytes, List<ContentDefinedChunkRef> newScratchChunks)
     {
         uint newCrc;
         fixed (byte* ptr = newBytes)
@@ -37,7 +37,7 @@ public static class WorldDiff
         writeU32(output, newCrc);
         SUtil.DebugAssert(output.Count == HeaderSize);
 
-        if (anchorId == NoAnchor || anchorBytes == null || anchorChunkIndex == null)
+        if (anchorId == NoAnchor || anchorBytes == null || anchorIndex == null)
         {
             // No anchor available: just embed the whole new world as a single literal.
             writeLiteral(output, newBytes, 0, newBytes.Length);
@@ -47,16 +47,16 @@ public static class WorldDiff
         fixed (byte* newPtr = newBytes)
         fixed (byte* anchorPtr = anchorBytes)
         {
-            ContentDefinedChunker.split(newPtr, newBytes.Length, scratchChunks);
+            ContentDefinedChunker.split(newPtr, newBytes.Length, newScratchChunks);
 
             int literalStart = -1;
             int literalEnd = -1;
-            for (int i = 0; i < scratchChunks.Count; i++)
+            for (int i = 0; i < newScratchChunks.Count; i++)
             {
-                ContentDefinedChunkRef candidate = scratchChunks[i];
+                ContentDefinedChunkRef candidate = newScratchChunks[i];
                 ulong hash = xxHash64.ComputeHash(newPtr + candidate.offset, candidate.length, 0);
                 ContentDefinedChunkRef inA;
-                if (anchorChunkIndex.TryGetValue(hash, out inA) && chunksEqual(anchorPtr, inA, newPtr, candidate))
+                if (anchorIndex.TryGetValue(hash, out inA) && chunksEqual(anchorPtr, inA, newPtr, candidate))
                 {
                     // Full chunk match: Copy from anchor, flushing any pending literal first.
                     if (literalStart != -1)
