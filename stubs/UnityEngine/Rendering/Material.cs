@@ -31,6 +31,7 @@ namespace UnityEngine
         }
 
         public static void SetGlobalFloat(int id, float value) { lock (globals) globals[id] = value; }
+        public static void SetGlobalFloat(string name, float value) => SetGlobalFloat(PropertyToID(name), value);
     }
 
     public class MaterialPropertyBlock
