@@ -322,7 +322,7 @@ public static class Utils
         return null;
     }
 
-    public static string FirstCharacterToUpper(string s)
+    public static string FirstCharacterToUpper(this string s)
     {
         if (string.IsNullOrEmpty(s))
         {
