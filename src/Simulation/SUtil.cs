@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
-using UnityEngine;
 
-// The game's asserts: ReleaseAssert holds in every build, DebugAssert only in debug builds; a failure is logged as an
-// error (which ErrorHandler treats as fatal) and thrown.
+// The game's asserts: ReleaseAssert holds in every build, DebugAssert only in debug builds; a failure throws, so a
+// caller can catch it (Tests.testCrcMismatchDetected) and an uncaught one is logged as an exception by the loop.
 public static class SUtil {
     public static void ReleaseAssert(bool condition, string message = "") {
         if (!condition) fail(message);
@@ -19,8 +18,6 @@ public static class SUtil {
     }
 
     static void fail(string message) {
-        string text = "Assertion failed: " + message;
-        Debug.LogError(text);
-        throw new Exception(text);
+        throw new Exception("Assertion failed: " + message);
     }
 }
