@@ -1,5 +1,6 @@
 // Every kind of prop; a name is also its prefab's name (PropPrefabs/<name>). Stored as a byte in saves.
-// The names after the last built one are named by Constants' tables but not built by PropPrototypes.
+// The names after the last built one are named by Constants' tables but not built by PropPrototypes: they have no prefab,
+// so PropPrototypes' check that every id with a prefab is built passes them.
 public enum PropPrototypeId : byte {
     None = 0,
     CollectableDrone,

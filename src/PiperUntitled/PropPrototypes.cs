@@ -927,7 +927,7 @@ public class PropPrototypes
         }
         for (byte i = 0; i <= prototypeTableSize; i++)
         {
-            if (Enum.IsDefined(typeof(PropPrototypeId), i) && i != 0)
+            if (Enum.IsDefined(typeof(PropPrototypeId), i) && i != 0 && Resources.Load<GameObject>("PropPrefabs/" + (PropPrototypeId)i) != null)
             {
                 SUtil.ReleaseAssert(prototypes[i] != null);
             }
