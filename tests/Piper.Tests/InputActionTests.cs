@@ -188,32 +188,6 @@ public unsafe class InputActionTests {
     }
 
     [Fact]
-    public void aSavedWorldLoadsBackEqual() {
-        world.data.inventory.setCount(InventoryItemPrototypeId.Obtainium, 50);
-        world.data.researchData.setUnlocked(ResearchId.Keysmith, true);
-        world.data.goalData.substratesClaimed = 2;
-        actions.addPipe(new Vector3(0, 0, 0), new Vector3(0, 0, 6));
-        actions.add(new PlacePropData { propPrototypeId = PropPrototypeId.Platform, position = new Vector3(9, 0, 0) });
-        tick();
-        tick();
-        world.data.players.set(1, new PlayerData(new NetUid(Guid.NewGuid()), "Zoë", null));
-
-        byte[] saved = world.save();
-        Assert.True(World.TryReadSaveVersion(saved, out int version, out ulong savedTick));
-        Assert.Equal(5, version);
-        Assert.Equal(2ul, savedTick);
-
-        var loaded = new World();
-        loaded.load(saved, false);
-        Assert.Equal(saved, loaded.save());
-        Assert.Equal("Zoë", loaded.data.players.get(1).getName());
-        Assert.Equal(44, loaded.data.inventory.getCount(InventoryItemPrototypeId.Obtainium));
-        Assert.True(loaded.data.researchData.getUnlocked(ResearchId.Keysmith));
-        Prop* end = propAt(loaded, PropPrototypeId.IntermediatePipeSphere, new Vector3(0, 0, 6));
-        Assert.True(loaded.tryGet(loaded.get(loaded.get(end->getNode(0))->getConnectionPoint(0))->connectedTo) != null);
-    }
-
-    [Fact]
     public void afterALoadNewPropsDontRepeatThisPlayersGenerations() {
         var saved = new World();
         var ctx = new AllocatorContext();

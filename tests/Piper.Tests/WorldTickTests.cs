@@ -92,6 +92,7 @@ public unsafe class WorldTickTests {
         world.data.researchNodesBuilt.setNodeBuilt(ResearchId.Keysmith, true);
         world.data.goalData.substratesClaimed = 2;
         world.setSectorAccessLevel(SectorId.Storage, 3);
+        world.data.players.set(1, new PlayerData(new NetUid(System.Guid.NewGuid()), "Zoë", null));
         tick(10);
 
         byte[] saved = world.save();
@@ -113,6 +114,7 @@ public unsafe class WorldTickTests {
         Assert.True(loaded.data.researchNodesBuilt.getNodeBuilt(ResearchId.Keysmith));
         Assert.Equal(2, loaded.data.goalData.substratesClaimed);
         Assert.Equal(3, loaded.getSectorAccessLevel(SectorId.Storage));
+        Assert.Equal("Zoë", loaded.data.players.get(1).getName());
 
         // and both go on alike
         PiperMain.p.game.world = loaded;
