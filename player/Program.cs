@@ -39,5 +39,9 @@ public static class Program
     // One builder for each scene the game loads; they come with the game's scene classes.
     static void RegisterScenes()
     {
+        SceneManager.RegisterBuilder("LoadingScene", Scenes.LoadingScene);
+        SceneManager.RegisterBuilder("PlayScene", Scenes.PlayScene);
+        SceneManager.RegisterBuilder("AnimationTestScene", Scenes.AnimationTestScene);
+        SceneManager.RegisterBuilder("PostGame", Scenes.PostGame);
     }
 }

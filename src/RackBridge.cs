@@ -217,7 +217,7 @@ public static class RackBridge {
 			hide(plan.pairs.Count);
 		}
 
-		public void hide(int fromIndex) {
+		public void hide(int fromIndex = 0) {
 			for (int i = fromIndex; i < _pool.Length; i++) {
 				_pool[i].invalidate();
 				_pool[i].refreshMesh();

@@ -156,7 +156,7 @@ public unsafe partial class PipeInteraction : InteractionMode
 		{
 			if (cameFromSuperTool)
 			{
-				FindObjectOfType<InteractionModeSelector>().SkipToMode((int) PiperMain.PiperMode.Null);
+				FindObjectOfType<InteractionModeSelector>().SkipToMode(0);
 			}
 
 			var playerObject = PiperMain.p.game.playerObject;
@@ -626,6 +626,40 @@ public unsafe partial class PipeInteraction : InteractionMode
 			marker.pipeScale = markerDiameter;
 			marker.pipeMesh.GetComponent<MeshRenderer>().material = goodPlacement;
 		}
+	}
+
+	// Ctrl over a pipe: shows the span that a cut there takes out (PipeSlice); left click cuts it, if the Obtainium for
+	// the pieces left behind is there, right click removes the pipe's whole run through its intermediate spheres.
+	bool UpdatePipeSliceHover(World world, PipeHit hitPipe)
+	{
+		ConnectionPoint* a = world.tryGet(hitPipe.pipe.connection.a);
+		ConnectionPoint* b = world.tryGet(hitPipe.pipe.connection.b);
+		if (a == null || b == null)
+		{
+			return false;
+		}
+
+		PipeSliceResult slice = PipeSlice.Evaluate(world, a, b, hitPipe.hitPoint);
+		temporaryPipeBody.fromPos = slice.removedFrom;
+		temporaryPipeBody.toPos = slice.removedTo;
+		temporaryPipeBody.pipeScale = Constants.pipeTypeRadii[a->pipeType] * 2f * removedSpanWidthScale;
+		UpdatePipeMeshMaterial(false);
+
+		bool affordable = world.data.inventory.getCount(InventoryItemPrototypeId.Obtainium) + slice.obtainiumDelta >= 0;
+		gameHud.ChangeLeftClickPrompt("Cut pipe", affordable, "Not enough Obtainium");
+		gameHud.ChangeRightClickPrompt("Remove pipe run", true, "");
+		gameHud.SetCrosshairStyle(CrosshairStyle.PipeRemove);
+		if (InputFixed.GetMouseButtonDown(0) && affordable)
+		{
+			PiperMain.p.game.inputActionManager.addSlicePipe(world, a, hitPipe.hitPoint);
+			PiperMain.p.game.soundEffectManager.playOnce("Delete");
+		}
+		else if (InputFixed.GetMouseButtonDown(1))
+		{
+			PiperMain.p.game.inputActionManager.addDeletePipeRun(world, a);
+			PiperMain.p.game.soundEffectManager.playOnce("Delete");
+		}
+		return false;
 	}
 
 	// True when an intermediate endpoint has nothing connected on its other side,

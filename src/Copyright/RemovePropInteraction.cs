@@ -92,7 +92,7 @@ public class RemovePropInteraction : InteractionMode
             hologramInstance.transform.localScale = Vector3.one * 1.1f;
 
             string propName = PropPrototypes.instance[propUnderCursor.PropPrototypeId].name;
-            gameHud.ChangeLeftClickPrompt($"Remove {propName}", true, "", forceShow: true);
+            gameHud.ChangeLeftClickPrompt($"Remove {propName}", true, "", true);
             gameHud.SetCrosshairStyle(CrosshairStyle.PropRemove);
 
             if (_holdTarget == null && !cancelledThisFrame && InputFixed.GetMouseButtonDown(0))

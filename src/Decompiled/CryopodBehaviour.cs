@@ -115,7 +115,7 @@ public class CryopodBehaviour : PropBehaviour, IInteractable, IGetHighlighted
 	{
 		if (highlight != null)
 		{
-			highlight.HologramVisibility(visibility: true);
+			highlight.HologramVisibility(v: true);
 		}
 	}
 
@@ -123,7 +123,7 @@ public class CryopodBehaviour : PropBehaviour, IInteractable, IGetHighlighted
 	{
 		if (highlight != null)
 		{
-			highlight.HologramVisibility(visibility: false);
+			highlight.HologramVisibility(v: false);
 		}
 	}
 

@@ -8,7 +8,7 @@ public class PropPrototype {
     public InventoryItemPrototypeId itemId;
     public string name;
     public string description;
-    public string descriptiveType;
+    public string descriptiveType = "";
     public bool hideFromProducerList;
     public int tier;
     public int craftCost;

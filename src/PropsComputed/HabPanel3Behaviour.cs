@@ -42,7 +42,7 @@ public class HabPanel3Behaviour : MultiPartCollectable
 		{
 			obj.SetState(collected, instant: true);
 		}
-		doorAccessIndicator.SetState(state: false, instant: true);
+		doorAccessIndicator.SetState(false, instant: true);
 		int num = 0;
 		for (int j = 0; j < propHandle.p->nodeCount; j++)
 		{

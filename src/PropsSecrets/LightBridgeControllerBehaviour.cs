@@ -40,7 +40,7 @@ public class LightBridgeControllerBehaviour : PropBehaviour, IInteractable, IGet
 		base.resetVisualisation(isNewlyPlacedByPlayer);
 		if (highlight != null)
 		{
-			highlight.SetState(state: false);
+			highlight.SetState(false);
 			highlight.HologramVisibility(v: false);
 		}
 		_lastActive = active;

@@ -62,7 +62,7 @@ public class GameHud : MonoBehaviour
     void Awake()
     {
         panel = UiPanel.Create(transform, "HudPanel",
-            FindFirstObjectByType<ScreenUIHolder>().panelSettings);
+            FindFirstObjectByType<ScreenUIHolder>().panelSettings, 0);
         HudRegions.Build(panel.content);
         UiSkins.Register(UiSurface.Hud, panel);
     }
@@ -200,7 +200,7 @@ public class GameHud : MonoBehaviour
         var iconContainer = wakeUpPrompt.Q<VisualElement>(null, "prompt-icon-container");
         iconContainer.style.display = ready ? DisplayStyle.Flex : DisplayStyle.None;
 
-        wakeUpPrompt.setAction(ready ? "Wake Up" : "Connecting...");
+        wakeUpPrompt.setAction(ready ? "Wake Up" : "Connecting...", ready);
     }
 
     public void SetGameplayHudVisible(bool visible)
@@ -441,12 +441,12 @@ public class GameHud : MonoBehaviour
     }
 
     public void ChangeLeftClickPrompt(string text = "",
-        bool enabled = true,
+        bool canDo = true,
         string errorMessage = "",
         bool isHoldInteraction = false)
     {
         var prompt = crosshairLeft.Q<InteractionPromptElement>("prompt-left-click");
-        prompt.setAction(text, enabled, errorMessage, isHoldInteraction);
+        prompt.setAction(text, canDo, errorMessage, isHoldInteraction);
     }
 
     public void ChangePipeViewTeleportPrompt(string text = "",
@@ -457,20 +457,20 @@ public class GameHud : MonoBehaviour
     }
 
     public void ChangeRightClickPrompt(string text = "",
-        bool enabled = true,
+        bool canDo = true,
         string errorMessage = "",
         bool isHoldInteraction = false)
     {
         var prompt = crosshairLeft.Q<InteractionPromptElement>("prompt-right-click");
-        prompt.setAction(text, enabled, errorMessage, isHoldInteraction);
+        prompt.setAction(text, canDo, errorMessage, isHoldInteraction);
     }
 
     public void ChangeScrollWheelPrompt(string text = "",
-        bool enabled = true,
+        bool canDo = true,
         string errorMessage = "")
     {
         var prompt = crosshairLeft.Q<InteractionPromptElement>("prompt-scroll-wheel");
-        prompt.setAction(text, enabled, errorMessage);
+        prompt.setAction(text, canDo, errorMessage);
     }
 
     public void ClearTooltip()

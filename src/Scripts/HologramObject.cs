@@ -14,9 +14,9 @@ public class HologramObject : MonoBehaviour
 
     MeshRenderer[] myRenderers;
 
-    public void HologramVisibility(bool visable)
+    public void HologramVisibility(bool v)
     {
-        gameObject.SetActive(visable);
+        gameObject.SetActive(v);
     }
 
     public void SetState(bool newState)

@@ -224,7 +224,7 @@ public class CutsceneBuilder {
         for (int propIndex = 0; propIndex < props.Length; propIndex++) {
             if (props[propIndex].willDelete) continue;
             foreach (int connectionPointIndex in propConnectionPoints[propIndex]) {
-                if (connectionPoints[connectionPointIndex].connectionType != ConnectionPointType.Normal) continue;
+                if (connectionPoints[connectionPointIndex].connectionType is not (ConnectionPointType.Input or ConnectionPointType.Output)) continue;
                 if (connectionPoints[connectionPointIndex].segmentIndex < 0) continue;
                 queue.Add(connectionPointIndex);
             }
@@ -376,7 +376,7 @@ public class CutsceneBuilder {
             }
         } else {
             foreach (int connectionPointIndex in propConnectionPoints[arrivedPropIndex]) {
-                if (connectionPoints[connectionPointIndex].connectionType != ConnectionPointType.Normal) continue;
+                if (connectionPoints[connectionPointIndex].connectionType is not (ConnectionPointType.Input or ConnectionPointType.Output)) continue;
                 queue.Add(connectionPointIndex);
             }
         }

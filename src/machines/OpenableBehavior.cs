@@ -17,7 +17,7 @@ public class OpenableBehavior : PropBehaviour, IDisintegrate {
         if(prop == null) {
             return;
         }
-        openIndicator.SetState(prop->getUpgraded(openToggle.upgradeIndex), fresh:true);
+        openIndicator.SetState(prop->getUpgraded(openToggle.upgradeIndex), instant:true);
     }
 
     public override unsafe void Update() {
@@ -28,7 +28,7 @@ public class OpenableBehavior : PropBehaviour, IDisintegrate {
         if(prop == null) {
             return;
         }
-        openIndicator.SetState(prop->getUpgraded(openToggle.upgradeIndex), fresh:false);
+        openIndicator.SetState(prop->getUpgraded(openToggle.upgradeIndex), instant:false);
     }
 
     public void Disintegrate(InteractionMode interactionMode) {

@@ -14,7 +14,7 @@ public class PipePuzzleBehaviour : PropBehaviour {
         indicators = indicatorTransform.GetComponentsInChildren<BaseIndicator>();
 
         foreach(BaseIndicator indicator in indicators) {
-            indicator.SetState(myNodeBodies[0].getNode()->satisfied, fresh:true);
+            indicator.SetState(myNodeBodies[0].getNode()->satisfied, instant:true);
         }
     }
 
@@ -22,7 +22,7 @@ public class PipePuzzleBehaviour : PropBehaviour {
         base.updateVisualisation();
 
         foreach(BaseIndicator indicator in indicators) {
-            indicator.SetState(myNodeBodies[0].getNode()->satisfied, fresh:false);
+            indicator.SetState(myNodeBodies[0].getNode()->satisfied, instant:false);
         }
     }
 

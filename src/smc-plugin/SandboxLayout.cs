@@ -166,14 +166,14 @@ public sealed class SandboxLayout {
         var clusters = new List<Cluster>();
 
         var consumers = Enumerable.Range(0, count)
-            .Where(i => plan.instances[i].machine.tag == 25).ToList();
+            .Where(i => plan.instances[i].machine.tag == (byte)PropPrototypeId.EndGoalSink).ToList();
         if (s.spawnSubstrateMaker)
             clusters.Add(new Cluster { anchor = count, members = consumers, gap = s.sinkGap,
                                        range = SandboxSetup.anchorRange(PropPrototypeId.EndGoalSink), membersFaceAnchor = true });
 
         // Decrypters are round-robined across the requested AccessServers.
         var demanded = s.accessServers > 0
-            ? Enumerable.Range(0, count).Where(i => plan.instances[i].machine.tag == 113).ToList()
+            ? Enumerable.Range(0, count).Where(i => plan.instances[i].machine.tag == (byte)PropPrototypeId.Decrypter).ToList()
             : new List<int>();
         var producers = new List<int>[count];
         for (int i = 0; i < count; i++) producers[i] = new List<int>();

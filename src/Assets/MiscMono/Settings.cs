@@ -52,7 +52,7 @@ public class Settings
         limitFramerate = false;
         targetFramerate = 60;
         crouchToggleMode = false;
-        hudFontSize = Screen.height < 900 ? HudFontSize.hudFontSize720p : HudFontSize.hudFontSizeOrg;
+        hudFontSize = Screen.height < 900 ? HudFontSize.Normal : HudFontSize.Large;
         hudAspect = HudAspect.Auto;
         hudSkin = "";
     }

@@ -53,7 +53,7 @@ public class BaseIndicator : MonoBehaviour
         _initialized = false;
     }
 
-    public void SetState(bool inState, bool skip = false)
+    public void SetState(bool inState, bool instant = false)
     {
         if (!_initialized)
         {
@@ -67,7 +67,7 @@ public class BaseIndicator : MonoBehaviour
         if (!inState && latching) return;
         if (inState == _state) return;
         _state = inState;
-        OnStateChanged(skip);
+        OnStateChanged(instant);
     }
 
     void OnStateChanged(bool skip = false)

@@ -192,6 +192,6 @@ public class HologramPlacementModeTrigger : MonoBehaviour, IInteractable, Toolti
     {
         if (!doToolTip) return;
         if ((requestedTags & TooltipRequestTags.Normal) == 0) return;
-        _tooltip?.Update(whatToPlace, enablingResearch,buyOptions:false);
+        _tooltip?.Update(whatToPlace, enablingResearch);
     }
 }

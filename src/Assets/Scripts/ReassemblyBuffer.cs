@@ -12,6 +12,18 @@ public class ReassemblyBuffer {
     UInt32 currentPacketIndex;
     PacketChunk[] parts;
 
+    /* takes one chunk of a packet: a first chunk starts a new packet, dropping an unfinished one */
+    public void addChunk(PacketChunk chunk) {
+        PacketChunkHeader header = MemoryMarshal.Read<PacketChunkHeader>(chunk.bytes);
+        if (header.chunkIndex == 0) {
+            parts = new PacketChunk[header.chunkCount];
+            currentPacketIndex = header.packetIndex;
+        } else if (parts == null || header.packetIndex != currentPacketIndex || header.chunkCount != parts.Length) {
+            return; // the rest of a packet whose first chunk was missed
+        }
+        parts[header.chunkIndex] = chunk;
+    }
+
     public ReassembledPacketData tryPopReassembled() {
         if (parts == null) return null;
         

@@ -973,7 +973,7 @@ public static class PropLogic {
 
     // ______________ Unpacker platform ______________
 
-    static unsafe int calculateBoosterEffort(World world, Prop* platform) {
+    internal static unsafe int calculateBoosterEffort(World world, Prop* platform) {
         int total = 0;
         float boosterRange = 20f;
         float rangeSq = boosterRange * boosterRange;
@@ -1006,7 +1006,7 @@ public static class PropLogic {
         return total;
     }
 
-    static int calculateUnpackerCycleLength(int effort) {
+    internal static int calculateUnpackerCycleLength(int effort) {
         float range = 46800f;
         float falloffPoint = 2400f;
         return 7200 +
@@ -1312,7 +1312,7 @@ public static class PropLogic {
 
     // ______________ Unpacker platform ______________
 
-    static unsafe Prop* findCrateInBounds(World world, Prop* platform) {
+    internal static unsafe Prop* findCrateInBounds(World world, Prop* platform) {
         Quaternion inv = Quaternion.Inverse(Quaternion.Euler(platform->eulerRotation));
         for (int i = 0; i < world.props.slabs.size; i++) {
             Prop* p = world.props.slabs.get(i);
@@ -1328,7 +1328,7 @@ public static class PropLogic {
         return null;
     }
 
-    static unsafe Prop* findAvailableOutlet(World world, Prop* platform) {
+    internal static unsafe Prop* findAvailableOutlet(World world, Prop* platform) {
         // outlet searches within 20 units (distance² = 400) of the platform
         const float maxDistSq = 20f * 20f;
         for (int i = 0; i < world.props.slabs.size; i++) {
@@ -1346,7 +1346,7 @@ public static class PropLogic {
 
     // ______________ Item makers ______________
 
-    private static unsafe void scheduleConsolidator(World world, Prop* prop, int count) {
+    internal static unsafe void scheduleConsolidator(World world, Prop* prop, int count) {
         if (count == 0) {
             prop->data.itemMaker.nextMakeTick = ulong.MaxValue; // idle while the count is zero
             return;
@@ -1357,7 +1357,7 @@ public static class PropLogic {
         prop->data.itemMaker.nextMakeTick = (ulong)makeTime + world.data.currentTick;
     }
 
-    private static unsafe void scheduleSublimator(World world, Prop* prop, int count) {
+    internal static unsafe void scheduleSublimator(World world, Prop* prop, int count) {
         prop->data.itemMaker.nextMakeTick = count == 0 ? ulong.MaxValue : 36000UL + world.data.currentTick;
     }
 }

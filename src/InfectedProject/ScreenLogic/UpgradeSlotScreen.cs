@@ -205,7 +205,7 @@ public class UpgradeSlotScreen : ScreenController
             if (filled) SetState(State.Installed);
             else if (state != State.Idle) {
                 timer += Time.deltaTime;
-                if (timer >= SlotScreenTimeout) SetState(State.Idle);
+                if (timer >= Constants.slotConfirmTimeout) SetState(State.Idle);
             }
 
             break;

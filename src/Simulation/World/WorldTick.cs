@@ -1,28 +1,11 @@
 using System;
-using System.Reflection;
 using UnityEngine;
 
 // One tick of the world (World.update, 60 a second): the clock, pipe flow (NodeLogic), PropLogic's caches, and every
 // machine that runs on its own: item makers, slot crafters, unpacker platforms, access servers, research nodes,
 // respawning salvage, implant reclaimers, substrate and life support, and whether the Substrate Maker has been found.
-// PropLogic keeps some of these rules in private helpers (scheduling, unpacker search and effort); they are bound here
-// once, so that the rules stay in PropLogic.
+// The rules themselves (scheduling, unpacker search and effort) stay in PropLogic.
 public static unsafe class WorldTick {
-    delegate void Schedule(World world, Prop* prop, int count);
-    delegate Prop* FindProp(World world, Prop* platform);
-    delegate int Effort(World world, Prop* platform);
-
-    static readonly Schedule scheduleConsolidator = bind<Schedule>("scheduleConsolidator");
-    static readonly Schedule scheduleSublimator = bind<Schedule>("scheduleSublimator");
-    static readonly FindProp findCrateInBounds = bind<FindProp>("findCrateInBounds");
-    static readonly FindProp findAvailableOutlet = bind<FindProp>("findAvailableOutlet");
-    static readonly Effort calculateBoosterEffort = bind<Effort>("calculateBoosterEffort");
-    static readonly Func<int, int> calculateUnpackerCycleLength = bind<Func<int, int>>("calculateUnpackerCycleLength");
-
-    static T bind<T>(string name) where T : Delegate =>
-        (T)typeof(PropLogic).GetMethod(name, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)
-            .CreateDelegate(typeof(T));
-
     public static void update(World world) {
         ref WorldData data = ref world.data;
         data.currentTick++;
@@ -82,13 +65,13 @@ public static unsafe class WorldTick {
         bool full = maker.storedCount >= maker.maxStored;
         if (count != maker.connectionCount || full) {
             maker.connectionCount = count;
-            scheduleConsolidator(world, prop, full ? 0 : count);
+            PropLogic.scheduleConsolidator(world, prop, full ? 0 : count);
         } else if (maker.nextMakeTick == ulong.MaxValue && count > 0) {
-            scheduleConsolidator(world, prop, count);
+            PropLogic.scheduleConsolidator(world, prop, count);
         }
         if (world.data.currentTick >= maker.nextMakeTick) {
             maker.storedCount++;
-            scheduleConsolidator(world, prop, maker.storedCount >= maker.maxStored ? 0 : count);
+            PropLogic.scheduleConsolidator(world, prop, maker.storedCount >= maker.maxStored ? 0 : count);
         }
     }
 
@@ -98,14 +81,14 @@ public static unsafe class WorldTick {
         int count = prop->nodeCount > 0 && world.get(prop->getNode(0))->satisfied && maker.storedCount < maker.maxStored ? 1 : 0;
         if (count != maker.connectionCount) {
             maker.connectionCount = count;
-            scheduleSublimator(world, prop, count);
+            PropLogic.scheduleSublimator(world, prop, count);
         } else if (maker.nextMakeTick == ulong.MaxValue && count > 0) {
-            scheduleSublimator(world, prop, count);
+            PropLogic.scheduleSublimator(world, prop, count);
         }
         if (world.data.currentTick >= maker.nextMakeTick) {
             maker.storedCount++;
             maker.connectionCount = maker.storedCount < maker.maxStored ? 1 : 0;
-            scheduleSublimator(world, prop, maker.connectionCount);
+            PropLogic.scheduleSublimator(world, prop, maker.connectionCount);
         }
     }
 
@@ -161,7 +144,7 @@ public static unsafe class WorldTick {
             int toHandOut = Math.Min(platform.resourcesStored,
                 5 + (prop->getUpgraded(1) ? 5 : 0) + (prop->getUpgraded(2) ? 10 : 0));
             while (toHandOut > 0) {
-                Prop* outlet = findAvailableOutlet(world, prop);
+                Prop* outlet = PropLogic.findAvailableOutlet(world, prop);
                 if (outlet == null) break;
                 int put = Math.Min(toHandOut, outlet->data.unpackerOutlet.maxStored - outlet->data.unpackerOutlet.currentStored);
                 outlet->data.unpackerOutlet.currentStored += put;
@@ -172,7 +155,7 @@ public static unsafe class WorldTick {
 
         if (platform.resourcesStored <= 0) {
             platform.resourcesStored = 0;
-            Prop* crate = findCrateInBounds(world, prop);
+            Prop* crate = PropLogic.findCrateInBounds(world, prop);
             if (crate != null) {
                 platform.resourcesStored = Constants.RESOURCES_PER_CRATE;
                 if (crate->data.stackable.stackSize > 1) crate->data.stackable.stackSize--;
@@ -180,10 +163,10 @@ public static unsafe class WorldTick {
             }
         }
         platform.idleNoCrates = platform.resourcesStored <= 0;
-        platform.idleNoOutlet = findAvailableOutlet(world, prop) == null;
+        platform.idleNoOutlet = PropLogic.findAvailableOutlet(world, prop) == null;
         if (!platform.idleNoCrates && !platform.idleNoOutlet) {
-            platform.lastEffort = calculateBoosterEffort(world, prop);
-            platform.lastCycleLength = calculateUnpackerCycleLength(platform.lastEffort);
+            platform.lastEffort = PropLogic.calculateBoosterEffort(world, prop);
+            platform.lastCycleLength = PropLogic.calculateUnpackerCycleLength(platform.lastEffort);
             platform.nextUnpackTick = now + (ulong)platform.lastCycleLength;
             platform.cycleRunning = true;
         } else {

@@ -24,7 +24,7 @@ public class PostGameScreen : MonoBehaviour
     private void Awake()
     {
         panel = UiPanel.Create(transform, "PostGamePanel",
-            GetComponent<ScreenUIHolder>().panelSettings);
+            GetComponent<ScreenUIHolder>().panelSettings, 0);
         HudRegions.Build(panel.content);
         UiSkins.Register(UiSurface.PostGame, panel);
     }

@@ -36,7 +36,7 @@ public class FoamGenBehavior : AnimatedMachineBehaviour
         for (var i = 0; i < node->connectionPointCount; i++)
         {
             var cp = PiperMain.p.game.world.get(node->getConnectionPoint(i));
-            if (cp->connectionType != ConnectionType.Item || !cp->consuming)
+            if (cp->connectionType != ConnectionPointType.Output || !cp->consuming)
             {
                 continue;
             }

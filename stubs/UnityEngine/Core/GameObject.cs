@@ -113,16 +113,17 @@ namespace UnityEngine
 
         static T First<T>(List<T> l) => l.Count > 0 ? l[0] : default;
 
-        // Depth-first over this object and (if deep) its children, as Unity orders them.
+        // Depth-first over this object and (if deep) its children, as Unity orders them. The object itself is always
+        // searched, active or not; below it, includeInactive decides whether an inactive child and what it holds are.
         static List<T> Collect<T>(GameObject go, bool deep, bool includeInactive, bool all)
         {
             var result = new List<T>();
-            CollectInto(go, deep, includeInactive, all, result);
+            CollectInto(go, deep, includeInactive, all, result, true);
             return result;
         }
-        static bool CollectInto<T>(GameObject go, bool deep, bool includeInactive, bool all, List<T> result)
+        static bool CollectInto<T>(GameObject go, bool deep, bool includeInactive, bool all, List<T> result, bool top = false)
         {
-            if (deep && !includeInactive && !go.activeInHierarchy) return false;
+            if (deep && !top && !includeInactive && !go.activeSelfFlag) return false;
             foreach (var c in go.components)
                 if (c is T t && !c.destroyed) { result.Add(t); if (!all) return true; }
             if (deep)

@@ -1,4 +1,6 @@
 // Stands in for UnityEngine.Resources: prefabs and ScriptableObjects from <output>/Resources/<path>.json, blank art placeholders.
+// An object where an asset is wanted is that asset written inline, its members set (a mesh's vertices).
+// A node with "prefab": "<path>" is a copy of that file's tree (a prefab instance); the node's own keys apply on top of it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -78,8 +80,24 @@ namespace UnityEngine
 
         static GameObject Build(JsonElement e, Transform parent, string defaultName, List<(Object, JsonElement)> pending, string file)
         {
-            var go = new GameObject(e.TryGetProperty("name", out var n) ? n.GetString() : defaultName, true);
-            if (parent != null) { go.transform.m_parent = parent; parent.children.Add(go.transform); }
+            GameObject go;
+            if (e.TryGetProperty("prefab", out var pf))
+            {
+                // the prefab's tree, its own references resolved within it; a component type it has is filled below, not added
+                string pfile = Path.Combine(Root, pf.GetString() + ".json");
+                using var pdoc = JsonDocument.Parse(File.ReadAllText(pfile), new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true });
+                var inner = new List<(Object, JsonElement)>();
+                go = Build(pdoc.RootElement, parent, Path.GetFileName(pf.GetString()), inner, pfile);
+                foreach (var (c, ce) in inner)
+                    foreach (var p2 in ce.EnumerateObject())
+                        if (p2.Name != "type") SetMember(c, p2.Name, p2.Value, go, pfile);
+                if (e.TryGetProperty("name", out var pn)) go.name = pn.GetString();
+            }
+            else
+            {
+                go = new GameObject(e.TryGetProperty("name", out var n) ? n.GetString() : defaultName, true);
+                if (parent != null) { go.transform.m_parent = parent; parent.children.Add(go.transform); }
+            }
             if (e.TryGetProperty("active", out var a)) go.activeSelfFlag = a.GetBoolean();
             if (e.TryGetProperty("layer", out var l)) go.layer = l.GetInt32();
             if (e.TryGetProperty("tag", out var tg)) go.tag = tg.GetString();
@@ -144,6 +162,12 @@ namespace UnityEngine
             if (t == typeof(float)) return (float)v.GetDouble();
             if (t == typeof(double)) return v.GetDouble();
             if (t.IsPrimitive) return System.Convert.ChangeType(v.GetDecimal(), t, CultureInfo.InvariantCulture);
+            if (typeof(Object).IsAssignableFrom(t) && v.ValueKind == JsonValueKind.Object)
+            {
+                var asset = (Object)Cloner.New(t);
+                foreach (var p in v.EnumerateObject()) SetMember(asset, p.Name, p.Value, root, file);
+                return asset;
+            }
             if (typeof(Object).IsAssignableFrom(t)) return Reference(v.GetString(), t, root, file);
             if (t.IsArray)
             {

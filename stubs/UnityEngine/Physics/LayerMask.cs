@@ -8,12 +8,12 @@ namespace UnityEngine
     [Serializable]
     public struct LayerMask
     {
-        // Unity's builtin layers, then the layers the game names or uses by number (its masks skip 3, 12, 14).
+        // Unity's builtin layers, then the game's, numbered as Constants' LAYER_* masks number them.
         static readonly string[] names =
         {
-            "Default", "TransparentFX", "Ignore Raycast", "Player", "Water", "UI", "Terrain", "", "",
-            "", "", "", "Hologram", "", "InteractionOnly", "Furniture", "", "", "", "", "", "", "", "",
-            "", "", "", "", "", "", "", ""
+            "Default", "TransparentFX", "Ignore Raycast", "Player", "Water", "UI", "Terrain", "AttachSurface",
+            "PipeEnd", "Hologram", "Furniture", "PipeAttachOnly", "PlayerBlockingOnly", "", "InteractionOnly", "LevelChunk",
+            "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", ""
         };
 
         int m_Mask;

@@ -15,7 +15,7 @@ public class UnpackerOutletTooltipProvider : PropTooltipProvider
         List<VisualElement> tooltips = base.createTooltips(requestedTags);
         if (!requestedTags.HasFlag(TooltipRequestTags.Normal)) return tooltips;
 
-        addFluidOnlyNeedTooltip(propHandle, _propTooltip, verbose: true);
+        addFluidOnlyNeedTooltip(propHandle, _propTooltip, true);
 
         var warning = new Label { name = "node-disconnected", text = "Not accepting new items because it is disconnected" };
         warning.AddToClassList("hudtext");

@@ -319,7 +319,7 @@ public class MoveObjectInteraction : InteractionMode
                 _activeHologram.transform.position = ((Component)stackableCrateBehaviour).transform.position;
                 _activeHologram.transform.rotation = ((Component)stackableCrateBehaviour).transform.rotation;
                 _activeHologramStack.SetVisibleRange(size, _stackGrabAmount);
-                _activeHologramProp.SetState(state: true);
+                _activeHologramProp.SetState(newState: true);
                 gameHud.ChangeLeftClickPrompt("Stack");
                 if (InputFixed.GetMouseButtonDown(0))
                 {

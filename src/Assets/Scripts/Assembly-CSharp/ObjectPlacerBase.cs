@@ -49,7 +49,7 @@ public abstract class ObjectPlacerBase : InteractionMode
 
     protected virtual List<VisualElement> BuildOverrideTooltips()
     {
-        _workshopTooltip = WorkshopTooltip.Create(currentlyPlacing, null, filterCategory: false, copyUpgradeMask);
+        _workshopTooltip = WorkshopTooltip.Create(currentlyPlacing, null, false, copyUpgradeMask);
         return new List<VisualElement> { _workshopTooltip };
     }
 

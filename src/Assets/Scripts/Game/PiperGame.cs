@@ -194,7 +194,7 @@ public class PiperGame : MonoBehaviour
             }
             else
             {
-                float sec = PropLogic.GetSecondsUntilNextSubstrate(world);
+                double sec = PropLogic.GetSecondsUntilNextSubstrate(world);
                 status = Utils.FormatSubstrateRichPresenceStatus(sec);
             }
         }

@@ -9,23 +9,6 @@ using UnityEngine.Profiling;
 using UnityEngine.Rendering.Universal;
 
 public enum GameState { MainMenu, Local, LocalLoad, Join, PostGame, PlayReplay }
-public class PostGameStats {
-    public ulong playtimeSeconds;
-    public uint pipesUsed;
-    public uint podsConstructed;
-    public uint particlesFabricated;
-    public int pipeMetres;
-
-    public static PostGameStats Capture(World world) {
-        return new PostGameStats {
-            playtimeSeconds = world.data.currentTick / 60,
-            pipesUsed = world.data.goalData.pipesUsedIncludingReverted,
-            pipeMetres = (int)LevelStatsLogger.CalculatePipeMetres(world),
-            podsConstructed = world.data.goalData.podsConstructed,
-            particlesFabricated = world.data.goalData.particlesFabricated,
-        };
-    }
-}
 
 public class PiperMain : MonoBehaviour
 {

@@ -47,17 +47,17 @@ public class ConnectionPointStatusElement : VisualElement
         this.Q<Label>("status").AddToClassList("hud-text");
     }
 
-    public void SetCorrectness(bool state)
+    public void SetCorrectness(bool correct)
     {
         // Short-circuit if the correctness hasn't changed since last call
-        if (state == correctness && initialized)
+        if (correct == correctness && initialized)
             return;
 
         this.Q<Label>("status").RemoveFromClassList("incorrect");
         this.Q<Label>("status").RemoveFromClassList("correct");
-        this.Q<Label>("status").AddToClassList(state ? "correct" : "incorrect");
+        this.Q<Label>("status").AddToClassList(correct ? "correct" : "incorrect");
 
-        correctness = state;
+        correctness = correct;
         initialized = true;
     }
 

@@ -89,7 +89,7 @@ public static class Constants
                 name = "Keysmith",
                 description = "A machine that creates Hack Spikes. Can be built from any Access Server.",
                 accessLevels = new(){ "Access server upgrade" },
-                unlockedProps = new(){ PropPrototypeId.HackSpikeFabricator },
+                unlockedProps = new(){ PropPrototypeId.Keysmith },
                 requiredResearch = ResearchId.MachineModification,
                 inputFluids = TripleFlux
             }
@@ -307,7 +307,7 @@ public static class Constants
     //Slot crafter recipes
     public static Dictionary<PropPrototypeId, List<SlotCrafterRecipe>> slotCrafterRecipes = new()
     {
-        { PropPrototypeId.E_Unlockable_Contain_Area, new List<SlotCrafterRecipe>()
+        { PropPrototypeId.Fabricator, new List<SlotCrafterRecipe>()
             {
                 new()
                 {
@@ -319,7 +319,7 @@ public static class Constants
                 }
             }
         },
-        { PropPrototypeId.HackSpikeFabricator, new List<SlotCrafterRecipe>()
+        { PropPrototypeId.Keysmith, new List<SlotCrafterRecipe>()
             {
                 new()
                 {
@@ -331,7 +331,7 @@ public static class Constants
                 }
             }
         },
-        { PropPrototypeId.Sublimator, new List<SlotCrafterRecipe>()
+        { PropPrototypeId.SocketStation, new List<SlotCrafterRecipe>()
             {
                 new()
                 {
@@ -343,7 +343,7 @@ public static class Constants
                 }
             }
         },
-        { PropPrototypeId.FixtureFabricator, new List<SlotCrafterRecipe>()
+        { PropPrototypeId.Recycler, new List<SlotCrafterRecipe>()
             {
                 new()
                 {
@@ -355,7 +355,7 @@ public static class Constants
                 }
             }
         },
-        { PropPrototypeId.DeconstructorMenu, new List<SlotCrafterRecipe>()
+        { PropPrototypeId.TankDrainer, new List<SlotCrafterRecipe>()
             {
                 new()
                 {
@@ -367,7 +367,7 @@ public static class Constants
                 }
             }
         },
-        { PropPrototypeId.Cauldron, new List<SlotCrafterRecipe>()
+        { PropPrototypeId.Compressor, new List<SlotCrafterRecipe>()
             {
                 new()
                 {
@@ -379,7 +379,7 @@ public static class Constants
                 }
             }
         },
-        { PropPrototypeId.LightCrafter, new List<SlotCrafterRecipe>()
+        { PropPrototypeId.Splicer, new List<SlotCrafterRecipe>()
             {
                 new()
                 {
@@ -391,7 +391,7 @@ public static class Constants
                 }
             }
         },
-        { PropPrototypeId.SubstrateAssembler, new List<SlotCrafterRecipe>()
+        { PropPrototypeId.Crimper, new List<SlotCrafterRecipe>()
             {
                 new()
                 {
@@ -403,7 +403,7 @@ public static class Constants
                 }
             }
         },
-        { PropPrototypeId.UnpackerBooster, new List<SlotCrafterRecipe>()
+        { PropPrototypeId.Collector, new List<SlotCrafterRecipe>()
             {
                 new()
                 {

@@ -15,7 +15,7 @@ public class BioVatTooltipProvider : PropTooltipProvider
         }
 
         addActiveStatusTooltip(_propTooltip);
-        addFluidOnlyNeedTooltip(propHandle, _propTooltip, demand: true);
+        addFluidOnlyNeedTooltip(propHandle, _propTooltip, true);
         return trackedElements;
     }
 

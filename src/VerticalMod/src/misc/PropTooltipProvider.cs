@@ -55,6 +55,16 @@ public class PropTooltipProvider: TooltipProvider {
 		tooltip.Q(className: "tooltip-heading-row").Add(activeStatus);
 	}
 
+	// Refreshes the status that addActiveStatusTooltip added: Active while node 0 is satisfied.
+	public static unsafe void updateActiveStatusTooltip(PropHandle propHandle, TooltipElement tooltip) {
+		StatusElement statusEl = tooltip.Q<StatusElement>("satisfied");
+		if (statusEl == null || (*propHandle.p).nodeCount == 0)
+			return;
+		bool satisfied = (*(*propHandle.p).getNode(0).p).satisfied;
+		statusEl.status = satisfied ? "Active" : "Inactive";
+		statusEl.SetCorrectness(satisfied);
+	}
+
 	// A node counts as visible unless its NodeBody sits on an inactive GameObject.
 	static unsafe bool nodeIsVisible(Node* node) {
 		NodeBody body = (*node).body();

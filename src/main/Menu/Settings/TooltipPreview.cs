@@ -9,7 +9,7 @@ public static class TooltipPreview {
 
         host.Add(BuildMachine());
         host.Add(RecipeInfoTooltip.CreatePreview(
-            "Resonance Forge", InventoryItemPrototypeId.Slate, FluidPrototypeId.Flux,
+            "Resonance Forge", InventoryItemPrototypeId.Slate, 1,
             new (InventoryItemPrototypeId, int)[] {
                 (InventoryItemPrototypeId.Lattice, 3),
                 (InventoryItemPrototypeId.Spark, 2)

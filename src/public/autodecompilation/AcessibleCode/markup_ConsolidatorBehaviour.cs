@@ -50,7 +50,7 @@ public class ConsolidatorBehaviour : AnimatedMachineBehaviour, IAmMovable
 	public override void resetVisualisation(bool isNewlyPlacedByPlayer)
 	{
 		base.resetVisualisation(isNewlyPlacedByPlayer);
-		workingIndicator?.SetState(on: false, instant: true);
+		workingIndicator?.SetState(false, instant: true);
 	}
 
 	protected unsafe override bool IsConnected()

@@ -7,6 +7,14 @@ using UnityEngine;
 public static class Utils
 {
     public static Vector3 INVALID_VECTOR3 = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
+
+    // [DefaultExecutionOrder] values: lateDestruction runs after the default order (0), so a component that destroys
+    // itself once its effects stop sees those started by the others in the same frame.
+    public static class ExecutionOrder
+    {
+        public const int lateDestruction = 1000;
+    }
+
     public class PlacementInfo
     {
         public bool valid = false;
@@ -278,7 +286,7 @@ public static class Utils
     public static string SurfaceError(PlacementTargetProvider.PlacementTypes surface, PropPrototypeId id)
     {
 
-        PlacementTargetProvider.PlacementTypes targetProvider = Constants.propPlacementSettings.TryGetValue(id, out var placementSettings) ? placementSettings.placementSurface : PlacementTargetProvider.PlacementTypes.Floor;
+        PlacementTargetProvider.PlacementTypes targetProvider = Constants.propPlacementSettings.TryGetValue(id, out var placementSettings) ? placementSettings.placementSurface : PlacementTargetProvider.PlacementTypes.Buildings;
         if ((surface & targetProvider) == 0)
         {
             return "Incompatible surface";

@@ -131,6 +131,6 @@ public class PropCopyTrigger : MonoBehaviour, IInteractable, TooltipProvider
     public void updateTooltips(TooltipRequestTags requestedTags)
     {
         if (!doToolTip || (requestedTags & TooltipRequestTags.Normal) == 0) return;
-        _tooltip?.Update(WhatToPlace, EnablingResearch, showResearchCost: false);
+        _tooltip?.Update(WhatToPlace, EnablingResearch);
     }
 }
