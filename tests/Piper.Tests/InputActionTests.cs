@@ -203,7 +203,9 @@ public unsafe class InputActionTests {
 
     [Fact]
     public void aRecordedGameReplaysToTheSameWorld() {
-        Environment.SetEnvironmentVariable("HOME", Directory.CreateTempSubdirectory("piper-replay").FullName);
+        string home = Directory.CreateTempSubdirectory("piper-replay").FullName;
+        Directory.CreateDirectory(Path.Join(home, "Documents")); // Constants.profileFolder: under the documents folder
+        Environment.SetEnvironmentVariable("HOME", home);
         world.data.inventory.setCount(InventoryItemPrototypeId.Obtainium, 20);
         PiperMain.p.game.replayRecorder = new ReplayRecorder(world);
         actions.addPipe(new Vector3(0, 0, 0), new Vector3(0, 3, 0));

@@ -147,6 +147,23 @@ public unsafe class WorldTickTests {
     }
 
     [Fact]
+    public void fedSlotCrafterCraftsItsRecipeIntoThePaidSlot() {
+        Prop* fabricator = prop(PropPrototypeId.Fabricator, Vector3.zero, points((ConnectionPointType.Input, FluidPrototypeId.Spark)));
+        fabricator->data.slotCrafter.recipe = -1; // as setupProp leaves a slot crafter: on its first recipe
+        fabricator->data.slotCrafter.nextMakeTick = ulong.MaxValue;
+        PropLogic.trySetSlotCrafterRecipe(world, fabricator, 0);
+        feed(fabricator, 0, FluidPrototypeId.Spark);
+        world.data.inventory.setCount(InventoryItemPrototypeId.Obtainium, 40);
+        PropLogic.trySlotCrafterSlotInteract(world, fabricator, 0); // a Kit costs 40 Obtainium
+        Assert.Equal(0, world.data.inventory.getCount(InventoryItemPrototypeId.Obtainium));
+        tick(18000);
+        Assert.False(fabricator->data.slotCrafter.getOutput(0));
+        tick(1);
+        PropLogic.trySlotCrafterSlotInteract(world, fabricator, 0);
+        Assert.Equal(1, world.data.inventory.getCount(InventoryItemPrototypeId.Kit));
+    }
+
+    [Fact]
     public void unfedConsolidatorIdles() {
         Prop* consolidator = prop(PropPrototypeId.Consolidator, Vector3.zero, points((ConnectionPointType.Input, FluidPrototypeId.FixFoam)));
         consolidator->data.itemMaker.maxStored = 100;
