@@ -136,6 +136,7 @@ public class PiperGame : MonoBehaviour
         hud = FindFirstObjectByType<GameHud>();
         SUtil.ReleaseAssert(hud != null);
         hud.Setup(mainMenuMode);
+        if (!mainMenuMode) gameObject.AddComponent<LocationChangeTracker>().Setup();
 
         screenEffects = FindFirstObjectByType<ScreenEffectsController>();
         SUtil.ReleaseAssert(screenEffects != null);
