@@ -46,6 +46,7 @@ public static class Scenes
         Set(controller, "wakeupTunnelMaterial", Material("WakeupTunnel"));
         Set(controller, "eyeCloseMaterial", Material("EyeClose"));
         effects.AddComponent<TeleportEffectsDirector>();
+        effects.AddComponent<FridgeZoneColdEffectDriver>();
 
         Player();
     }

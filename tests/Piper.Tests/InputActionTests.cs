@@ -104,6 +104,59 @@ public unsafe class InputActionTests {
     }
 
     [Fact]
+    public void openingADoorThatNeedsNoItemTakesNone() {
+        var door = new PropNetworkIdentifier { propPrototypeId = PropPrototypeId.DoorSingleGlass, position = new Vector3(4, 0, 0) };
+        actions.add(new PlacePropData { propPrototypeId = door.propPrototypeId, position = door.position });
+        tick();
+        actions.add(new OpenDoorData { prop = door });
+        tick();
+        Assert.True(door.tryGet(world)->data.door.doorOpen);
+        Assert.Equal(0, world.data.inventory.getCount(InventoryItemPrototypeId.None));
+    }
+
+    [Fact]
+    public void aConnectorRackSpansItsTwoPoints() {
+        world.data.inventory.setCount(InventoryItemPrototypeId.Obtainium, 100);
+        actions.add(new PlaceTwoPointPropData { propPrototypeId = PropPrototypeId.ConnectorRackNormal, count = 6, position = new Vector3(0, 0, 0), farPosition = new Vector3(0, 0, 3) });
+        tick();
+        Prop* rack = propAt(world, PropPrototypeId.ConnectorRackNormal, Vector3.zero);
+        Assert.True(rack != null);
+        Assert.Equal(6, rack->data.connectorRack.activeCount);
+        Assert.Equal(70, obtainium);
+    }
+
+    [Fact]
+    public void anUpgradePartThatNoBehaviourShowsStaysThroughItsHold() {
+        actions.add(new PlacePropData { propPrototypeId = PropPrototypeId.SourceMulti, position = new Vector3(6, 0, 0) });
+        tick();
+        var view = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("PropPrefabs/SourceMulti")).GetComponent<PropBehaviour>();
+        view.propHandle = propAt(world, PropPrototypeId.SourceMulti, new Vector3(6, 0, 0))->getHandleToSelf();
+        UpgradeAddPart part = view.parts.Find(p => p is UpgradeAddPart) as UpgradeAddPart;
+        part.UpdateVisuals(); // as FingerInteraction does on each frame of the hold
+        Assert.True(part.gameObject.activeSelf);
+        UnityEngine.Object.DestroyImmediate(view.gameObject);
+    }
+
+    [Fact]
+    public void aFridgeZoneHoldsWhatStandsOnItsFloor() {
+        var zone = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("PropPrefabs/FridgeZone")).GetComponent<PropBehaviour>();
+        zone.transform.position = new Vector3(10, 0, 10);
+        Prop* prop = SystemSync.convertPreplacedProp(world, zone, new AllocatorContext());
+        UnityEngine.Object.DestroyImmediate(zone.gameObject);
+        Assert.True(PropLogic.FridgeZoneContainsPoint(prop, new Vector3(11, -0.0001f, 11))); // a floor hit, just under 0
+    }
+
+    [Fact]
+    public void aBuildSlotSetInAPrefabUsesThePlacerItsPropNeeds() {
+        foreach (string file in Directory.GetFiles(Path.Join(AppContext.BaseDirectory, "Resources", "PropPrefabs"), "*.json")) {
+            var prefab = Resources.Load<GameObject>("PropPrefabs/" + Path.GetFileNameWithoutExtension(file));
+            foreach (var slot in prefab.GetComponentsInChildren<HologramPlacementModeTrigger>(true))
+                if (slot.whatToPlace != PropPrototypeId.None) // set in the data, not by SetWhatToPlace
+                    Assert.True(Constants.propPlacementSettings.ContainsKey(slot.whatToPlace) == slot.useDistanceBased, file);
+        }
+    }
+
+    [Fact]
     public void placingAPipeMakesItsEndsAndChargesItsLength() {
         world.data.inventory.setCount(InventoryItemPrototypeId.Obtainium, 10);
         ConnectionPointNetworkIdentifier end = actions.addPipe(new Vector3(0, 0, 0), new Vector3(3, 0, 4));

@@ -27,8 +27,13 @@ namespace UnityEngine
         internal static Vector2 mouseDelta, scroll;
         internal static string text = "";
 
-        /// <summary>Holds (true) or releases (false) a key or mouse button (KeyCode.Mouse0...).</summary>
-        public static void SetKey(KeyCode key, bool down) { if (down) held.Add(key); else held.Remove(key); }
+        /// <summary>Holds (true) or releases (false) a key or mouse button (KeyCode.Mouse0...). As in Unity, pressing
+        /// Backspace also types '\b' into inputString.</summary>
+        public static void SetKey(KeyCode key, bool down)
+        {
+            if (!down) held.Remove(key);
+            else if (held.Add(key) && key == KeyCode.Backspace) text += "\b";
+        }
         public static void MoveMouse(float dx, float dy) => mouseDelta += new Vector2(dx, dy);
         public static void Scroll(float dy) => scroll += new Vector2(0, dy);
         public static void Type(string s) => text += s;

@@ -537,7 +537,7 @@ public static class Constants
                 placementSurface = PlacementTargetProvider.PlacementTypes.Reactor,
             }
         },
-        { PropPrototypeId.ConnectorRackSurface, new()
+        { PropPrototypeId.ConnectorRackSmall, new()
             {
                 placementSurface = PlacementTargetProvider.PlacementTypes.Pipes,
                 twoPoint = true,
@@ -549,7 +549,7 @@ public static class Constants
                 defaultCount = connectorRackMaxConnectors
             }
         },
-        { PropPrototypeId.ConnectorRack, new()
+        { PropPrototypeId.ConnectorRackNormal, new()
             {
                 placementSurface = PlacementTargetProvider.PlacementTypes.Pipes,
                 twoPoint = true,

@@ -51,6 +51,7 @@ public class TechInfoTooltip : TooltipElement {
 
             foreach (PropPrototypeId propId in info.unlockedProps)
             {
+                if (PropPrototypes.instance[propId] == null) continue; // named by Constants, not built in this game
                 Label pill = new Label();
                 pill.text = PropPrototypes.instance[propId].name;
                 pill.AddToClassList("research-unlock-pill");

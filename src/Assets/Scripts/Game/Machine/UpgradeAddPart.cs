@@ -11,7 +11,7 @@ public class UpgradeAddPart : MachinePart, IInteractable, IGetHighlighted
 
     public ParticleSystem addSystem;
 
-    private bool allowedVisable;
+    private bool allowedVisable = true;
 
     public void GetPrimaryVerb(out string text, out bool actionEnabled, out string errorMessage) {
         text = "Upgrade";

@@ -600,7 +600,8 @@ public class InputActionManager {
                             world.data.inventory.getCount(prop->data.door.requiredItem) != 0)
                         {
                             prop->data.door.doorOpen = true;
-                            world.data.inventory.adjustCount(prop->data.door.requiredItem, -1);
+                            if (prop->data.door.requiredItem != InventoryItemPrototypeId.None)
+                                world.data.inventory.adjustCount(prop->data.door.requiredItem, -1);
                             var sector = prop->data.door.sector;
                             var accessLevel = prop->data.door.accessLevel;
                             if (sector != SectorId.None &&
