@@ -36,7 +36,8 @@ public static class PartTakenEffect
         SetProgress(system, 0f, particles);
     }
 
-    static void SetProgress(ParticleSystem system, float progress, int particles)
+    // The emission and tint at a point of the take, 0 to 1.
+    public static void SetProgress(ParticleSystem system, float progress, int particles)
     {
         var emission = system.emission;
         emission.rateOverTime = progress * particles;
