@@ -9,7 +9,7 @@ using Xunit;
 [Collection("PiperMain")]
 public class StartTests {
     // Runs Player.dll beside the tests with these arguments and an input script; its exit code and what it printed.
-    static (int code, string output, string home) start(string args, params string[] script) {
+    internal static (int code, string output, string home) start(string args, params string[] script) {
         string home = Directory.CreateTempSubdirectory("piper-start").FullName;
         Directory.CreateDirectory(Path.Join(home, "Documents")); // Constants.profileFolder: under the documents folder
         string scriptFile = Path.Join(home, "input.txt");
