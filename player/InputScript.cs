@@ -46,6 +46,7 @@ public sealed class InputScript
             case "scroll": InputFeed.Scroll(F(a[0])); return true;
             case "type": InputFeed.Type(rest); return true;
             case "click": UiDriver.Click(rest); return true;
+            case "set": UiDriver.Set(rest); return true;
             case "screen": UiDriver.PrintScreen(); return false;
             case "quit": Application.Quit(); return true;
             default: throw new FormatException("unknown command");

@@ -1,5 +1,5 @@
 // Stands in for the UI Toolkit controls the game builds: TextElement/Label/Button, value fields sending
-// ChangeEvent<T> (Toggle, Slider, IntegerField, TextField, DropdownField) and ScrollView.
+// ChangeEvent<T> (Toggle, Slider, IntegerField, TextField taking typed text, DropdownField) and ScrollView.
 using System;
 using System.Collections.Generic;
 
@@ -77,9 +77,27 @@ namespace UnityEngine.UIElements
 
     public class IntegerField : BaseField<int> { }
 
+    // Focused, it takes what is typed (Input.inputString, '\b' for Backspace), sending ChangeEvent<string>; as Unity's
+    // (selectAllOnFocus), taking the focus selects all its text, so that what is typed next replaces it.
     public class TextField : BaseField<string>
     {
+        bool selectAll;
         public TextField() { SetValueWithoutNotify(""); }
+
+        internal override void Focused() => selectAll = true;
+
+        internal void Type(string typed)
+        {
+            string text = value ?? "";
+            foreach (char c in typed)
+            {
+                if (selectAll) text = "";
+                else if (c == '\b' && text.Length > 0) text = text.Substring(0, text.Length - 1);
+                if (c != '\b') text += c;
+                selectAll = false;
+            }
+            value = text;
+        }
     }
 
     // Keeps the value between lowValue and highValue (0 and 10 until set), as Unity's Slider does.

@@ -1,5 +1,5 @@
 // Stands in for the panels' part of Unity's player loop: scheduled items (IVisualElementScheduler), keyboard
-// navigation of the focused element, GeometryChangedEvent after elements join a panel or are resized, and
+// typing and navigation of the focused element, GeometryChangedEvent after elements join a panel or are resized, and
 // generateVisualContent for elements marked dirty (Painter2D draws nothing).
 using System;
 using System.Collections.Generic;
@@ -153,9 +153,13 @@ namespace UnityEngine.UIElements
                 foreach (ScheduledItem item in e.scheduled) Unlive(item);
         }
 
-        // Arrow keys move and Return submits from the focused element of each panel.
+        // The focused text field of each panel takes what was typed; arrow keys move and Return submits from the focused
+        // element of each panel.
         void Update()
         {
+            if (Input.inputString.Length > 0)
+                foreach (Panel p in Panel.all.ToArray())
+                    if (p.focusController.focusedElement is TextField f && f.enabledInHierarchy) f.Type(Input.inputString);
             NavigationMoveEvent.Direction d =
                 Input.GetKeyDown(KeyCode.UpArrow) ? NavigationMoveEvent.Direction.Up :
                 Input.GetKeyDown(KeyCode.DownArrow) ? NavigationMoveEvent.Direction.Down :

@@ -77,6 +77,7 @@ namespace UnityEngine.UIElements
             if (!string.IsNullOrEmpty(className) && !classes.Contains(className)) classes.Add(className);
         }
         public void RemoveFromClassList(string className) => classes.Remove(className);
+        public bool ClassListContains(string className) => classes.Contains(className);
         public void EnableInClassList(string className, bool enable)
         {
             if (enable) AddToClassList(className);
@@ -139,9 +140,13 @@ namespace UnityEngine.UIElements
         // ---- focus ----
         public void Focus()
         {
-            if (elementPanel != null && focusable && enabledInHierarchy && visible)
-                elementPanel.focusController.focusedElement = this;
+            if (elementPanel == null || !focusable || !enabledInHierarchy || !visible || elementPanel.focusController.focusedElement == this) return;
+            elementPanel.focusController.focusedElement = this;
+            Focused();
         }
+
+        // What the control itself does on taking the focus (a TextField selects its text).
+        internal virtual void Focused() { }
 
         // ---- events ----
         public void RegisterCallback<TEventType>(EventCallback<TEventType> callback) where TEventType : EventBase<TEventType>, new()
