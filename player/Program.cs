@@ -24,7 +24,13 @@ public static class Program
         var script = inputFile == null ? null : new InputScript(File.ReadAllLines(inputFile));
 
         RegisterScenes();
-        SceneManager.LoadScene("LoadingScene");
+        return Run("LoadingScene", frames, script);
+    }
+
+    // Loads the first scene and runs the player loop until Application.Quit or the frame count; the game's exit code.
+    public static int Run(string firstScene, int frames, InputScript script)
+    {
+        SceneManager.LoadScene(firstScene);
         for (int frame = 0; (frames < 0 || frame < frames) && !PlayerLoopRunner.QuitRequested; frame++)
         {
             script?.BeforeFrame();

@@ -28,7 +28,7 @@ public static class Scenes
         screen.AddComponent<PostGameController>();
     }
 
-    static void PlayerAndUi()
+    public static void PlayerAndUi()
     {
         new GameObject("PiperMainMaker").AddComponent<PiperMainMaker>();
 

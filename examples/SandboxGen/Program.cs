@@ -1,29 +1,43 @@
+extern alias start;
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using SandboxGen;
+using UnityEngine;
+using UnityEngine.SceneManagement;
 
 // Does the Unity editor's part of the sandbox generator, no more: sets up the prototypes as the game does, takes a
 // SandboxSettings (its defaults, a strategy, field=value), runs settings -> problem -> solver -> plan -> layout and
-// prints the plan and the layout instead of spawning them.
+// prints the plan and the layout. With --play it then builds the experiment scene from the layout, as the editor did,
+// and plays it on the stand-in with player/'s scene and loop code: the game bakes the scene into its world
+// (SystemSync), SandboxStartState sets it up and SandboxVerifier reads it back against the plan.
 public static class Program
 {
     public static int Main(string[] args)
     {
         var settings = new SandboxSettings();
+        bool play = false;
+        var verifierFields = new List<(FieldInfo, object)>(); // as set on the verifier in the editor
         foreach (string arg in args)
         {
             string[] kv = arg.Split('=', 2);
-            FieldInfo field = kv.Length == 2 ? typeof(SandboxSettings).GetField(kv[0]) : null;
-            if (kv.Length == 1 && Enum.TryParse(arg, out SandboxStrategy strategy)) settings.strategy = strategy;
+            FieldInfo field = kv.Length == 2 ? typeof(SandboxSettings).GetField(kv[0]) ?? typeof(SandboxVerifier).GetField(kv[0]) : null;
+            if (arg == "--play") play = true;
+            else if (kv.Length == 1 && Enum.TryParse(arg, out SandboxStrategy strategy)) settings.strategy = strategy;
             else if (field != null && (field.FieldType.IsPrimitive || field.FieldType.IsEnum))
-                field.SetValue(settings, field.FieldType.IsEnum ? Enum.Parse(field.FieldType, kv[1])
-                    : Convert.ChangeType(kv[1], field.FieldType, CultureInfo.InvariantCulture));
+            {
+                object value = field.FieldType.IsEnum ? Enum.Parse(field.FieldType, kv[1])
+                    : Convert.ChangeType(kv[1], field.FieldType, CultureInfo.InvariantCulture);
+                if (field.DeclaringType == typeof(SandboxSettings)) field.SetValue(settings, value);
+                else verifierFields.Add((field, value));
+            }
             else
             {
-                Console.Error.WriteLine("usage: SandboxGen [" + string.Join("|", Enum.GetNames(typeof(SandboxStrategy))) +
-                                        "] [field=value ...]   (any number or flag of SandboxSettings, e.g. aetherSources=8)");
+                Console.Error.WriteLine("usage: SandboxGen [--play] [" + string.Join("|", Enum.GetNames(typeof(SandboxStrategy))) +
+                                        "] [field=value ...]   (any number or flag of SandboxSettings, e.g. aetherSources=8, " +
+                                        "or of SandboxVerifier, e.g. expectedSubstratesClaimed=3)");
                 return 2;
             }
         }
@@ -69,7 +83,54 @@ public static class Program
         for (int w = 0; w < layout.pipePoints.Length; w++)
             Console.WriteLine($"  pipe {w} ({layout.pipeTypes[w]}): " + string.Join(" ", layout.pipePoints[w].Select(show)));
         foreach (string w in layout.warnings) Console.WriteLine("  warning: " + w);
-        return 0;
+        if (!play) return 0;
+
+        // The experiment scene: the player and UI, the layout's props as copies of their prefabs, its pipes as the
+        // level's pipes, the start state from the settings and the verifier with the plan's expectations.
+        SceneManager.RegisterBuilder("SandboxExperiment", () =>
+        {
+            start::Scenes.PlayerAndUi();
+            for (int i = 0; i < layout.position.Length; i++)
+            {
+                bool extra = i >= layout.instanceCount;
+                var id = extra ? layout.extras[i - layout.instanceCount].id : (PropPrototypeId)(byte)plan.instances[i].machine.tag;
+                var prop = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("PropPrefabs/" + id), layout.position[i],
+                    Quaternion.Euler(0f, layout.yaw[i], 0f));
+                if (extra && id == PropPrototypeId.AccessServer)
+                    prop.GetComponent<AccessServerBehavior>()._editorOnlySector = layout.extras[i - layout.instanceCount].sector;
+                else if (!extra && plan.instances[i].machine.userData is FluidPrototypeId fluid) // a source sells this fluid
+                {
+                    if (id == PropPrototypeId.SourceSingle) prop.GetComponent<SourceSingleBehaviour>().editorOnly_fluidType = fluid;
+                    else prop.GetComponent<SourceSmallBehaviour>().editorOnly_fluidType = fluid;
+                }
+            }
+            for (int w = 0; w < layout.pipePoints.Length; w++)
+            {
+                var line = new GameObject("Pipe " + w).AddComponent<LineRenderer>();
+                line.positionCount = layout.pipePoints[w].Length;
+                for (int p = 0; p < line.positionCount; p++) line.SetPosition(p, layout.pipePoints[w][p]);
+                var pipe = line.gameObject.AddComponent<LineToPipeImporter>();
+                pipe.pipeType = layout.pipeTypes[w];
+                pipe.snapEnd = true;
+            }
+            var experiment = new GameObject("Experiment");
+            var state = experiment.AddComponent<SandboxStartState>();
+            state.substratesClaimed = settings.startSubstrates;
+            state.accessServerStartLevel = settings.accessServerStartLevel;
+            state.crackAccessServers = settings.crackAccessServers;
+            var verifier = experiment.AddComponent<SandboxVerifier>();
+            verifier.sinkPrototypeIds = plan.instances.Where(i => i.machine.isSink).Select(i => (int)i.machine.tag).Distinct().ToArray();
+            verifier.expectedSatisfiedSinkInputs = plan.filledSinkPoints;
+            verifier.expectedSubstrateEffort = substrate;
+            verifier.expectedAccessServerEfforts = perServer;
+            foreach (var (field, value) in verifierFields) field.SetValue(verifier, value);
+        });
+        // The verifier has spoken: its line is printed; a mismatch (an error) ends the game with 1.
+        Application.logMessageReceived += (message, _, type) =>
+        {
+            if (message.StartsWith("[SandboxVerifier]")) Application.Quit(type == LogType.Log ? 0 : 1);
+        };
+        return start::Program.Run("SandboxExperiment", -1, null);
     }
 
     static string show(UnityEngine.Vector3 v) => FormattableString.Invariant($"({v.x:F2}, {v.y:F2}, {v.z:F2})");

@@ -1,9 +1,13 @@
+using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using SandboxGen;
 using Xunit;
 
-// The sandbox generator as the editor ran it: settings -> problem -> solver -> plan -> layout, and the solver's rules.
-// In the "PiperMain" collection: SystemInit sets up the global prototypes.
+// The sandbox generator as the editor ran it: settings -> problem -> solver -> plan -> layout, the solver's rules, and
+// the experiment played from the layout (examples/SandboxGen --play, a process of its own with its own HOME, since the
+// game ends its process itself). In the "PiperMain" collection: SystemInit sets up the global prototypes.
 [Collection("PiperMain")]
 public class SandboxTests {
     // One node: an input point per fluid in `ins`, then an output point per fluid in `outs`.
@@ -67,5 +71,22 @@ public class SandboxTests {
         Assert.False(solution.count.ContainsKey(toFlux) && solution.count.ContainsKey(toMatter));
         Assert.Empty(plan.messages);
         Assert.Equal(1, plan.filledSinkPoints);
+    }
+
+    // The layout spawned in the experiment scene and played: the game bakes it into its world, and the verifier finds
+    // every sink input that the plan fills (10 with these settings) satisfied in the running world.
+    [Fact]
+    public void aPlayedLayoutFeedsEverySinkInputThePlanFills() {
+        string home = Directory.CreateTempSubdirectory("piper-sandbox").FullName;
+        Directory.CreateDirectory(Path.Join(home, "Documents"));
+        var info = new ProcessStartInfo("dotnet", new[] { Path.Join(AppContext.BaseDirectory, "SandboxGen.dll"), "--play", "minOneOfEachSink=false" }) {
+            RedirectStandardOutput = true, RedirectStandardError = true };
+        info.Environment["HOME"] = home;
+        using var process = Process.Start(info);
+        var error = process.StandardError.ReadToEndAsync();
+        string output = process.StandardOutput.ReadToEnd();
+        Assert.True(process.WaitForExit(120_000), "the sandbox didn't end");
+        Assert.True(process.ExitCode == 0, output + error.Result);
+        Assert.Contains("[SandboxVerifier] satisfied sink inputs 10/10", output);
     }
 }
