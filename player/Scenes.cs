@@ -15,8 +15,19 @@ public static class Scenes
     // The scene the game was played in from the editor: the same player and UI.
     public static void PlayScene() => PlayerAndUi();
 
-    // The debug menu's animation test: a new game with no level chunks, in the same player and UI.
-    public static void AnimationTestScene() => PlayerAndUi();
+    // The debug menu's animation test: a new game with no level chunks, in the same player and UI, on a floor, facing
+    // the animated object that AnimationTestController steps through its states (E forward, Q back).
+    public static void AnimationTestScene()
+    {
+        PlayerAndUi();
+        var floor = new GameObject("Floor") { layer = 6 };
+        floor.transform.position = new Vector3(0, -0.5f, 0);
+        floor.AddComponent<BoxCollider>().size = new Vector3(40, 1, 40);
+        var animated = new GameObject("AnimatedObject");
+        animated.transform.position = new Vector3(0, 0, 3);
+        animated.AddComponent<Animator>();
+        animated.AddComponent<AnimationTestController>();
+    }
 
     // After the end sequence: the post-game screen alone.
     public static void PostGame()

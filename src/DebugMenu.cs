@@ -409,8 +409,9 @@ public class DebugMenu : MonoBehaviour
                 for (int j = 0; j < 8; j++)
                 {
                     var speedButton = new Button() { text = j.ToString() };
+                    var captureSpeed = j;
                     Click(speedButton, (evt) => {
-                        PiperMain.p.replayToUse = file.Name;
+                        PiperMain.p.goToReplay(file.Name, captureSpeed * replaySpeed, replaySceneName);
                     });
                     item.Add(speedButton);
                 }

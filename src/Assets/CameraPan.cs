@@ -380,7 +380,7 @@ public class CameraPanCutscene
             Debug.Log($"new CutScenePosition{{ pos = {v(pos)}, rot = {v(rot)} }},");
         }
 
-        if (Input.GetKeyDown(KeyCode.I))
+        if (Input.GetKeyDown(KeyCode.I) && cutscene != null)
         {
             keyframeJump += 1;
             if (keyframeJump >= this.cutscene.positions.Length)
@@ -396,7 +396,7 @@ public class CameraPanCutscene
             );
         }
 
-        if (Input.GetKeyDown(KeyCode.K))
+        if (Input.GetKeyDown(KeyCode.K) && cutscene != null)
         {
             keyframeJump -= 1;
             if (keyframeJump < 0 )
@@ -470,7 +470,7 @@ public class CameraPanCutscene
                     start(requestedCutsceneIndex);
                     requestedCutsceneIndex = -1;
                 }
-                else
+                else if (cutscene != null)
                 {
                     play();
                 }

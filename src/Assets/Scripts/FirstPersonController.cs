@@ -165,6 +165,7 @@ public class FirstPersonController : MonoBehaviour
     // Puts the player (its feet) at position; cameraEuler, if given, is the camera's world rotation (pitch, yaw, roll).
     public void teleport(Vector3 position, Vector3? cameraEuler = null)
     {
+        PiperMain.p?.sessionActivity?.OnPlayerJump(transform.position); // the jump is no travel (no PiperMain: a lone player)
         transform.position = position;
         verticalSpeed = 0f;
         if (cameraEuler is Vector3 euler)

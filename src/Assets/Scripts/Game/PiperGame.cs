@@ -167,6 +167,7 @@ public class PiperGame : MonoBehaviour
         else if (PiperMain.p.gameState == GameState.PlayReplay) {
             loadReplayQueued = true;
         }
+        if (PiperMain.p.recordCamera && !loadGameQueued) startRecordingReplay();
 
         if (PiperMain.p.cutsceneIndexOnLoad > -1) {
             // need to defer this because so many systems load in Start.
@@ -263,6 +264,7 @@ public class PiperGame : MonoBehaviour
         if (loadGameQueued) {
             LoadGame();
             loadGameQueued = false;
+            if (PiperMain.p.recordCamera) startRecordingReplay(); // from the loaded world
         }
         if (!mainMenuMode && !snapPointsLoaded && !loadGameQueued && PiperMain.p.gameState != GameState.PlayReplay) {
             SnapPointStore.Load();
@@ -489,6 +491,7 @@ public class PiperGame : MonoBehaviour
         if (replayFilename != null) {
             Debug.Log($"Loading save from replay file {replayFilename}");
             (networkManager as SingleplayerNetworkManager).startPlayingReplay(replayFilename);
+            (networkManager as SingleplayerNetworkManager).updateRate = PiperMain.p.replayRate;
 
             world.resetSyncerOnNextLoad = true;
 

@@ -265,6 +265,20 @@ public class PiperMain : MonoBehaviour
         SceneManager.LoadScene("LoadingScene"); // handles reinitialization (creating a new game instance).
     }
 
+    public void goToReplay(string replayFile, float rate, string scene = "LoadingScene") {
+        gameState = GameState.PlayReplay;
+        serverAddress = "";
+        recordCamera = false;
+        replayToUse = replayFile;
+        replayRate = rate;
+        cutsceneIndexOnLoad = -1;
+
+        sceneReloadCallback = () => {
+            createGame(mainWorldChunks, spawnProps: false);
+        };
+        SceneManager.LoadScene(scene); // the replay holds the world: the game loads it in its first tick.
+    }
+
     public void goToJoinGame(string serverAddress) {
         gameState = GameState.Join;
         this.serverAddress = serverAddress;

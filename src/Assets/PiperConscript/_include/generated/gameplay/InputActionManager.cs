@@ -753,6 +753,7 @@ public class InputActionManager {
                     {
                         PiperMain.p.game.playerObject.setPosition(inputActionBox.v.data.respawn.respawnPosition,
                                                                   inputActionBox.v.data.respawn.respawnRotation);
+                        PiperMain.p.sessionActivity.OnRespawn();
                     }
                     if (inputActionBox.v.data.respawn.wasted)
                     {
