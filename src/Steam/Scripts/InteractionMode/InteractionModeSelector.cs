@@ -61,11 +61,26 @@ public class InteractionModeSelector : MonoBehaviour {
         if (InputFixed.GetKeyDown(KeyCode.T)) {
             StartPortableWorkshopPlacement();
         }
+
+        ToggleModeOnKey<DisintegratorTool>(KeyCode.X);
+        ToggleModeOnKey<LightPlacerInteraction>(KeyCode.L);
+        ToggleModeOnKey<PlatformInteraction>(KeyCode.P);
         
         PiperMain.p.game.hud.SetCrosshairStyle(CrosshairStyle.Default);
         
         if (allModes[currentModeIndex] != null) {
             allModes[currentModeIndex].ModeUpdate();
+        }
+    }
+
+    // The key toggles into the mode (SkipToMode refuses it while its research is locked) and back to the super tool, as V does.
+    private void ToggleModeOnKey<T>(KeyCode key) where T : InteractionMode {
+        if (!InputFixed.GetKeyDown(key)) {
+            return;
+        }
+        int i = allModes.FindIndex(m => m is T);
+        if (i != -1) {
+            SkipToMode(currentModeIndex == i ? 0 : i);
         }
     }
 
@@ -94,13 +109,13 @@ public class InteractionModeSelector : MonoBehaviour {
 
     public void SkipToMode(int mode) {
         int newModeIndex = mode % allModes.Count;
-        if (currentModeIndex != -1) {
-            allModes[currentModeIndex].DeactivateMode();
-        }
-
         InteractionMode m = allModes[mode];
         if (currentModeIndex != -1 && !m.IsUnlocked()) {
             return;
+        }
+
+        if (currentModeIndex != -1) {
+            allModes[currentModeIndex].DeactivateMode();
         }
 
         m.ActivateMode();
