@@ -857,6 +857,7 @@ public static class PropLogic {
             case PropPrototypeId.AreaFluidSocketAether:
             case PropPrototypeId.AreaFluidSocketSpark:
             case PropPrototypeId.AreaFluidSocketFixFoamSmall:
+            case PropPrototypeId.PlaceableLamp:
                 // refund the socket's craft cost on disintegrate
                 PropPrototype socketPrototype = PropPrototypes.instance[prop->prototypeId];
                 world.data.inventory.adjustCount(socketPrototype.craftCostItemId, socketPrototype.craftCost);
