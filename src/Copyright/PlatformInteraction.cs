@@ -48,6 +48,71 @@ public class PlatformInteraction : InteractionMode
         platformHologramEnd.strip.SetActive(false);
     }
 
+    // LMB starts a platform on a surface or extends one under the cursor, then places the segment's end (on a surface,
+    // at a platform to connect, or in the air at the range the scroll wheel sets); RMB deletes the platform under the
+    // cursor, or cancels the segment being placed.
+    public override unsafe bool ModeUpdate()
+    {
+        World world = PiperMain.p.game.world;
+        float scroll = InputFixed.mouseScrollDelta.y;
+        if (scroll != 0f)
+        {
+            _currentInteractionRange = Mathf.Clamp(_currentInteractionRange + Mathf.Sign(scroll) * interactionRangeStep, minInteractionRange, maxInteractionRange);
+        }
+        PlatformBehaviour targetPlatformBehaviour = getPlatformUnderCursor();
+        Prop* targetPlatform = targetPlatformBehaviour != null ? world.tryGet(targetPlatformBehaviour.propHandle) : null;
+        if (targetPlatform == null)
+        {
+            targetPlatformBehaviour = null;
+        }
+        bool targetPlatformIsInvalidConnectionTarget = targetPlatform != null
+            && ((world.tryGet(targetPlatform->data.platform.next) != null && world.tryGet(targetPlatform->data.platform.previous) != null)
+                || (startPosition.isPlatform && startPosition.u.platform.tryGet(world) == targetPlatform));
+        Utils.PlacementInfo attachSurfaceAtCursor = Utils.GetAttachSurfaceAtCursor(currentInteractionRange);
+        FinalPositions final = calculateFinalPositions(targetPlatformIsInvalidConnectionTarget ? null : targetPlatformBehaviour, attachSurfaceAtCursor);
+        bool connecting = targetPlatform != null && !targetPlatformIsInvalidConnectionTarget;
+        Vector3 segmentEnd = connecting ? (Vector3)targetPlatform->position : final.end;
+        bool segmentTooLong = !startPosition.isInvalid() && final.start != Utils.INVALID_VECTOR3
+            && (segmentEnd - final.start).sqrMagnitude > maxSegmentLength * maxSegmentLength;
+        bool tryingToPlaceSecondFloatingPlatform = !startPosition.isInvalid() && !startPosition.grounded && !final.endIdentifier.grounded;
+        updateToolLabels(targetPlatform, targetPlatformIsInvalidConnectionTarget, attachSurfaceAtCursor, segmentTooLong, tryingToPlaceSecondFloatingPlatform);
+        updateHolograms(targetPlatformIsInvalidConnectionTarget ? null : targetPlatformBehaviour, final.start, final.end, segmentTooLong || tryingToPlaceSecondFloatingPlatform);
+
+        if (startPosition.isInvalid())
+        {
+            if (InputFixed.GetMouseButtonDown(0))
+            {
+                if (connecting)
+                {
+                    startPosition = new PlatformPointNetworkIdentifier(targetPlatform);
+                }
+                else if (targetPlatform == null && final.start != Utils.INVALID_VECTOR3)
+                {
+                    startPosition = new PlatformPointNetworkIdentifier(final.start, true);
+                }
+                return true;
+            }
+            if (InputFixed.GetMouseButtonDown(1) && targetPlatform != null)
+            {
+                PiperMain.p.game.inputActionManager.add(new DeletePlatformData { platform = new PropNetworkIdentifier(targetPlatform) });
+                return true;
+            }
+            return false;
+        }
+        if (InputFixed.GetMouseButtonDown(0) && final.end != Utils.INVALID_VECTOR3 && !segmentTooLong && !tryingToPlaceSecondFloatingPlatform
+            && (targetPlatform == null || (connecting && final.endIdentifier.isPlatform)))
+        {
+            startPosition = PiperMain.p.game.inputActionManager.addPlacePlatform(startPosition, final.endIdentifier);
+            return true;
+        }
+        if (InputFixed.GetMouseButtonDown(1))
+        {
+            startPosition = PlatformPointNetworkIdentifier.INVALID;
+            return true;
+        }
+        return false;
+    }
+
     private unsafe void updateToolLabels(Prop* targetPlatform, bool targetPlatformIsInvalidConnectionTarget, Utils.PlacementInfo attachSurfaceAtCursor, bool segmentTooLong, bool tryingToPlaceSecondFloatingPlatform)
     {
         if (startPosition.isInvalid())
