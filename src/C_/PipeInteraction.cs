@@ -274,7 +274,7 @@ public unsafe partial class PipeInteraction : InteractionMode
 		bool canSetHeight	    = buildPipeType != PipeType.Big;
 		var actualPlacementHeight = GetPlacementHeight(buildPipeType);
 		var buildFromPos = buildingFrom != null
-			? buildingFrom->body().transform.position
+			? buildingFrom->getPosition(world)
 			: fakeBuildFromPos;
 		var info3 = default(Vector3?);
 		ConnectionPoint* info4 = null;
@@ -646,7 +646,7 @@ public unsafe partial class PipeInteraction : InteractionMode
 		UpdatePipeMeshMaterial(false);
 
 		bool affordable = world.data.inventory.getCount(InventoryItemPrototypeId.Obtainium) + slice.obtainiumDelta >= 0;
-		gameHud.ChangeLeftClickPrompt("Cut pipe", affordable, "Not enough Obtainium");
+		gameHud.ChangeLeftClickPrompt("Cut pipe", affordable, affordable ? "" : "Not enough Obtainium");
 		gameHud.ChangeRightClickPrompt("Remove pipe run", true, "");
 		gameHud.SetCrosshairStyle(CrosshairStyle.PipeRemove);
 		if (InputFixed.GetMouseButtonDown(0) && affordable)
