@@ -6,8 +6,8 @@ using Xunit;
 
 // The in-world screens and the upgrade sockets' tooltips where the prefabs and level chunks put them, showing the
 // world's state as it changes: a prop's screens its slots, a workshop socket's card its slot, the core's screen the
-// sectors' levels, and, from the start, the level's screens and the substrate maker's after a claim. In the
-// "PiperMain" collection: the tests set the global PiperMain.p.game.
+// sectors' levels, and, from the start, the level's screens, the substrate maker's after a claim and the welcome
+// screen's tab turned by a click on it. In the "PiperMain" collection: the tests set the global PiperMain.p.game.
 [Collection("PiperMain")]
 public unsafe class ScreenTests {
     readonly World world = new World();
@@ -120,5 +120,18 @@ public unsafe class ScreenTests {
         Assert.Contains("Minimum Effort", screens[2]);
         Assert.Contains("Overclocker workshop", screens[2]);
         Assert.Contains("0/20", screens[2]);
+    }
+
+    // The player walks up to the welcome screen and clicks it: its InteractableSCPassthrough takes the click to the next tab.
+    [Fact]
+    public void aClickOnTheWelcomeScreenTurnsItsTab() {
+        var (code, output, _) = StartTests.start("",
+            "wait 5", "click newGame", "wait 10", "key Space", "wait 5",
+            "hold A 27", "wait 28", "hold W 20", "wait 31", "screen", "mouse 0", "wait 10", "screen", "quit");
+        Assert.True(code == 0, output);
+        string[] screens = output.Split("--- screen, frame ");
+        Assert.Contains("Change View", screens[1]);
+        Assert.Contains("MISSION\n1 / 5", screens[1]);
+        Assert.Contains("SERVICE RECORD\n2 / 5", screens[2]);
     }
 }
