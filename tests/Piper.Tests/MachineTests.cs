@@ -1,0 +1,62 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The parts of a machine's prefab that the player clicks (a slot crafter's slots, the vending machine's buttons and
+// slot, a rack's loot, a salvage prop's pieces), each sending its input action that the single-player network manager
+// applies to the world; and the placement rules that count sockets and boosters. In the "PiperMain" collection: the
+// tests set the global PiperMain.p.game.
+[Collection("PiperMain")]
+public unsafe class MachineTests {
+    readonly World world = new World();
+    readonly InputActionManager actions = new InputActionManager();
+    readonly SingleplayerNetworkManager network = new SingleplayerNetworkManager();
+
+    public MachineTests() {
+        SystemInit.init();
+        if (PiperMain.p == null) {
+            PiperMain.p = new GameObject("piper").AddComponent<PiperMain>();
+            PiperMain.p.game = PiperMain.p.gameObject.AddComponent<PiperGame>();
+        }
+        PiperMain.p.settings ??= new Settings();
+        PiperMain.p.game.world = world;
+        PiperMain.p.game.inputActionManager = actions;
+        PiperMain.p.game.networkManager = network;
+    }
+
+    void tick(int n = 1) {
+        for (int i = 0; i < n; i++) network.update(world, actions);
+    }
+
+    int count(InventoryItemPrototypeId id) => world.data.inventory.getCount(id);
+
+    // The prop placed as a player places it, and a view of it from its prefab.
+    PropBehaviour place(PropPrototypeId id, Vector3 position) {
+        actions.add(new PlacePropData { propPrototypeId = id, position = position });
+        tick();
+        var view = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("PropPrefabs/" + id)).GetComponent<PropBehaviour>();
+        view.propHandle = new PropNetworkIdentifier { propPrototypeId = id, position = position }.tryGet(world)->getHandleToSelf();
+        _ = view.parts;
+        return view;
+    }
+
+    [Fact]
+    public void aSlotCrafterSlotPaysItsSlotAndTakesTheOutputThatItsFluidCrafts() {
+        var fabricator = place(PropPrototypeId.Fabricator, Vector3.zero);
+        SlotCrafterSlot slot = fabricator.GetComponentsInChildren<SlotCrafterSlot>().First(s => s.slotIndex == 0);
+        world.data.inventory.setCount(InventoryItemPrototypeId.Obtainium, 39);
+        Assert.False(slot.IsInteractable(null)); // a Kit takes 40 Obtainium
+        world.data.inventory.setCount(InventoryItemPrototypeId.Obtainium, 40);
+        slot.Interact(null);
+        tick();
+        Assert.Equal(0, count(InventoryItemPrototypeId.Obtainium));
+        var spark = new System.Collections.Generic.List<ConnectionPointPrototype> { new() { connectionType = ConnectionPointType.Output, staticItemType = FluidPrototypeId.Spark } };
+        Node* source = world.get(NodeLogic.addNode(world, spark, new AllocatorContext())); // a Spark source piped in
+        NodeLogic.connect(world, source->getConnectionPoint(0), world.get(fabricator.propHandle.p->getNode(0))->getConnectionPoint(0));
+        tick(18001);
+        slot.Interact(null);
+        tick();
+        Assert.Equal(1, count(InventoryItemPrototypeId.Kit));
+    }
+}
