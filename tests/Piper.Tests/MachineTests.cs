@@ -59,4 +59,18 @@ public unsafe class MachineTests {
         tick();
         Assert.Equal(1, count(InventoryItemPrototypeId.Kit));
     }
+
+    [Fact]
+    public void aVendingMachineSellsWhatItsInsertedObtainiumPaysFor() {
+        var machine = place(PropPrototypeId.VendingMachine, Vector3.zero);
+        RecipeSelector kit = machine.GetComponentsInChildren<RecipeSelector>().First(b => b.recipe == InventoryItemPrototypeId.Kit);
+        world.data.inventory.setCount(InventoryItemPrototypeId.Obtainium, 70);
+        machine.GetComponentInChildren<StackInputSlot>().Interact(null);
+        tick();
+        Assert.Equal(0, count(InventoryItemPrototypeId.Obtainium));
+        kit.Interact(null); // 40 of the 70
+        tick();
+        Assert.Equal(1, count(InventoryItemPrototypeId.Kit));
+        Assert.False(kit.IsInteractable(null)); // 30 left
+    }
 }

@@ -50,6 +50,9 @@ public static class PropLogic {
                 prop->data.itemMaker.nextMakeTick = ulong.MaxValue;
                 prop->data.itemMaker.maxStored = 5;
                 break;
+            case PropPrototypeId.VendingMachine:
+                prop->data.itemMaker.maxInput = 100;
+                break;
             case PropPrototypeId.Consolidator:
                 prop->data.itemMaker.nextMakeTick = ulong.MaxValue;
                 prop->data.itemMaker.maxStored = prop->getUpgraded(0) ? 300 : 100;
@@ -575,6 +578,15 @@ public static class PropLogic {
         }
     }
 
+    // A Vending Machine's sale: the item's cost comes out of the Obtainium inserted into it.
+    public static unsafe void tryVendItem(World world, Prop* machine, InventoryItemPrototypeId itemId) {
+        int cost = InventoryItemPrototypes.instance[itemId].recipe.cost;
+        if (machine->data.itemMaker.inputCount < cost) return;
+        machine->data.itemMaker.inputCount -= cost;
+        world.data.inventory.adjustCount(InventoryItemPrototypeId.Obtainium, cost);
+        tryBuyItem(world, itemId);
+    }
+
     // ______________ Slot Crafter ______________
 
     public static unsafe void trySetSlotCrafterInput(World world, Prop* prop, int slotIndex, bool value) {
@@ -802,6 +814,13 @@ public static class PropLogic {
                 prop->data.itemMaker.storedCount = 0;
                 prop->data.itemMaker.nextMakeTick = ulong.MaxValue;
                 break;
+            case PropPrototypeId.VendingMachine: {
+                // its StackInputSlot's insert: the player's Obtainium into it, up to maxInput
+                int amount = Math.Min(prop->data.itemMaker.maxInput - prop->data.itemMaker.inputCount, world.data.inventory.getCount(InventoryItemPrototypeId.Obtainium));
+                world.data.inventory.adjustCount(InventoryItemPrototypeId.Obtainium, -amount);
+                prop->data.itemMaker.inputCount += amount;
+                break;
+            }
         }
     }
 

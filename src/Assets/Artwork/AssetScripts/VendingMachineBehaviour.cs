@@ -13,7 +13,7 @@ public class VendingMachineBehaviour : PropBehaviour, IAmMovable
         ulong vmUpdatePeriod = 12;
         if (EntityId.ToULong(gameObject.GetEntityId()) % vmUpdatePeriod != PiperMain.p.game.world.data.currentTick % vmUpdatePeriod) return;
 
-        if (PiperMain.p.game.world.tryGet(propHandle, PropPrototypeId.Shelf) == null) return;
+        if (PiperMain.p.game.world.tryGet(propHandle, PropPrototypeId.VendingMachine) == null) return;
 
         foreach (var b in recipeButtons)
         {

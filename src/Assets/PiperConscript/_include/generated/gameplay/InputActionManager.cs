@@ -519,7 +519,9 @@ public class InputActionManager {
                 }
                 case InputActionType.BuyItem: {
                     var itemToBuy = inputActionBox.v.data.buyItem.itemToBuy;
-                    PropLogic.tryBuyItem(world, itemToBuy);
+                    var vendingMachine = inputActionBox.v.data.buyItem.prop.tryGet(world);
+                    if (vendingMachine != null) PropLogic.tryVendItem(world, vendingMachine, itemToBuy);
+                    else PropLogic.tryBuyItem(world, itemToBuy);
                     break;
                 }
                 case InputActionType.CollectCollectable: {

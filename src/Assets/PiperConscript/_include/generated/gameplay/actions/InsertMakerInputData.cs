@@ -1,4 +1,5 @@
-// Feed an item maker (StackInputSlot). apply has no insert case: it is served by the maker case, CollectMakerOutput.
+// Feed an item maker (StackInputSlot). apply has no insert case: it is served by the maker case, CollectMakerOutput,
+// whose PropLogic.tryCollectItems takes a Vending Machine's insert.
 public struct InsertMakerInputData {
     public PropNetworkIdentifier prop;
 
