@@ -73,4 +73,15 @@ public unsafe class MachineTests {
         Assert.Equal(1, count(InventoryItemPrototypeId.Kit));
         Assert.False(kit.IsInteractable(null)); // 30 left
     }
+
+    [Fact]
+    public void aLootPartTakesItsRacksLootWhichTheTickPutsBack() {
+        var box = place(PropPrototypeId.RefreshableBox, Vector3.zero); // built empty
+        var loot = box.GetComponentInChildren<RemovablePart>(true);
+        tick(Constants.respawnTicksPerScrap * 13 + 2);
+        loot.Interact(null);
+        loot.Interact(null); // taken by the first
+        tick();
+        Assert.Equal(13, count(InventoryItemPrototypeId.Obtainium));
+    }
 }
