@@ -84,4 +84,18 @@ public unsafe class MachineTests {
         tick();
         Assert.Equal(13, count(InventoryItemPrototypeId.Obtainium));
     }
+
+    [Fact]
+    public void aLockerGivesItsPartsOneByOneAndGoesWithTheLast() {
+        var locker = place(PropPrototypeId.CollectableLocker, Vector3.zero);
+        var parts = locker.GetComponentsInChildren<CollectablePart>();
+        Assert.Equal(Constants.multiPartCollectableMap[PropPrototypeId.CollectableLocker].Length, parts.Length);
+        foreach (var part in parts) {
+            Assert.True(world.tryGet(locker.propHandle) != null);
+            part.Interact(null);
+            tick();
+        }
+        Assert.Equal(5 + 5 + 3 * 10, count(InventoryItemPrototypeId.Obtainium));
+        Assert.True(world.tryGet(locker.propHandle) == null);
+    }
 }

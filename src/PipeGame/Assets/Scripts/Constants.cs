@@ -903,6 +903,186 @@ public static class Constants
                 new CollectablePartData { name = "base", obtainedItem = InventoryItemPrototypeId.Cluster, obtainedAmount = 1, requiredResearchId = ResearchId.FixtureDeconstruction },
             }
         },
+        {
+            PropPrototypeId.CollectableLocker, new[]
+            {
+                new CollectablePartData { name = "cover", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
+                new CollectablePartData { name = "cover", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
+                new CollectablePartData { name = "contents", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 10, requiredResearchId = ResearchId.Base },
+                new CollectablePartData { name = "contents", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 10, requiredResearchId = ResearchId.Base },
+                new CollectablePartData { name = "contents", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 10, requiredResearchId = ResearchId.Base }
+            }
+        },
+        {
+            PropPrototypeId.CollectableWorkshopTable, new[]
+            {
+                new CollectablePartData { name = "centerpiece", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
+                new CollectablePartData { name = "tool", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
+                new CollectablePartData { name = "tool", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
+                new CollectablePartData { name = "tool", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
+                new CollectablePartData { name = "tool", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
+                new CollectablePartData { name = "tool", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
+                new CollectablePartData { name = "tool", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base }
+            }
+        },
+        {
+            PropPrototypeId.CollectableCanisterCrate, new[]
+            {
+                new CollectablePartData { name = "centerpiece", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
+                new CollectablePartData { name = "canister", obtainedItem = InventoryItemPrototypeId.Tank, obtainedAmount = 1, requiredResearchId = ResearchId.Base },
+                new CollectablePartData { name = "canister", obtainedItem = InventoryItemPrototypeId.Tank, obtainedAmount = 1, requiredResearchId = ResearchId.Base },
+                new CollectablePartData { name = "canister", obtainedItem = InventoryItemPrototypeId.Tank, obtainedAmount = 1, requiredResearchId = ResearchId.Base },
+                new CollectablePartData { name = "canister", obtainedItem = InventoryItemPrototypeId.Tank, obtainedAmount = 1, requiredResearchId = ResearchId.Base },
+                new CollectablePartData { name = "canister", obtainedItem = InventoryItemPrototypeId.Tank, obtainedAmount = 1, requiredResearchId = ResearchId.Base }
+            }
+        },
+        {
+            PropPrototypeId.CrateRackShort, new[]
+            {
+                new CollectablePartData { name = "crate", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
+                new CollectablePartData { name = "crate", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
+                new CollectablePartData { name = "crate", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
+                new CollectablePartData { name = "crate", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
+                new CollectablePartData { name = "crate", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
+                new CollectablePartData { name = "crate", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
+                new CollectablePartData { name = "crate", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base }
+            }
+        },
+        {
+            PropPrototypeId.CrateRackTall, new[]
+            {
+                new CollectablePartData { name = "crate", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
+                new CollectablePartData { name = "crate", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
+                new CollectablePartData { name = "crate", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
+                new CollectablePartData { name = "crate", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
+                new CollectablePartData { name = "crate", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
+                new CollectablePartData { name = "crate", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
+                new CollectablePartData { name = "crate", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base }
+            }
+        },
+        {
+            PropPrototypeId.BladeUnit, new[]
+            {
+                new CollectablePartData { name = "blade", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
+                new CollectablePartData { name = "blade", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
+                new CollectablePartData { name = "blade", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
+                new CollectablePartData { name = "blade", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
+                new CollectablePartData { name = "blade", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
+                new CollectablePartData { name = "blade", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base }
+            }
+        },
+        {
+            PropPrototypeId.HabPanel1, new[]
+            {
+                new CollectablePartData { name = "cover", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
+                new CollectablePartData { name = "terminal", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base }
+            }
+        },
+        {
+            PropPrototypeId.HabPanel2, new[]
+            {
+                new CollectablePartData { name = "panel", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base }
+            }
+        },
+        {
+            PropPrototypeId.HabPanel3, new[]
+            {
+                new CollectablePartData { name = "panel", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base }
+            }
+        },
+        {
+            PropPrototypeId.HabPanel5, new[]
+            {
+                new CollectablePartData { name = "panel", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base }
+            }
+        },
+        {
+            PropPrototypeId.HabPanel8, new[]
+            {
+                new CollectablePartData { name = "panel", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base }
+            }
+        },
+        {
+            PropPrototypeId.HabPanel4, new[]
+            {
+                new CollectablePartData { name = "cover", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
+                new CollectablePartData { name = "panel", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base }
+            }
+        },
+        {
+            PropPrototypeId.HabPanel7, new[]
+            {
+                new CollectablePartData { name = "panel", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
+                new CollectablePartData { name = "cover", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
+                new CollectablePartData { name = "cover", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base }
+            }
+        },
+        {
+            PropPrototypeId.CollectableCarbine, new[]
+            {
+                new CollectablePartData { name = "hull", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base }
+            }
+        },
+        {
+            PropPrototypeId.CollectableRifle, new[]
+            {
+                new CollectablePartData { name = "hull", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base }
+            }
+        },
+        {
+            PropPrototypeId.CollectableDrone, new[]
+            {
+                new CollectablePartData { name = "hull", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base }
+            }
+        },
+        {
+            PropPrototypeId.CollectableControlDeskLong, new[]
+            {
+                new CollectablePartData { name = "hull", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base }
+            }
+        },
+        {
+            PropPrototypeId.CollectableControlDeskSingle, new[]
+            {
+                new CollectablePartData { name = "hull", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base }
+            }
+        },
+        {
+            PropPrototypeId.CollectableObtainiumTank, new[]
+            {
+                new CollectablePartData { name = "hull", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base }
+            }
+        },
+        {
+            PropPrototypeId.CollectableOrbReactor, new[]
+            {
+                new CollectablePartData { name = "hull", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base }
+            }
+        },
+        {
+            PropPrototypeId.CollectableSlideRack, new[]
+            {
+                new CollectablePartData { name = "hull", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base }
+            }
+        },
+        {
+            PropPrototypeId.DeckLathe, new[]
+            {
+                new CollectablePartData { name = "hull", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base }
+            }
+        },
+        {
+            PropPrototypeId.MonitorDome, new[]
+            {
+                new CollectablePartData { name = "hull", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base }
+            }
+        },
+        {
+            PropPrototypeId.PulseCoil, new[]
+            {
+                new CollectablePartData { name = "hull", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base }
+            }
+        },
     };
 
     //Multiplayer
