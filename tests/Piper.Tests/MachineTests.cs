@@ -31,14 +31,26 @@ public unsafe class MachineTests {
 
     int count(InventoryItemPrototypeId id) => world.data.inventory.getCount(id);
 
-    // The prop placed as a player places it, and a view of it from its prefab.
-    PropBehaviour place(PropPrototypeId id, Vector3 position) {
+    // The prop placed as a player places it.
+    Prop* placed(PropPrototypeId id, Vector3 position) {
         actions.add(new PlacePropData { propPrototypeId = id, position = position });
         tick();
+        return new PropNetworkIdentifier { propPrototypeId = id, position = position }.tryGet(world);
+    }
+
+    // ...and a view of it from its prefab.
+    PropBehaviour place(PropPrototypeId id, Vector3 position) {
         var view = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("PropPrefabs/" + id)).GetComponent<PropBehaviour>();
-        view.propHandle = new PropNetworkIdentifier { propPrototypeId = id, position = position }.tryGet(world)->getHandleToSelf();
+        view.propHandle = placed(id, position)->getHandleToSelf();
         _ = view.parts;
         return view;
+    }
+
+    // a source of the fluid piped into the prop's first node
+    void feed(Prop* prop, FluidPrototypeId fluid) {
+        var output = new System.Collections.Generic.List<ConnectionPointPrototype> { new() { connectionType = ConnectionPointType.Output, staticItemType = fluid } };
+        Node* source = world.get(NodeLogic.addNode(world, output, new AllocatorContext()));
+        NodeLogic.connect(world, source->getConnectionPoint(0), world.get(prop->getNode(0))->getConnectionPoint(0));
     }
 
     [Fact]
@@ -51,9 +63,7 @@ public unsafe class MachineTests {
         slot.Interact(null);
         tick();
         Assert.Equal(0, count(InventoryItemPrototypeId.Obtainium));
-        var spark = new System.Collections.Generic.List<ConnectionPointPrototype> { new() { connectionType = ConnectionPointType.Output, staticItemType = FluidPrototypeId.Spark } };
-        Node* source = world.get(NodeLogic.addNode(world, spark, new AllocatorContext())); // a Spark source piped in
-        NodeLogic.connect(world, source->getConnectionPoint(0), world.get(fabricator.propHandle.p->getNode(0))->getConnectionPoint(0));
+        feed(fabricator.propHandle.p, FluidPrototypeId.Spark);
         tick(18001);
         slot.Interact(null);
         tick();
@@ -97,5 +107,13 @@ public unsafe class MachineTests {
         }
         Assert.Equal(5 + 5 + 3 * 10, count(InventoryItemPrototypeId.Obtainium));
         Assert.True(world.tryGet(locker.propHandle) == null);
+    }
+
+    [Fact]
+    public void socketsBesideAnAreaSourceFillItsCapacityAndTheSourceNotItself() {
+        Prop* source = placed(PropPrototypeId.AreaFluidSourceAether, Vector3.zero);
+        placed(PropPrototypeId.AreaFluidSocketAether, new Vector3(2, 0, 0));
+        placed(PropPrototypeId.AreaFluidSocketAether, new Vector3(-2, 0, 0));
+        Assert.Equal(2, PropLogic.GetAreaFluidSourceOccupancy(world, source->getHandleToSelf()));
     }
 }

@@ -586,7 +586,7 @@ public static class Constants
                 needsCold = true
             }
         },
-        { PropPrototypeId.AreaFluidSourceAether, new()
+        { PropPrototypeId.AreaFluidSocketAether, new()
             {
                 anchorId = PropPrototypeId.AreaFluidSourceAether,
                 anchorMaxDistance = 4f,
@@ -594,7 +594,7 @@ public static class Constants
                 anchorUsesCapacity = true
             }
         },
-        { PropPrototypeId.AreaFluidSourceSpark, new()
+        { PropPrototypeId.AreaFluidSocketSpark, new()
             {
                 anchorId = PropPrototypeId.AreaFluidSourceSpark,
                 anchorMaxDistance = 4f,
@@ -602,7 +602,7 @@ public static class Constants
                 anchorUsesCapacity = true
             }
         },
-        { PropPrototypeId.AreaFluidSourceFixFoamSmall, new()
+        { PropPrototypeId.AreaFluidSocketFixFoamSmall, new()
             {
                 anchorId = PropPrototypeId.AreaFluidSourceFixFoamSmall,
                 anchorMaxDistance = 6f,
