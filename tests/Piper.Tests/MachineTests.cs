@@ -116,4 +116,13 @@ public unsafe class MachineTests {
         placed(PropPrototypeId.AreaFluidSocketAether, new Vector3(-2, 0, 0));
         Assert.Equal(2, PropLogic.GetAreaFluidSourceOccupancy(world, source->getHandleToSelf()));
     }
+
+    [Fact]
+    public void aFedColdBoosterInAFridgeZoneRaisesItsCapacity() {
+        Prop* zone = placed(PropPrototypeId.FridgeZone, Vector3.zero);
+        zone->data.fridgeZone.halfExtents = new Vector3(2, 2, 2); // as SystemSync sets it from the zone's bounds
+        feed(placed(PropPrototypeId.ColdBooster, new Vector3(1, 0, 1)), FluidPrototypeId.Endo);
+        tick();
+        Assert.Equal(2 + Constants.fridgeZoneColdBoosterCapacityBonus, PropLogic.GetFridgeZoneCapacity(world, zone->getHandleToSelf()));
+    }
 }

@@ -581,6 +581,12 @@ public static class Constants
                 usesColdCapacity = false
             }
         },
+        { PropPrototypeId.ColdBooster, new()
+            {
+                needsCold = true,
+                usesColdCapacity = false
+            }
+        },
         { PropPrototypeId.AreaFluidSourceCrystal, new()
             {
                 needsCold = true
