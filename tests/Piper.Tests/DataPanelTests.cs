@@ -11,11 +11,7 @@ public class DataPanelTests {
     [Fact]
     public void aResearchTriggerLightsAndShowsItsTechnologyThoughItUnlocksPropsNotBuiltHere() {
         SystemInit.init();
-        if (PiperMain.p == null) {
-            PiperMain.p = new GameObject("piper").AddComponent<PiperMain>();
-            PiperMain.p.game = PiperMain.p.gameObject.AddComponent<PiperGame>();
-        }
-        PiperMain.p.game.world = new World(); // nothing researched, an empty inventory
+        TestGame.game().world = new World(); // nothing researched, an empty inventory
         GameObject panel = Object.Instantiate(Resources.Load<GameObject>("PropPrefabs/DataPanel"));
         var trigger = panel.GetComponentInChildren<ResearchNodePlacementTrigger>(true);
         trigger.researchId = ResearchId.MachineModification; // Constants names props it unlocks that PropPrototypes doesn't build

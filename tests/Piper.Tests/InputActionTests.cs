@@ -14,16 +14,8 @@ public unsafe class InputActionTests {
     readonly SingleplayerNetworkManager network = new SingleplayerNetworkManager();
 
     public InputActionTests() {
-        SystemInit.init();
-        if (PiperMain.p == null) {
-            PiperMain.p = new GameObject("piper").AddComponent<PiperMain>();
-            PiperMain.p.game = PiperMain.p.gameObject.AddComponent<PiperGame>();
-        }
-        PiperMain.p.settings ??= new Settings();
+        TestGame.singleplayer(world, actions, network);
         PiperMain.p.settings.playerId = me;
-        PiperMain.p.game.world = world;
-        PiperMain.p.game.inputActionManager = actions;
-        PiperMain.p.game.networkManager = network;
     }
 
     void tick() => network.update(world, actions);

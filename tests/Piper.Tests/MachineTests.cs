@@ -14,15 +14,7 @@ public unsafe class MachineTests {
     readonly SingleplayerNetworkManager network = new SingleplayerNetworkManager();
 
     public MachineTests() {
-        SystemInit.init();
-        if (PiperMain.p == null) {
-            PiperMain.p = new GameObject("piper").AddComponent<PiperMain>();
-            PiperMain.p.game = PiperMain.p.gameObject.AddComponent<PiperGame>();
-        }
-        PiperMain.p.settings ??= new Settings();
-        PiperMain.p.game.world = world;
-        PiperMain.p.game.inputActionManager = actions;
-        PiperMain.p.game.networkManager = network;
+        TestGame.singleplayer(world, actions, network);
     }
 
     void tick(int n = 1) {

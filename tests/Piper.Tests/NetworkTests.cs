@@ -80,12 +80,8 @@ public unsafe class NetworkTests {
     [Fact]
     public void aClientLoadsTheServersWorldAndItsActionsReachTheServer() {
         SystemInit.init();
-        if (PiperMain.p == null) {
-            PiperMain.p = new GameObject("piper").AddComponent<PiperMain>();
-            PiperMain.p.game = PiperMain.p.gameObject.AddComponent<PiperGame>();
-        }
+        PiperGame game = TestGame.game();
         PiperMain.p.settings ??= new Settings();
-        PiperGame game = PiperMain.p.game;
         var host = new NetUid(Guid.NewGuid());
         var joiner = new NetUid(Guid.NewGuid());
 

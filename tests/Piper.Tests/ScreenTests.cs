@@ -15,16 +15,8 @@ public unsafe class ScreenTests {
     readonly SingleplayerNetworkManager network = new SingleplayerNetworkManager();
 
     public ScreenTests() {
-        SystemInit.init();
-        if (PiperMain.p == null) {
-            PiperMain.p = new GameObject("piper").AddComponent<PiperMain>();
-            PiperMain.p.game = PiperMain.p.gameObject.AddComponent<PiperGame>();
-        }
-        PiperMain.p.settings ??= new Settings();
+        TestGame.singleplayer(world, actions, network);
         PiperMain.p.settings.playerId = new NetUid(System.Guid.Parse("0e0f4a9c-51a4-4d0a-9a59-5d6c7e1b2a20"));
-        PiperMain.p.game.world = world;
-        PiperMain.p.game.inputActionManager = actions;
-        PiperMain.p.game.networkManager = network;
     }
 
     void tick() => network.update(world, actions);

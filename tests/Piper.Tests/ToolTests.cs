@@ -25,18 +25,10 @@ public unsafe class ToolTests {
 
     [Fact]
     public void disintegratingALampRemovesItAndRefundsItsKit() {
-        SystemInit.init();
-        if (PiperMain.p == null) {
-            PiperMain.p = new GameObject("piper").AddComponent<PiperMain>();
-            PiperMain.p.game = PiperMain.p.gameObject.AddComponent<PiperGame>();
-        }
         var world = new World();
         var actions = new InputActionManager();
         var network = new SingleplayerNetworkManager();
-        PiperMain.p.settings ??= new Settings();
-        PiperMain.p.game.world = world;
-        PiperMain.p.game.inputActionManager = actions;
-        PiperMain.p.game.networkManager = network;
+        TestGame.singleplayer(world, actions, network);
         var at = new PropNetworkIdentifier { propPrototypeId = PropPrototypeId.PlaceableLamp, position = new Vector3(1, 0, 1) };
         world.data.inventory.setCount(InventoryItemPrototypeId.Kit, 1);
         actions.add(new PlacePropWithCostData { propPrototypeId = PropPrototypeId.PlaceableLamp, position = new Vector3(1, 0, 1) });

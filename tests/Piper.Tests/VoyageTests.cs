@@ -62,11 +62,7 @@ public unsafe class PipeSyncerTests : IDisposable {
     readonly AllocatorContext ctx = new AllocatorContext();
 
     public PipeSyncerTests() {
-        if (PiperMain.p == null) {
-            PiperMain.p = new GameObject("piper").AddComponent<PiperMain>();
-            PiperMain.p.game = PiperMain.p.gameObject.AddComponent<PiperGame>();
-        }
-        PiperGame game = PiperMain.p.game;
+        PiperGame game = TestGame.game();
         game.world = world;
         game.liveListObject = new GameObject("LiveList");
         game.freeListObject = new GameObject("FreeList");

@@ -10,11 +10,7 @@ public unsafe class WorldTickTests {
     readonly AllocatorContext ctx = new AllocatorContext();
 
     public WorldTickTests() {
-        if (PiperMain.p == null) {
-            PiperMain.p = new GameObject("piper").AddComponent<PiperMain>();
-            PiperMain.p.game = PiperMain.p.gameObject.AddComponent<PiperGame>();
-        }
-        PiperMain.p.game.world = world;
+        TestGame.game().world = world;
     }
 
     static List<ConnectionPointPrototype> points(params (ConnectionPointType type, FluidPrototypeId fluid)[] ps) {
