@@ -163,15 +163,7 @@ public class AccessServerRemovablePart : MachinePart, IInteractable, IGetHighlig
         UpdateVisuals();
     }
 
-    public void UpdateVisuals()
-    {
-        var emission = takenSystem.emission;
-        emission.rateOverTime = progress * deconParticles;
-        var main = takenSystem.main;
-        var color = Utils.HSVToRGB(progress * 120, 1, 1);
-        color.a = 0.5f;
-        main.startColor = color;
-    }
+    public void UpdateVisuals() => PartTakenEffect.SetProgress(takenSystem, progress, deconParticles);
 
     public bool IsHighlightable(InteractionMode interactionMode)
     {
