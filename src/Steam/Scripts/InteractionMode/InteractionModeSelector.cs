@@ -44,18 +44,7 @@ public class InteractionModeSelector : MonoBehaviour {
             return;
         }
 
-        if (InputFixed.GetKeyDown(KeyCode.V)) {
-            for (int i = 0; i < allModes.Count; i++) {
-                if (allModes[i] is PipeVisionInteractionMode) {
-                    if (currentModeIndex == i) {
-                        SkipToMode(0);
-                    } else {
-                        SkipToMode(i);
-                    }
-                    break;
-                }
-            }
-        }
+        ToggleModeOnKey<PipeVisionInteractionMode>(KeyCode.V);
 
         // T → start portable workshop placement (once unlocked)
         if (InputFixed.GetKeyDown(KeyCode.T)) {
@@ -73,7 +62,7 @@ public class InteractionModeSelector : MonoBehaviour {
         }
     }
 
-    // The key toggles into the mode (SkipToMode refuses it while its research is locked) and back to the super tool, as V does.
+    // The key toggles into the mode (SkipToMode refuses it while its research is locked) and back to the super tool.
     private void ToggleModeOnKey<T>(KeyCode key) where T : InteractionMode {
         if (!InputFixed.GetKeyDown(key)) {
             return;
