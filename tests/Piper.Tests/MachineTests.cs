@@ -4,9 +4,9 @@ using UnityEngine;
 using Xunit;
 
 // The parts of a machine's prefab that the player clicks (a slot crafter's slots, the vending machine's buttons and
-// slot, a rack's loot, a salvage prop's pieces), each sending its input action that the single-player network manager
-// applies to the world; and the placement rules that count sockets and boosters. In the "PiperMain" collection: the
-// tests set the global PiperMain.p.game.
+// slot, a rack's loot, a salvage prop's pieces, the Capstone Node's socket), each sending its input action that the
+// single-player network manager applies to the world; and the placement rules that count sockets and boosters. In the
+// "PiperMain" collection: the tests set the global PiperMain.p.game.
 [Collection("PiperMain")]
 public unsafe class MachineTests {
     readonly World world = new World();
@@ -116,5 +116,21 @@ public unsafe class MachineTests {
         feed(placed(PropPrototypeId.ColdBooster, new Vector3(1, 0, 1)), FluidPrototypeId.Endo);
         tick();
         Assert.Equal(2 + Constants.fridgeZoneColdBoosterCapacityBonus, PropLogic.GetFridgeZoneCapacity(world, zone->getHandleToSelf()));
+    }
+
+    [Fact]
+    public void theCapstoneNodesUpgradeTakesALatticeAndUnlocksPipeVision() {
+        var node = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("PropPrefabs/CapstoneNode")).GetComponent<PropBehaviour>();
+        node.propHandle = SystemSync.convertPreplacedProp(world, node, new AllocatorContext())->getHandleToSelf();
+        UpgradeAddPart socket = (UpgradeAddPart)node.parts.Find(p => p is UpgradeAddPart);
+        socket.Interact(null);
+        tick();
+        Assert.False(world.data.researchData.getUnlocked(ResearchId.PipeVision)); // no Lattice
+        world.data.inventory.setCount(InventoryItemPrototypeId.Lattice, 1);
+        socket.Interact(null);
+        tick();
+        Assert.True(world.data.researchData.getUnlocked(ResearchId.PipeVision));
+        Assert.Equal(0, count(InventoryItemPrototypeId.Lattice));
+        UnityEngine.Object.DestroyImmediate(node.gameObject);
     }
 }

@@ -525,6 +525,9 @@ public static class PropLogic {
                     case PropPrototypeId.ImplantReclaimer:
                         if (index == 1) prop->data.implantReclaimer.tickOffset = world.data.currentTick;
                         break;
+                    case PropPrototypeId.CapstoneNode:
+                        world.data.researchData.setUnlocked(ResearchId.PipeVision, true);
+                        break;
                 }
             }
         } else if (!upgraded && prop->getUpgraded(index)) {
