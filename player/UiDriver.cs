@@ -23,9 +23,9 @@ public static class UiDriver
         catch (Exception e) { Debug.LogException(e); }
     }
 
-    // Moves a Slider, picks a DropdownField entry or ticks a Toggle as a drag, a pick or a click would, through its value
-    // and so its ChangeEvent. TARGET (the longest leading words that find one) is found as `click` finds an element; the
-    // control is that element or, for a label, the first control after it.
+    // Moves a Slider, picks a DropdownField entry, ticks a Toggle or enters an IntegerField's number as a drag, a pick, a
+    // click or typing would, through its value and so its ChangeEvent. TARGET (the longest leading words that find one) is
+    // found as `click` finds an element; the control is that element or, for a label, the first control after it.
     public static void Set(string line)
     {
         string[] w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -35,16 +35,18 @@ public static class UiDriver
             VisualElement found = Find(string.Join(" ", w, 0, i), shown);
             if (found == null) continue;
             string value = string.Join(" ", w, i, w.Length - i);
-            int at = shown.FindIndex(shown.IndexOf(found), e => e is Slider || e is DropdownField || e is Toggle);
+            int at = shown.FindIndex(shown.IndexOf(found), e => e is Slider || e is DropdownField || e is Toggle || e is IntegerField);
             VisualElement control = at < 0 ? null : shown[at];
             if (control == null || !control.enabledInHierarchy) { Console.WriteLine("set " + line + ": no enabled control there"); return; }
             if (control is DropdownField d && !d.choices.Contains(value)) { Console.WriteLine("set " + line + ": no such choice in " + string.Join(", ", d.choices)); return; }
             float number = control is Slider ? float.Parse(value, System.Globalization.CultureInfo.InvariantCulture) : 0f;
             bool tick = control is Toggle && bool.Parse(value);
+            int whole = control is IntegerField ? int.Parse(value, System.Globalization.CultureInfo.InvariantCulture) : 0;
             try
             {
                 if (control is Slider s) s.value = number;
                 else if (control is Toggle t) t.value = tick;
+                else if (control is IntegerField n) n.value = whole;
                 else ((DropdownField)control).value = value;
             }
             catch (Exception e) { Debug.LogException(e); }
