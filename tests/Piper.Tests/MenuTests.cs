@@ -6,7 +6,8 @@ using UnityEngine;
 using UnityEngine.UIElements;
 using Xunit;
 
-// The menus' own rules: which saves the Load Game panel offers, and the HUD settings kept in the settings file.
+// The menus' own rules: which saves the Load Game panel offers, the HUD settings kept in the settings file, and the
+// frame rate that the Graphics settings set.
 // In the "PiperMain" collection: each test sets HOME, as other tests of that collection do.
 [Collection("PiperMain")]
 public class MenuTests {
@@ -48,5 +49,28 @@ public class MenuTests {
         loaded.load();
         Assert.Equal(HudAspect.Ratio21x9, loaded.hudAspect);
         Assert.Equal(HudFontSize.Normal, loaded.hudFontSize);
+    }
+
+    // The Graphics tab's Target Framerate sets the game's frame rate once VSync is off and Limit Framerate on, and
+    // takes no number under 1.
+    [Fact]
+    public void targetFramerateSetsTheFrameRateOnlyWithItsLimiterOn() {
+        SystemInit.init(); // the prototypes that the Interface tab's previews show
+        TestGame.game();
+        PiperMain.p.settings = new Settings();
+        var panel = new SettingsPanel();
+        new GameObject("menu").AddComponent<UIDocument>().rootVisualElement.Add(panel);
+        T control<T>(string label) where T : VisualElement => panel.Query<Label>().Where(l => l.text == label).First().parent.Q<T>();
+
+        control<Toggle>("VSync").value = false;
+        control<IntegerField>("Target Framerate").value = 30;
+        Assert.Equal(-1, Application.targetFrameRate);
+        control<Toggle>("Limit Framerate").value = true;
+        Assert.Equal(30, Application.targetFrameRate);
+        control<IntegerField>("Target Framerate").value = 0;
+        Assert.Equal(1, control<IntegerField>("Target Framerate").value);
+        Assert.Equal(1, Application.targetFrameRate);
+        control<Toggle>("VSync").value = true;
+        Assert.Equal(-1, Application.targetFrameRate);
     }
 }
