@@ -99,7 +99,7 @@ public static class UiDriver
 
     static void Collect(VisualElement e, List<VisualElement> into)
     {
-        if (e.style.display == DisplayStyle.None || !e.visible) return;
+        if (e.resolvedStyle.display == DisplayStyle.None || !e.visible) return;
         into.Add(e);
         for (int i = 0; i < e.childCount; i++) Collect(e[i], into);
     }

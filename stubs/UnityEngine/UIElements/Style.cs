@@ -145,6 +145,7 @@ namespace UnityEngine.UIElements
 
     public interface IResolvedStyle
     {
+        DisplayStyle display { get; }
         float width { get; }
         float height { get; }
     }

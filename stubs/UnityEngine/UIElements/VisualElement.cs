@@ -59,6 +59,7 @@ namespace UnityEngine.UIElements
 
         public Rect layout => new Rect(Resolve(m_style?.left, true), Resolve(m_style?.top, false),
             Resolve(m_style?.width, true), Resolve(m_style?.height, false));
+        DisplayStyle IResolvedStyle.display => displayed ? DisplayStyle.Flex : DisplayStyle.None;
         float IResolvedStyle.width => Resolve(m_style?.width, true);
         float IResolvedStyle.height => Resolve(m_style?.height, false);
 
