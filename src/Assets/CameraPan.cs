@@ -233,7 +233,7 @@ public class CameraPanCutscene
 
         PiperMain.p.game.playerObject.noclip = true;
         PiperMain.p.game.playerObject.teleport(firstPosition.pos, firstPosition.rot);
-        GameObject.FindObjectsByType<ScreenEffectsController>()[0].TurnOffAllEffects();
+        GameObject.FindObjectsByType<ScreenEffectsController>(FindObjectsSortMode.None)[0].TurnOffAllEffects();
     }
 
     private void start(int cutsceneIndexToUse)

@@ -46,7 +46,7 @@ public class ScannerPointsPrebake : IDisposable
     {
         var bounds = new Bounds();
         bool found = false;
-        foreach (var collider in UnityEngine.Object.FindObjectsByType<Collider>())
+        foreach (var collider in UnityEngine.Object.FindObjectsByType<Collider>(FindObjectsSortMode.None))
         {
             if ((1 << collider.gameObject.layer & ScanLayerMask) == 0) continue;
             if (found) bounds.Encapsulate(collider.bounds);

@@ -91,7 +91,7 @@ namespace UnityEngine
         public static T FindFirstObjectByType<T>() where T : Object => First<T>(false);
         public static T FindFirstObjectByType<T>(FindObjectsInactive inactive) where T : Object => First<T>(inactive == FindObjectsInactive.Include);
         public static T FindAnyObjectByType<T>() where T : Object => First<T>(false);
-        public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode = FindObjectsSortMode.None) where T : Object => FindAll<T>(false).ToArray();
+        public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => FindAll<T>(false).ToArray();
         public static T[] FindObjectsByType<T>(FindObjectsInactive inactive, FindObjectsSortMode sortMode) where T : Object
             => FindAll<T>(inactive == FindObjectsInactive.Include).ToArray();
     }
