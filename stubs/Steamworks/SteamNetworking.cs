@@ -15,6 +15,11 @@ namespace Steamworks
         k_ESteamNetworkingConnectionState_ProblemDetectedLocally = 5,
     }
 
+    public static class Constants
+    {
+        public const int k_cbMaxSteamNetworkingSocketsMessageSizeSend = 512 * 1024;
+    }
+
     public enum ESteamNetworkingConfigValue
     {
         k_ESteamNetworkingConfig_SendBufferSize = 9,

@@ -332,6 +332,11 @@ public unsafe class GNSNetworkBackend {
         int at = 0;
         while (c.receiveLength - at >= FRAME_HEADER_SIZE) {
             int length = BinaryPrimitives.ReadInt32LittleEndian(c.receiveBuffer.AsSpan(at));
+            if (length < 0 || length > Steamworks.Constants.k_cbMaxSteamNetworkingSocketsMessageSizeSend) {
+                setState(c, ConnectionState.ProblemDetectedLocally);
+                c.receiveLength = 0;
+                return;
+            }
             ushort lane = BinaryPrimitives.ReadUInt16LittleEndian(c.receiveBuffer.AsSpan(at + 4));
             if (c.receiveLength - at - FRAME_HEADER_SIZE < length) break;
             if (lane == ACCEPTED_LANE) {
