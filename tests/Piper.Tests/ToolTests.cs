@@ -101,6 +101,19 @@ public unsafe class ToolTests {
         Assert.Contains("9000\nKit", s[2]);
     }
 
+    // A placed Crimper's grab zone picks it up; a tool switch (X and back) drops the move, and the Crimper is picked up
+    // again and put down 20 degrees to the right, so its old place is empty.
+    [Fact]
+    public void aPlacedCrimperIsMovedAndAToolSwitchDropsTheMove() {
+        string[] s = play(newGame, giveItems, unlockAll, placeCrimper, new[] { "mouse 1", "wait 3", "look -0.28 13.654",
+            "wait 2", "mouse 0", "wait 3", "look 10 0", "wait 3", "screen", "key X", "wait 3", "key X", "wait 3",
+            "look -10 0", "wait 3", "screen", "mouse 0", "wait 3", "look 10 0", "wait 3", "mouse 0", "wait 5", "look -10 0",
+            "wait 3", "screen" });
+        Assert.Contains("Cancel placement", s[0]);
+        Assert.Contains("Move (Crimper)", s[1]);
+        Assert.DoesNotContain("Move (Crimper)", s[2]);
+    }
+
     // The placement trigger's remove mode takes back the Crimper placed before; the snap trigger's mode places a point.
     [Fact]
     public void theRemoveAndSnapPointTriggersSwitchToTheirModes() {

@@ -104,6 +104,8 @@ public class MoveObjectInteraction : InteractionMode
     {
         base.DeactivateMode();
         DestroyActiveHologram();
+        selectedSomething = false;
+        _movingPropBehaviour = null;
         distanceVisuals.Cleanup();
         _deleteHoldTarget = null;
         _deleteHoldTimer = 0f;
