@@ -116,7 +116,7 @@ public abstract class ObjectPlacerBase : InteractionMode
         hologramInstance.transform.position = attachSurfaceAtCursor.position + attachSurfaceAtCursor.normal * 0.01f;
         hologramInstance.transform.rotation = Utils.ComputeHologramRotation(attachSurfaceAtCursor.normal, rotationAmount);
         hologramInstance.transform.localScale = Vector3.one;
-        if (!flag)
+        if (!flag || !canAfford)
         {
             return false;
         }
