@@ -14,12 +14,14 @@ public class BaseSequenceIndicator : BaseIndicator
 
     protected override void SetStateOn(bool skip = false)
     {
+        sequence?.Kill();
         BuildToSequence();
         sequence.PlayForward();
     }
 
     protected override void SetStateOff(bool skip = false)
     {
+        sequence?.Kill();
         BuildFromSequence();
         sequence.PlayForward();
     }
