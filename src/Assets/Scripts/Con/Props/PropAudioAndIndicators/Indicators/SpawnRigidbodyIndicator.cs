@@ -11,7 +11,7 @@ public class SpawnRigidbodyIndicator : BaseIndicator {
         } else {
             Transform goUpperBound = transform.parent;
 
-            for (int i = 0; i < 4; i++) {
+            for (int i = 0; i < 4 && goUpperBound != null; i++) {
                 Rigidbody rb = goUpperBound.GetComponent<Rigidbody>();
 
                 if (rb != null) {
@@ -32,7 +32,7 @@ public class SpawnRigidbodyIndicator : BaseIndicator {
             GameObject go = GameObject.Instantiate(upEdgePrefab, transform.position, Quaternion.identity);
             Rigidbody goRB = go.GetComponent<Rigidbody>();
 
-            goRB.linearVelocity = parentRigidbody.linearVelocity;
+            goRB.linearVelocity = parentRigidbody != null ? parentRigidbody.linearVelocity : Vector3.zero;
         }
     }
 
@@ -44,7 +44,7 @@ public class SpawnRigidbodyIndicator : BaseIndicator {
             GameObject go = GameObject.Instantiate(downEdgePrefab, transform.position, Quaternion.identity);
             Rigidbody goRB = go.GetComponent<Rigidbody>();
 
-            goRB.linearVelocity = parentRigidbody.linearVelocity;
+            goRB.linearVelocity = parentRigidbody != null ? parentRigidbody.linearVelocity : Vector3.zero;
         }
     }
 }
