@@ -167,6 +167,7 @@ public class FirstPersonController : MonoBehaviour
     {
         PiperMain.p?.sessionActivity?.OnPlayerJump(transform.position); // the jump is no travel (no PiperMain: a lone player)
         transform.position = position;
+        Physics.SyncTransforms();
         verticalSpeed = 0f;
         if (cameraEuler is Vector3 euler)
         {

@@ -14,6 +14,9 @@ namespace UnityEngine
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
         public static bool queriesHitTriggers { get; set; } = true;
 
+        // Queries read the transforms as they are, so there is nothing to sync.
+        public static void SyncTransforms() { }
+
         // Live colliders on active objects that the mask and trigger setting let through, with their shapes.
         internal static List<(Collider col, Shape shape)> Candidates(int layerMask, QueryTriggerInteraction q, Bounds? area = null)
         {
