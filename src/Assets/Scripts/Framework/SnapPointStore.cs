@@ -7,7 +7,7 @@ using UnityEngine;
 // Saves and loads the snap point sets to a file in the profile folder.
 public static class SnapPointStore
 {
-	// whether load() was called this session. save() refuses to run before that, so a
+	// whether load() read the file this session. save() refuses to run before that, so a
 	// session that dies early, while the sets are still empty, cannot wipe the file.
 	static bool loaded = false;
 
@@ -68,15 +68,17 @@ public static class SnapPointStore
 	public static void Load()
 	{
 		SnapPointSet.DestroyAll();
-		loaded = true;
+		loaded = false;
 		if (!File.Exists(filePath))
 		{
+			loaded = true;
 			Debug.Log("SnapPointStore: no snap point file to load");
 			return;
 		}
 		try
 		{
 			string jsonText = File.ReadAllText(filePath);
+			loaded = true;
 			var root = Json.Parse<Dictionary<string, object>>(jsonText);
 			var sets = (List<object>)root["sets"];
 			int loadedCount = 0;
