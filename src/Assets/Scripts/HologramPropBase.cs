@@ -47,7 +47,7 @@ public abstract class HologramPropBase : MonoBehaviour
         ApplyExcludes(instance, upgradeMask);
 
         // Remove MonoBehaviours from full hierarchy (they're not active yet, so cleanup is safe)
-        var allScripts = instance.GetComponentsInChildren<MonoBehaviour>();
+        var allScripts = instance.GetComponentsInChildren<MonoBehaviour>(true);
         foreach (var script in allScripts)
             DestroyImmediate(script);
 
