@@ -141,7 +141,7 @@ public class PropPrototypes
 
         private void fetchBlobMeshData(GameObject tempInstance)
         {
-            WireframeData wireframeData = tempInstance.GetComponentInChildren<WireframeData>();
+            WireframeData wireframeData = tempInstance.GetComponentInChildren<WireframeData>(true);
             if (wireframeData == null)
             {
                 // no wireframe data = blob not supported on this prop

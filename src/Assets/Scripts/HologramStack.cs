@@ -7,7 +7,7 @@ public class HologramStack : HologramProp
     protected override void OnBeforeComponentsDestroyed(GameObject instance)
     {
         // Capture stack slot visuals before StackableCrateBehaviour components are destroyed
-        var stack = instance.GetComponentInChildren<StackableCrateBehaviour>();
+        var stack = instance.GetComponentInChildren<StackableCrateBehaviour>(true);
         _stackVisuals = stack != null ? stack.stackVisuals : null;
     }
 
