@@ -97,7 +97,7 @@ public class UnpackerBoosterTooltipProvider : PropTooltipProvider
                 input.SetCorrectness(true);
             }
             
-            Constants.unpackerBoosterNodeValues.TryGetValue(inputPoint->staticItemType, out var fluidNodeValue);
+            Constants.unpackerBoosterNodeValues.TryGetValue(fluidType, out var fluidNodeValue);
             boostAmount = fluidNodeValue.value;
             if (prop->getUpgraded(0))
             {
