@@ -54,8 +54,9 @@ public class VoyageTests {
     }
 }
 
-// PipeSyncer mirrors each pipe near the player with a PipeBody, and frees it when the pipe goes. Needs the PipeBody and
-// PipeSpline prefabs in src/Resources. In the "PiperMain" collection: it sets the global PiperMain.p.game.
+// PipeSyncer mirrors each pipe near the player with a PipeBody, and frees it when the pipe goes; PropSyncer each prop
+// with a copy of its prefab. Needs the PipeBody and PipeSpline prefabs in src/Resources. In the "PiperMain" collection:
+// it sets the global PiperMain.p.game.
 [Collection("PiperMain")]
 public unsafe class PipeSyncerTests : IDisposable {
     readonly World world = new World();
@@ -107,5 +108,22 @@ public unsafe class PipeSyncerTests : IDisposable {
         syncer.sync(false);
         Assert.Null(syncer.tryGet(new ConnectionPair(world, output, input)));
         Assert.False(body.gameObject.activeSelf);
+    }
+
+    // A Crimper turned a quarter where it stands (as a move there does) keeps one view, turned with it.
+    [Fact]
+    public void aPropTurnedInPlaceKeepsOneView() {
+        SystemInit.init();
+        Prop* crimper = world.get(world.props.allocate(ctx));
+        crimper->prototypeId = PropPrototypeId.Crimper;
+        crimper->position = new Vector3(2, 0, 0);
+        PropLogic.setupProp(world, crimper, ctx);
+        var syncer = new PropSyncer(world);
+        syncer.sync(true);
+
+        crimper->eulerRotation = new Vector3(0, 90, 0);
+        syncer.sync(false);
+        PropBehaviour view = Assert.Single(syncer.liveObjects.Values);
+        Assert.Equal(90f, view.transform.eulerAngles.y, 3);
     }
 }

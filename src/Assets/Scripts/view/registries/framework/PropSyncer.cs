@@ -82,7 +82,7 @@ public class PropSyncer
         // There's probably a better way of doing this than iterating
         foreach (var pair in liveObjects)
         {
-            if (!isStillAlive(pair.Value))
+            if (!isStillAlive(pair.Value) || !getLiveKey(world.tryGet(pair.Value.propHandle)).Equals(pair.Key))
             {
                 PropBehaviour b = pair.Value;
                 b.PrepareForPool();
