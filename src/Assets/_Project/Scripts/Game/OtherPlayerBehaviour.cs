@@ -102,6 +102,10 @@ public class OtherPlayerBehaviour : MonoBehaviour
             visuals.SetActive(false);
             playerText.setText("");
         }
+        else
+        {
+            visuals.SetActive(true);
+        }
 
         crouchProgress = Mathf.MoveTowards(crouchProgress, wantsCrouch ? 1f : 0f, crouchTweenSpeed * Time.deltaTime);
         Vector3 visualsLocalPos = visuals.transform.localPosition;
