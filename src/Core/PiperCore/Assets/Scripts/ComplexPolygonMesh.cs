@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 // Class to parse a Wavefront .obj file into C# classes
@@ -12,13 +13,13 @@ public class ComplexPolygonMesh
     {
         foreach (String line in objString.Split('\n'))
         {
-            if (line.StartsWith("v")) // Vertex
+            if (line.StartsWith("v ")) // Vertex
             {
                 String[] lineParts = line.Split(' ');
                 vertices.Add(new Vector3(
-                    float.Parse(lineParts[1]),
-                    float.Parse(lineParts[2]),
-                    float.Parse(lineParts[3])
+                    float.Parse(lineParts[1], CultureInfo.InvariantCulture),
+                    float.Parse(lineParts[2], CultureInfo.InvariantCulture),
+                    float.Parse(lineParts[3], CultureInfo.InvariantCulture)
                 ));
             }
             else if (line.StartsWith("f")) // Face
@@ -29,7 +30,7 @@ public class ComplexPolygonMesh
                 String[] lineParts = line.Split(' ');
                 for (int i = 1; i < lineParts.Length; i++)
                 {
-                    faceVertices.Add((Int16)(int.Parse(lineParts[i]) - 1));
+                    faceVertices.Add((Int16)(int.Parse(lineParts[i].Split('/')[0], CultureInfo.InvariantCulture) - 1));
                 }
             }
         }
