@@ -58,7 +58,7 @@ public class ConnectionPointBody : MonoBehaviour, TooltipProvider
         if (other == this)
             return false;
 
-        return !IsAlreadyConnected();
+        return !IsAlreadyConnected() && !other.IsAlreadyConnected();
     }
 
     public unsafe bool IsAlreadyConnected()
