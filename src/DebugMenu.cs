@@ -433,7 +433,7 @@ public class DebugMenu : MonoBehaviour
             var item = new Button() { text = cutscenes[i].name };
             item.AddToClassList("replay-item");
             var captureIndex = i;
-            item.RegisterCallback<MouseUpEvent>((evt) => {
+            Click(item, (evt) => {
                 var saveName = cutscenes[captureIndex].saveName;
                 if (saveName == null)
                 {
