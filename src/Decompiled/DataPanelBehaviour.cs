@@ -34,31 +34,34 @@ public class DataPanelBehaviour : PropBehaviour
 	{
 		base.resetVisualisation(isNewlyPlacedByPlayer);
 		ResearchNodePlacementTrigger[] componentsInChildren = dataRack.GetComponentsInChildren<ResearchNodePlacementTrigger>(includeInactive: true);
+		componentsInChildren[0].researchId = propHandle.p->data.dataPanel.researchId1;
 		if (componentsInChildren[0].researchId == ResearchId.None)
 		{
 			((Component)componentsInChildren[0]).gameObject.SetActive(false);
 		}
 		else
 		{
-			componentsInChildren[0].researchId = propHandle.p->data.dataPanel.researchId1;
+			((Component)componentsInChildren[0]).gameObject.SetActive(true);
 			componentsInChildren[0].enablingResearch = LookupEnablingResearch(componentsInChildren[0].researchId);
 		}
+		componentsInChildren[1].researchId = propHandle.p->data.dataPanel.researchId2;
 		if (componentsInChildren[1].researchId == ResearchId.None)
 		{
 			((Component)componentsInChildren[1]).gameObject.SetActive(false);
 		}
 		else
 		{
-			componentsInChildren[1].researchId = propHandle.p->data.dataPanel.researchId2;
+			((Component)componentsInChildren[1]).gameObject.SetActive(true);
 			componentsInChildren[1].enablingResearch = LookupEnablingResearch(componentsInChildren[1].researchId);
 		}
+		componentsInChildren[2].researchId = propHandle.p->data.dataPanel.researchId3;
 		if (componentsInChildren[2].researchId == ResearchId.None)
 		{
 			((Component)componentsInChildren[2]).gameObject.SetActive(false);
 		}
 		else
 		{
-			componentsInChildren[2].researchId = propHandle.p->data.dataPanel.researchId3;
+			((Component)componentsInChildren[2]).gameObject.SetActive(true);
 			componentsInChildren[2].enablingResearch = LookupEnablingResearch(componentsInChildren[2].researchId);
 		}
 		UpgradeAddPart componentInChildren = ((Component)this).GetComponentInChildren<UpgradeAddPart>(includeInactive: true);
