@@ -127,7 +127,7 @@ public class DecrypterTooltipProvider : PropTooltipProvider
 				connectionPointStatusElement.msg = "Connected";
 				connectionPointStatusElement.SetCorrectness(correct: true);
 			}
-			Constants.decrypterNodeValues.TryGetValue(ptr->staticItemType, out var value);
+			Constants.decrypterNodeValues.TryGetValue(fluidPrototypeId2, out var value);
 			num = value.value;
 			if (p->getUpgraded(0))
 			{
