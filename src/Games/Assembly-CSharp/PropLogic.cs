@@ -150,7 +150,7 @@ public static class PropLogic {
         }
 
         if (lifePropSupport == null) {
-            return 1000000000000000000.0; // basically cannot die
+            return 1.0 / 1000000000000000000.0; // basically cannot die
         }
 
         double percentageOfMax = Math.Min(calculateGoalJuicePerSecond(world, lifePropSupport->getHandleToSelf()), 2000000f) / 2000000.0;
@@ -563,7 +563,7 @@ public static class PropLogic {
                     break;
                 case PropPrototypeId.ImplantReclaimer:
                     // removing the build upgrade (slot 0) takes slot 1 down with it
-                    if (index == 0) prop->setUpgraded(1, false);
+                    if (index == 0 && prop->getUpgraded(1)) trySetUpgradeSlot(world, prop, 1, false);
                     break;
             }
         }

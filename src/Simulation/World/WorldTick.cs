@@ -279,10 +279,7 @@ public static unsafe class WorldTick {
         if (goals.researchPointsProduced < 1000f && perSecond > 0) {
             goals.researchPointsProduced = Math.Min(1000f, goals.researchPointsProduced + perSecond / Constants.TICKS_PER_SECOND);
         }
-        // without a Life Support machine the decay is a huge sentinel, "basically cannot die": nothing runs down
         double decay = PropLogic.calculateLifeSupportDecayPerSecond(world);
-        if (decay < 1e17) {
-            goals.lifeSupportPointsRemaining = Math.Max(0.0, goals.lifeSupportPointsRemaining - decay / Constants.TICKS_PER_SECOND);
-        }
+        goals.lifeSupportPointsRemaining = Math.Max(0.0, goals.lifeSupportPointsRemaining - decay / Constants.TICKS_PER_SECOND);
     }
 }
