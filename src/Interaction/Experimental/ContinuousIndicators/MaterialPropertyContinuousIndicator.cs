@@ -19,6 +19,7 @@ public class MaterialPropertyContinuousIndicator : BaseContinuousIndicator
         if (hardRewind && progress > state)
         {
             progress = state;
+            lastProgress = state;
         }
     }
 
