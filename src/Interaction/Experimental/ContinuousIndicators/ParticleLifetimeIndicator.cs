@@ -8,7 +8,7 @@ public class ParticleLifetimeIndicator : BaseContinuousIndicator
     protected override void Initialize()
     {
         _system = GetComponent<ParticleSystem>();
-        _baseLifetime = _system.main.startLifetime.constant;
+        if (_baseLifetime == 0f) _baseLifetime = _system.main.startLifetime.constant;
     }
 
     protected override void ApplyState()
