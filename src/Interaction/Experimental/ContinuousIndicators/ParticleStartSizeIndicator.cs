@@ -7,6 +7,7 @@ public class ParticleStartSizeIndicator : BaseContinuousIndicator
 
     protected override void Initialize()
     {
+        if (_system != null) return;
         _system = GetComponent<ParticleSystem>();
         _baseStartSize = _system.main.startSizeMultiplier;
     }
