@@ -22,6 +22,7 @@ public class RandomPausePassthroughIndicator : BaseIndicator
     {
         if (_nextOnEvent > -1 && _nextOnEvent < Time.time)
         {
+            _nextOnEvent = -1;
             SetChildrenState(true, false);
         }
     }
