@@ -45,7 +45,7 @@ namespace SandboxGen
                 foreach (Port i in nd.inputs) i.pair = null;
                 foreach (Port o in nd.outputs)
                     foreach (Port i in nd.inputs)
-                        if (i.pair == null && !i.isWildcard && i.fixedResource == o.fixedResource)
+                        if (i.pair == null && !i.isWildcard && !o.isWildcard && i.fixedResource == o.fixedResource)
                         {
                             i.pair = o; o.pair = i; o.passthrough = true;
                             break;
