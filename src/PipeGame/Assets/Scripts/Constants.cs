@@ -71,7 +71,7 @@ public static class Constants
     {
         { PipeType.Big, portableWorkshopSlotWidth },
         { PipeType.Normal, 0.1f },
-        { PipeType.Small, 0.7f }     
+        { PipeType.Small, 0.07f }     
     };
     private static readonly FluidPrototypeId[] SludgeFluid = new[] { FluidPrototypeId.Sludge, FluidPrototypeId.None, FluidPrototypeId.None, FluidPrototypeId.None, FluidPrototypeId.None };
     private static readonly FluidPrototypeId[] ExoFluid = new[] { FluidPrototypeId.Exo, FluidPrototypeId.None, FluidPrototypeId.None, FluidPrototypeId.None, FluidPrototypeId.None };
