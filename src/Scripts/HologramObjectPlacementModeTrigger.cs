@@ -112,10 +112,8 @@ public class HologramObjectPlacementModeTrigger : MonoBehaviour, IInteractable, 
 
     void SetState(int newState, bool force=false)
     {
-        if (newState != lastState || force)
-        {
-            lastState = newState;
-        }
+        if (newState == lastState && !force) return;
+        lastState = newState;
 
         hologram.SetState(newState == 1);
         switch (newState)
