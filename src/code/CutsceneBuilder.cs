@@ -280,6 +280,7 @@ public class CutsceneBuilder {
             if (segments[segmentIndex].built) {
                 segments[segmentIndex].traversed = true;
                 enqueueOnward(toConnectionPointIndex);
+                anything = true;
                 continue;
             }
 
