@@ -111,12 +111,14 @@ public abstract class DoorBehaviour : PropBehaviour, IInteractable, IGetHighligh
             if (sector != SectorId.None && sectorMaterials.Length > (int)sector)
             {
                 var material = sectorMaterials[(int)sector];
-                panelObjects[0].GetComponent<DoorControlPanel>().SetSectorMaterial(material);
-                panelObjects[1].GetComponent<DoorControlPanel>().SetSectorMaterial(material);
+                if (panelObjects.Length > 0 && panelObjects[0] != null)
+                    panelObjects[0].GetComponent<DoorControlPanel>().SetSectorMaterial(material);
+                if (panelObjects.Length > 1 && panelObjects[1] != null)
+                    panelObjects[1].GetComponent<DoorControlPanel>().SetSectorMaterial(material);
             }
         }
 
-        if (propHandle.p->data.door.opensDirectly && directOpenObject != null && sector != SectorId.None)
+        if (propHandle.p->data.door.opensDirectly && directOpenObject != null && sector != SectorId.None && sectorMaterials.Length > (int)sector)
         {
             var panel = directOpenObject.GetComponent<DoorControlPanel>();
             if (panel != null)
