@@ -58,6 +58,7 @@ public class PortableWorkshopBehaviour : PropBehaviour {
                 trigger.gameObject.SetActive(false);
                 continue;
             }
+            trigger.gameObject.SetActive(true);
             trigger.SetWhatToPlace(buildableId);
         }
     }
