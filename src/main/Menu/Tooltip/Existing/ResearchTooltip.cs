@@ -104,8 +104,10 @@ public class ResearchTooltip : TooltipElement {
         {
             foreach (PropPrototypeId propId in info.unlockedProps)
             {
+                PropPrototype unlockedProto = PropPrototypes.instance[propId];
+                if (unlockedProto == null) continue;
                 Label pill = new Label();
-                pill.text = PropPrototypes.instance[propId].name;
+                pill.text = unlockedProto.name;
                 pill.AddToClassList("research-unlock-pill");
                 right.Add(pill);
                 anyUnlocked = true;
