@@ -25,7 +25,7 @@ public class ConsolidatorBehaviour : AnimatedMachineBehaviour, IAmMovable
 		{
 			return;
 		}
-		Prop* ptr = PiperMain.p.game.world.tryGet(propHandle, PropPrototypeId.ItemMaker);
+		Prop* ptr = PiperMain.p.game.world.tryGet(propHandle, PropPrototypeId.Consolidator);
 		if (ptr == null)
 		{
 			return;
