@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using PipeAPI;
 using UnityEngine;
 using UnityEngine.UIElements;
 

@@ -1,5 +1,4 @@
 using DG.Tweening;
-using PipeAPI;
 using UnityEngine;
 
 public class CryopodBehaviour : PropBehaviour, IInteractable, IGetHighlighted

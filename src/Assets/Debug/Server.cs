@@ -9,7 +9,6 @@ using Steamworks;
 using System.Linq;
 using System.Diagnostics.Contracts;
 using Unity.Collections.LowLevel.Unsafe;
-using Archimedes.Patterns.Extensions;
 using System.IO.Compression;
 using Debug = UnityEngine.Debug;
 

@@ -1,4 +1,3 @@
-using UI.Screens.MainMenu;
 
 public static class HudAspectExtensions
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Topten.JsonKit;
-using UI.Screens.MainMenu;
 using UnityEngine;
 
 public class Settings

@@ -1,5 +1,4 @@
 using System;
-using Archimedes.Patterns.Extensions;
 
 public class SingleplayerNetworkManager : NetworkManager {
 	float updateAccumulatorTicks = 0f;

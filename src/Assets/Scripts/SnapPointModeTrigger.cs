@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using UI.Core;
 using UnityEngine;
 using UnityEngine.UIElements;
 

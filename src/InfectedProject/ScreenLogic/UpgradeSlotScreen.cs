@@ -1,6 +1,3 @@
-using Welremex;
-using Play.Items;
-using Recipes;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UIElements;
