@@ -508,7 +508,7 @@ public static class PropLogic {
                         break;
                     case PropPrototypeId.OverheadLocker:
                     case PropPrototypeId.LootablePanel:
-                        prop->data.refreshable.lastOpened = world.data.currentTick + 3600;
+                        prop->data.refreshable.lastOpened = world.data.currentTick + Constants.refreshableAutoCloseTime;
                         break;
                     case PropPrototypeId.UnpackerPlatform:
                         if (index == 0) world.data.unpackerDirty = true;
