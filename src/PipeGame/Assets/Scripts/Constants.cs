@@ -62,14 +62,14 @@ public static class Constants
     public const float UNPACKER_BOOSTER_MAX_DISTANCE = 20f;
     public const float UNPACKER_OUTLET_MAX_DISTANCE = 20f;
     public const int RESOURCES_PER_CRATE = 100;
-    public static Vector3 UNPACKER_PLATFORM_BOUNDING_BOX = new(portableWorkshopMaxLength, substrateIncrementalIncreaseFactor, portableWorkshopMaxLength);
+    public static Vector3 UNPACKER_PLATFORM_BOUNDING_BOX = new(10f, 2.5f, 10f);
     public const int juicePerSubstrate = 1000;
     public const float substrateIncrementalIncreaseFactor = 2.5f;
     public const int FINAL_SUBSTRATE = 7;
     public const int shardsPerFinalSubstrate = 20;
     public static Dictionary<PipeType, float> pipeTypeRadii = new()
     {
-        { PipeType.Big, portableWorkshopSlotWidth },
+        { PipeType.Big, 0.25f },
         { PipeType.Normal, 0.1f },
         { PipeType.Small, 0.07f }     
     };
@@ -338,7 +338,7 @@ public static class Constants
                     outputId = InventoryItemPrototypeId.Socket,
                     outputAmount = 1,
                     inputs = new[] { (InventoryItemPrototypeId.Obtainium, 50) },
-                    craftTime = sublimatorTicksPerSlate,
+                    craftTime = 36000,
                     slotsAvailable = 2
                 }
             }
@@ -362,7 +362,7 @@ public static class Constants
                     outputId = InventoryItemPrototypeId.Cluster,
                     outputAmount = 5,
                     inputs = new[] { (InventoryItemPrototypeId.FixtureExoPanel, 1) },
-                    craftTime = sublimatorTicksPerSlate,
+                    craftTime = 36000,
                     slotsAvailable = 3
                 }
             }
@@ -374,7 +374,7 @@ public static class Constants
                     outputId = InventoryItemPrototypeId.Lattice,
                     outputAmount = 1,
                     inputs = new[] { (InventoryItemPrototypeId.Cluster, 1), (InventoryItemPrototypeId.Mash, 1), (InventoryItemPrototypeId.HackSpike, 1) },
-                    craftTime = UNPACKER_CYCLE_LENGTH_MIN,
+                    craftTime = 7200,
                     slotsAvailable = 1
                 }
             }
@@ -386,7 +386,7 @@ public static class Constants
                     outputId = InventoryItemPrototypeId.Substrate,
                     outputAmount = 1,
                     inputs = new[] { (InventoryItemPrototypeId.Panel, 1), (InventoryItemPrototypeId.Lattice, 1), (InventoryItemPrototypeId.Minicircuit, 10) },
-                    craftTime = sublimatorTicksPerSlate,
+                    craftTime = 36000,
                     slotsAvailable = 1
                 }
             }
@@ -449,15 +449,15 @@ public static class Constants
             conf[i] = new AccessServerLevelConfig[8];
             for (int si = 0; si < 7; si++)
             {
-                conf[i][si] = new AccessServerLevelConfig(0, UNPACKER_CYCLE_LENGTH_MIN, UNPACKER_CYCLE_LENGTH_MAX, 864000);
+                conf[i][si] = new AccessServerLevelConfig(0, 7200, 54000, 864000);
             }
             conf[i][7] = new AccessServerLevelConfig(0, 90000, 155520000, 1892160000);
         }
 
         //Maintenance
-        conf[0][0] = new AccessServerLevelConfig(5, 15, UNPACKER_CYCLE_LENGTH_MIN, UNPACKER_CYCLE_LENGTH_MAX);
-        conf[0][1] = new AccessServerLevelConfig(400, 800, 18000, UNPACKER_CYCLE_LENGTH_MAX);
-        conf[0][2] = new AccessServerLevelConfig(400, 800, UNPACKER_CYCLE_LENGTH_MAX, 162000);
+        conf[0][0] = new AccessServerLevelConfig(5, 15, 7200, 54000);
+        conf[0][1] = new AccessServerLevelConfig(400, 800, 18000, 54000);
+        conf[0][2] = new AccessServerLevelConfig(400, 800, 54000, 162000);
         conf[0][3] = new AccessServerLevelConfig(400, 1200, 216000, 1296000);
         conf[0][4] = new AccessServerLevelConfig(400, 16000, 216000, 1728000);
 
@@ -468,8 +468,8 @@ public static class Constants
         conf[1][0] = new AccessServerLevelConfig(0, 3200, 108000, 864000);
 
         //Fabrication
-        conf[3][0] = new AccessServerLevelConfig(400, 800, UNPACKER_CYCLE_LENGTH_MIN, 90000);
-        conf[3][1] = new AccessServerLevelConfig(400, 1200, UNPACKER_CYCLE_LENGTH_MAX, 648000);
+        conf[3][0] = new AccessServerLevelConfig(400, 800, 7200, 90000);
+        conf[3][1] = new AccessServerLevelConfig(400, 1200, 54000, 648000);
 
         return conf;
     }
@@ -477,9 +477,9 @@ public static class Constants
     public static SubstrateBuildData[] substrateBuildData = new[]
     {
         new SubstrateBuildData(0, 20, 1, 2),
-        new SubstrateBuildData(10, 45, 120, sublimatorTicksPerSlate), 
-        new SubstrateBuildData(50, 80, 1200, sublimatorTicksPerSlate),
-        new SubstrateBuildData(50, 150, 3600, UNPACKER_CYCLE_LENGTH_MAX),
+        new SubstrateBuildData(10, 45, 120, 36000), 
+        new SubstrateBuildData(50, 80, 1200, 36000),
+        new SubstrateBuildData(50, 150, 3600, 54000),
         new SubstrateBuildData(100, 300, 3600, 72000),
         new SubstrateBuildData(100, 600, 3600, 72000),
         new SubstrateBuildData(210, 600, 14400, 144000),
@@ -487,9 +487,9 @@ public static class Constants
         new SubstrateBuildData(210, 1500, 18000, 432000),
         new SubstrateBuildData(600, 1800, 18000, 432000),
         new SubstrateBuildData(600, 2100, 18000, 432000),
-        new SubstrateBuildData(1200, 2400, UNPACKER_CYCLE_LENGTH_MAX, 432000),
-        new SubstrateBuildData(1200, fabricatorCycleTime*1, UNPACKER_CYCLE_LENGTH_MAX, 432000),
-        new SubstrateBuildData(1200, 3000, UNPACKER_CYCLE_LENGTH_MAX, 432000),
+        new SubstrateBuildData(1200, 2400, 54000, 432000),
+        new SubstrateBuildData(1200, 2700, 54000, 432000),
+        new SubstrateBuildData(1200, 3000, 54000, 432000),
         new SubstrateBuildData(3000, 6000, 216000, 2160000)
     };
 
