@@ -16,30 +16,30 @@ public class ConsolidatorTooltipProvider : PropTooltipProvider
 		{
 			return list;
 		}
-		Label label = new Label
+		Label countLabel = new Label
 		{
 			name = "count"
 		};
-		label.AddToClassList("hudtext");
-		_propTooltip.extraContent.Add(label);
-		Label label2 = new Label
+		countLabel.AddToClassList("hudtext");
+		_propTooltip.extraContent.Add(countLabel);
+		Label storedLabel = new Label
 		{
 			name = "stored"
 		};
-		label2.AddToClassList("hudtext");
-		_propTooltip.extraContent.Add(label2);
-		Label label3 = new Label
+		storedLabel.AddToClassList("hudtext");
+		_propTooltip.extraContent.Add(storedLabel);
+		Label fullLabel = new Label
 		{
 			name = "full"
 		};
-		label3.AddToClassList("hudtext");
-		_propTooltip.extraContent.Add(label3);
-		Label label4 = new Label
+		fullLabel.AddToClassList("hudtext");
+		_propTooltip.extraContent.Add(fullLabel);
+		Label nextLabel = new Label
 		{
 			name = "next"
 		};
-		label4.AddToClassList("hudtext");
-		_propTooltip.extraContent.Add(label4);
+		nextLabel.AddToClassList("hudtext");
+		_propTooltip.extraContent.Add(nextLabel);
 		return list;
 	}
 
@@ -55,26 +55,26 @@ public class ConsolidatorTooltipProvider : PropTooltipProvider
 		int connectionCount = p->data.itemMaker.connectionCount;
 		_propTooltip.Q<Label>("count").text = $"Connected: {connectionCount} / {p->nodeCount}";
 		_propTooltip.Q<Label>("stored").text = $"Stored: {p->data.itemMaker.storedCount} / {p->data.itemMaker.maxStored}";
-		bool flag = p->data.itemMaker.storedCount < p->data.itemMaker.maxStored && connectionCount > 0;
-		string text = "Time until full: Never";
+		bool producing = p->data.itemMaker.storedCount < p->data.itemMaker.maxStored && connectionCount > 0;
+		string fullText = "Time until full: Never";
 		if (connectionCount > 0)
 		{
-			int num = p->data.itemMaker.maxStored - p->data.itemMaker.storedCount;
-			int num2 = (int)(p->data.itemMaker.nextMakeTick - world.data.currentTick);
-			int num3 = (int)(1800 / connectionCount * 0.8f);
+			int itemsToFull = p->data.itemMaker.maxStored - p->data.itemMaker.storedCount;
+			int ticksToNext = (int)(p->data.itemMaker.nextMakeTick - world.data.currentTick);
+			int makeTime = (int)(1800 / connectionCount * 0.8f);
 			if (p->getUpgraded(0))
 			{
-				num3 = (int)((float)num3 * 0.8f);
+				makeTime = (int)((float)makeTime * Constants.consolidatorSpeedUpgradeMod);
 			}
-			int num4 = num3 * (num - 1) + num2;
-			text = ((p->data.itemMaker.storedCount == p->data.itemMaker.maxStored) ? "Output Full" : ("Time until full: " + Utils.formatSecondsAsTime((ulong)num4 / 60uL)));
+			int ticksToFull = makeTime * (itemsToFull - 1) + ticksToNext;
+			fullText = ((p->data.itemMaker.storedCount == p->data.itemMaker.maxStored) ? "Output Full" : ("Time until full: " + Utils.formatSecondsAsTime((ulong)ticksToFull / Constants.TICKS_PER_SECOND)));
 		}
-		_propTooltip.Q<Label>("full").text = text;
-		Label label = _propTooltip.Q<Label>("next");
-		label.style.display = (flag ? DisplayStyle.Flex : DisplayStyle.None);
-		if (flag)
+		_propTooltip.Q<Label>("full").text = fullText;
+		Label nextLabel = _propTooltip.Q<Label>("next");
+		nextLabel.style.display = (producing ? DisplayStyle.Flex : DisplayStyle.None);
+		if (producing)
 		{
-			label.text = "Time until next: " + Utils.formatSecondsAsTime((p->data.itemMaker.nextMakeTick - world.data.currentTick) / 60uL);
+			nextLabel.text = "Time until next: " + Utils.formatSecondsAsTime((p->data.itemMaker.nextMakeTick - world.data.currentTick) / Constants.TICKS_PER_SECOND);
 		}
 	}
 }

@@ -30,18 +30,18 @@ public class CryopodBehaviour : PropBehaviour, IInteractable, IGetHighlighted
 
 	public unsafe static Vector3 getTargetPoint(Prop* prop)
 	{
-		Transform transform = PropPrototypes.instance[PropPrototypeId.Cryopod].prefab.transform;
-		Vector3 zero = Vector3.zero;
-		Transform[] componentsInChildren = transform.GetComponentsInChildren<Transform>(includeInactive: true);
-		foreach (Transform transform2 in componentsInChildren)
+		Transform prefabTransform = PropPrototypes.instance[PropPrototypeId.Cryopod].prefab.transform;
+		Vector3 localTargetPoint = Vector3.zero;
+		Transform[] children = prefabTransform.GetComponentsInChildren<Transform>(includeInactive: true);
+		foreach (Transform child in children)
 		{
-			if (((Object)transform2).name == "TargetPoint")
+			if (child.name == "TargetPoint")
 			{
-				zero = transform.InverseTransformPoint(transform2.position);
+				localTargetPoint = prefabTransform.InverseTransformPoint(child.position);
 				break;
 			}
 		}
-		return (Vector3)prop->position + Quaternion.Euler((Vector3)prop->eulerRotation) * zero;
+		return (Vector3)prop->position + Quaternion.Euler((Vector3)prop->eulerRotation) * localTargetPoint;
 	}
 
 	private void Awake()
@@ -50,7 +50,7 @@ public class CryopodBehaviour : PropBehaviour, IInteractable, IGetHighlighted
 		SUtil.ReleaseAssert(lid != null);
 		if (highlight != null)
 		{
-			((Component)highlight).gameObject.SetActive(false);
+			highlight.gameObject.SetActive(false);
 		}
 	}
 
@@ -88,7 +88,7 @@ public class CryopodBehaviour : PropBehaviour, IInteractable, IGetHighlighted
 	public void Interact(InteractionMode interactionMode)
 	{
 		used = true;
-		PiperMain.p.game.SaveGameDeferred(PlaySequence, "-finished");
+		PiperMain.p.game.SaveGameDeferred(PlaySequence, finishedSaveSuffix);
 	}
 
 	private void PlaySequence()
@@ -97,13 +97,13 @@ public class CryopodBehaviour : PropBehaviour, IInteractable, IGetHighlighted
 		FirstPersonController playerObject = PiperMain.p.game.playerObject;
 		playerObject.EnterEndSequence();
 		HighlightOff();
-		Transform characterCamera = ((Component)playerObject.characterCamera).transform;
+		Transform characterCamera = playerObject.characterCamera.transform;
 		TeleportEffectsDirector effects = Object.FindFirstObjectByType<TeleportEffectsDirector>();
 		Sequence sequence = DOTween.Sequence();
 		sequence.Append(characterCamera.DOMove(cameraTarget.position, cameraMoveDuration).SetEase(cameraMoveEase));
 		sequence.Join(characterCamera.DORotateQuaternion(cameraTarget.rotation, cameraMoveDuration).SetEase(cameraMoveEase));
 		sequence.Append(lid.DOLocalRotateQuaternion(Quaternion.identity, lidCloseDuration).SetEase(lidCloseEase));
-		sequence.SetLink(((Component)this).gameObject);
+		sequence.SetLink(gameObject);
 		sequence.OnComplete(delegate
 		{
 			effects.PlayEndSequence(PiperMain.p.goToPostGame);
@@ -128,11 +128,11 @@ public class CryopodBehaviour : PropBehaviour, IInteractable, IGetHighlighted
 
 	GameObject IGetHighlighted.GetGameObject()
 	{
-		return ((Component)this).gameObject;
+		return gameObject;
 	}
 
 	GameObject IInteractable.GetGameObject()
 	{
-		return ((Component)this).gameObject;
+		return gameObject;
 	}
 }

@@ -23,48 +23,47 @@ public class DataPanelBehaviour : PropBehaviour
 
 	private static ResearchId LookupEnablingResearch(ResearchId researchId)
 	{
-		if (!Constants.researchDescriptions.TryGetValue(researchId, out var value))
+		if (!Constants.researchDescriptions.TryGetValue(researchId, out var info))
 		{
 			return ResearchId.Base;
 		}
-		return value.requiredResearch;
+		return info.requiredResearch;
 	}
 
 	public unsafe override void resetVisualisation(bool isNewlyPlacedByPlayer)
 	{
 		base.resetVisualisation(isNewlyPlacedByPlayer);
-		ResearchNodePlacementTrigger[] componentsInChildren = dataRack.GetComponentsInChildren<ResearchNodePlacementTrigger>(includeInactive: true);
-		componentsInChildren[0].researchId = propHandle.p->data.dataPanel.researchId1;
-		if (componentsInChildren[0].researchId == ResearchId.None)
+		ResearchNodePlacementTrigger[] triggers = dataRack.GetComponentsInChildren<ResearchNodePlacementTrigger>(includeInactive: true);
+		triggers[0].researchId = propHandle.p->data.dataPanel.researchId1;
+		if (triggers[0].researchId == ResearchId.None)
 		{
-			((Component)componentsInChildren[0]).gameObject.SetActive(false);
+			triggers[0].gameObject.SetActive(false);
 		}
 		else
 		{
-			((Component)componentsInChildren[0]).gameObject.SetActive(true);
-			componentsInChildren[0].enablingResearch = LookupEnablingResearch(componentsInChildren[0].researchId);
+			triggers[0].gameObject.SetActive(true);
+			triggers[0].enablingResearch = LookupEnablingResearch(triggers[0].researchId);
 		}
-		componentsInChildren[1].researchId = propHandle.p->data.dataPanel.researchId2;
-		if (componentsInChildren[1].researchId == ResearchId.None)
+		triggers[1].researchId = propHandle.p->data.dataPanel.researchId2;
+		if (triggers[1].researchId == ResearchId.None)
 		{
-			((Component)componentsInChildren[1]).gameObject.SetActive(false);
+			triggers[1].gameObject.SetActive(false);
 		}
 		else
 		{
-			((Component)componentsInChildren[1]).gameObject.SetActive(true);
-			componentsInChildren[1].enablingResearch = LookupEnablingResearch(componentsInChildren[1].researchId);
+			triggers[1].gameObject.SetActive(true);
+			triggers[1].enablingResearch = LookupEnablingResearch(triggers[1].researchId);
 		}
-		componentsInChildren[2].researchId = propHandle.p->data.dataPanel.researchId3;
-		if (componentsInChildren[2].researchId == ResearchId.None)
+		triggers[2].researchId = propHandle.p->data.dataPanel.researchId3;
+		if (triggers[2].researchId == ResearchId.None)
 		{
-			((Component)componentsInChildren[2]).gameObject.SetActive(false);
+			triggers[2].gameObject.SetActive(false);
 		}
 		else
 		{
-			((Component)componentsInChildren[2]).gameObject.SetActive(true);
-			componentsInChildren[2].enablingResearch = LookupEnablingResearch(componentsInChildren[2].researchId);
+			triggers[2].gameObject.SetActive(true);
+			triggers[2].enablingResearch = LookupEnablingResearch(triggers[2].researchId);
 		}
-		UpgradeAddPart componentInChildren = ((Component)this).GetComponentInChildren<UpgradeAddPart>(includeInactive: true);
-		componentInChildren.SetAllowVisibility(!propHandle.p->getUpgraded(0));
+		GetComponentInChildren<UpgradeAddPart>(includeInactive: true).SetAllowVisibility(!propHandle.p->getUpgraded(0));
 	}
 }

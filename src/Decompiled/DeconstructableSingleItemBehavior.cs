@@ -41,12 +41,12 @@ public class DeconstructableSingleItemBehavior : CollectableItemBehavior
 
 	public override void EndVisuals()
 	{
-		GameObject val = Object.Instantiate<GameObject>(((Component)takenSystem).gameObject, ((Component)takenSystem).transform.parent);
+		GameObject replacement = Object.Instantiate<GameObject>(takenSystem.gameObject, takenSystem.transform.parent);
 		takenSystem.TriggerSubEmitter(0);
-		((Component)takenSystem).transform.SetParent(null);
-		((Component)takenSystem).gameObject.AddComponent<OneTimeParticle>();
+		takenSystem.transform.SetParent(null);
+		takenSystem.gameObject.AddComponent<OneTimeParticle>();
 		takenSystem.Stop(false);
-		takenSystem = val.GetComponent<ParticleSystem>();
+		takenSystem = replacement.GetComponent<ParticleSystem>();
 		ResetVisuals();
 	}
 
@@ -63,9 +63,9 @@ public class DeconstructableSingleItemBehavior : CollectableItemBehavior
 		ParticleSystem.EmissionModule emission = takenSystem.emission;
 		emission.rateOverTime = new ParticleSystem.MinMaxCurve(progress * (float)deconParticles);
 		ParticleSystem.MainModule main = takenSystem.main;
-		Color val = Utils.HSVToRGB(progress * 120f, 1f, 1f);
-		val.a = 0.5f;
-		main.startColor = new ParticleSystem.MinMaxGradient(val);
+		Color color = Utils.HSVToRGB(progress * 120f, 1f, 1f);
+		color.a = 0.5f;
+		main.startColor = new ParticleSystem.MinMaxGradient(color);
 	}
 
 	public override bool IsBeingInteractedWith()

@@ -9,12 +9,12 @@ public class DecrypterBehavior : PropBehaviour, IAmMovable
 
 	PropHandle IAmMovable.GetHandle()
 	{
-		return ((PropBehaviour)this).propHandle;
+		return propHandle;
 	}
 
 	UnityEngine.GameObject IAmMovable.GetGameObject()
 	{
-		return ((PropBehaviour)this).gameObject;
+		return gameObject;
 	}
 
 	public override void updateVisualisation()

@@ -23,12 +23,11 @@ public class DecrypterTooltipProvider : PropTooltipProvider
 			return list;
 		}
 		PropTooltipProvider.addActiveStatusTooltip(_propTooltip);
-		Label label = new Label();
-		label.text = "Input:";
-		Label label2 = label;
-		label2.AddToClassList("hudtext");
-		label2.AddToClassList("tooltip-section-header");
-		_propTooltip.Add(label2);
+		Label inputHeading = new Label();
+		inputHeading.text = "Input:";
+		inputHeading.AddToClassList("hudtext");
+		inputHeading.AddToClassList("tooltip-section-header");
+		_propTooltip.Add(inputHeading);
 		ConnectionPointStatusElement connectionPointStatusElement = new ConnectionPointStatusElement();
 		connectionPointStatusElement.AddToClassList("tooltip-input-item");
 		connectionPointStatusElement.AddToClassList("tooltip-omni-input-item");
@@ -37,21 +36,20 @@ public class DecrypterTooltipProvider : PropTooltipProvider
 		connectionPointStatusElement.msg = "Not Connected";
 		connectionPointStatusElement.SetCorrectness(correct: false);
 		_propTooltip.Add(connectionPointStatusElement);
-		Label label3 = new Label
+		Label effortLabel = new Label
 		{
 			name = "effort"
 		};
-		label3.AddToClassList("hudtext");
-		_propTooltip.extraContent.Add(label3);
+		effortLabel.AddToClassList("hudtext");
+		_propTooltip.extraContent.Add(effortLabel);
 		VisualElement visualElement = new VisualElement();
 		visualElement.AddToClassList("tooltip-rule");
 		_propTooltip.extraContent.Add(visualElement);
-		Label label4 = new Label();
-		label4.text = "Upgrades:";
-		Label label5 = label4;
-		label5.AddToClassList("hudtext");
-		label5.AddToClassList("tooltip-section-header");
-		_propTooltip.extraContent.Add(label5);
+		Label upgradesHeading = new Label();
+		upgradesHeading.text = "Upgrades:";
+		upgradesHeading.AddToClassList("hudtext");
+		upgradesHeading.AddToClassList("tooltip-section-header");
+		_propTooltip.extraContent.Add(upgradesHeading);
 		_upgradeElements.Clear();
 		foreach (UpgradeSlotPrototype upgradeSlot in PropPrototypes.instance[PropPrototypeId.Decrypter].upgradeSlots)
 		{
@@ -76,47 +74,47 @@ public class DecrypterTooltipProvider : PropTooltipProvider
 			return;
 		}
 		Prop* p = propHandle.p;
-		Node* p2 = p->getNode(0).p;
-		bool satisfied = p2->satisfied;
+		Node* node = p->getNode(0).p;
+		bool satisfied = node->satisfied;
 		_propTooltip.Q<StatusElement>("satisfied").status = (satisfied ? "Active" : "Inactive");
 		_propTooltip.Q<StatusElement>("satisfied").SetCorrectness(satisfied);
-		ConnectionPoint* ptr = null;
-		for (int i = 0; i < p2->connectionPointCount; i++)
+		ConnectionPoint* inputPoint = null;
+		for (int i = 0; i < node->connectionPointCount; i++)
 		{
-			ConnectionPoint* ptr2 = PiperMain.p.game.world.get(p2->getConnectionPoint(i));
-			if (ptr2->connectionType == ConnectionPointType.Input)
+			ConnectionPoint* point = PiperMain.p.game.world.get(node->getConnectionPoint(i));
+			if (point->connectionType == ConnectionPointType.Input)
 			{
-				ptr = ptr2;
+				inputPoint = point;
 				break;
 			}
 		}
-		int num = 0;
+		int effort = 0;
 		ConnectionPointStatusElement connectionPointStatusElement = _propTooltip.Q<ConnectionPointStatusElement>(null, "tooltip-omni-input-item");
 		World world = PiperMain.p.game.world;
-		if (ptr != null)
+		if (inputPoint != null)
 		{
-			bool flag = ptr->connectedTo != null;
-			FluidPrototypeId fluidPrototypeId = (flag ? world.get(ptr->connectedTo)->currentItemType : FluidPrototypeId.None);
-			FluidPrototypeId fluidPrototypeId2 = ((ptr->staticItemType == FluidPrototypeId.None) ? fluidPrototypeId : ptr->staticItemType);
-			if (fluidPrototypeId2 != FluidPrototypeId.None)
+			bool connected = inputPoint->connectedTo != null;
+			FluidPrototypeId connectedFluid = (connected ? world.get(inputPoint->connectedTo)->currentItemType : FluidPrototypeId.None);
+			FluidPrototypeId decryptFluid = ((inputPoint->staticItemType == FluidPrototypeId.None) ? connectedFluid : inputPoint->staticItemType);
+			if (decryptFluid != FluidPrototypeId.None)
 			{
-				connectionPointStatusElement.SetFluid(fluidPrototypeId2);
+				connectionPointStatusElement.SetFluid(decryptFluid);
 			}
 			else
 			{
 				connectionPointStatusElement.fluid = "Decrypt Fluid";
 			}
-			if (!flag)
+			if (!connected)
 			{
 				connectionPointStatusElement.msg = "Not Connected";
 				connectionPointStatusElement.SetCorrectness(correct: false);
 			}
-			else if (fluidPrototypeId == FluidPrototypeId.None)
+			else if (connectedFluid == FluidPrototypeId.None)
 			{
 				connectionPointStatusElement.msg = "Empty Pipe";
 				connectionPointStatusElement.SetCorrectness(correct: false);
 			}
-			else if (!Constants.decrypterNodeValues.ContainsKey(fluidPrototypeId))
+			else if (!Constants.decrypterNodeValues.ContainsKey(connectedFluid))
 			{
 				connectionPointStatusElement.msg = "Wrong Fluid";
 				connectionPointStatusElement.SetCorrectness(correct: false);
@@ -126,55 +124,51 @@ public class DecrypterTooltipProvider : PropTooltipProvider
 				connectionPointStatusElement.msg = "Connected";
 				connectionPointStatusElement.SetCorrectness(correct: true);
 			}
-			Constants.decrypterNodeValues.TryGetValue(fluidPrototypeId2, out var value);
-			num = value.value;
+			Constants.decrypterNodeValues.TryGetValue(decryptFluid, out var nodeValue);
+			effort = nodeValue.value;
 			if (p->getUpgraded(0))
 			{
-				num *= 2;
+				effort *= 2;
 			}
-			UpdateFluidListTooltip(_fluidListTooltip, ptr);
+			UpdateFluidListTooltip(_fluidListTooltip, inputPoint);
 		}
-		_propTooltip.Q<Label>("effort").text = (satisfied ? ("Contributing " + num + " effort") : ("Would contribute " + num + " effort"));
+		_propTooltip.Q<Label>("effort").text = (satisfied ? ("Contributing " + effort + " effort") : ("Would contribute " + effort + " effort"));
 		List<UpgradeSlotPrototype> upgradeSlots = PropPrototypes.instance[PropPrototypeId.Decrypter].upgradeSlots;
-		int num2 = 0;
-		foreach (UpgradeSlotPrototype item in upgradeSlots)
+		int index = 0;
+		foreach (UpgradeSlotPrototype slot in upgradeSlots)
 		{
-			_upgradeElements[num2].SetActive(p->getUpgraded(item.group));
-			num2++;
+			_upgradeElements[index].SetActive(p->getUpgraded(slot.group));
+			index++;
 		}
 	}
 
 	public static TooltipElement BuildFluidListTooltip()
 	{
 		TooltipElement tooltipElement = new TooltipElement();
-		Label label = new Label();
-		label.text = "Decrypt Values:";
-		Label label2 = label;
-		label2.AddToClassList("hudtext");
-		label2.AddToClassList("tooltip-section-header");
-		tooltipElement.Add(label2);
+		Label heading = new Label();
+		heading.text = "Decrypt Values:";
+		heading.AddToClassList("hudtext");
+		heading.AddToClassList("tooltip-section-header");
+		tooltipElement.Add(heading);
 		VisualElement visualElement = new VisualElement();
 		visualElement.AddToClassList("fluid-list-header");
-		Label label3 = new Label();
-		label3.text = "Fluid";
-		Label label4 = label3;
-		label4.AddToClassList("header-fluid");
-		Label label5 = new Label();
-		label5.text = "Effort";
-		Label label6 = label5;
-		label6.AddToClassList("header-effort");
-		visualElement.Add(label4);
-		visualElement.Add(label6);
+		Label fluidHeader = new Label();
+		fluidHeader.text = "Fluid";
+		fluidHeader.AddToClassList("header-fluid");
+		Label effortHeader = new Label();
+		effortHeader.text = "Effort";
+		effortHeader.AddToClassList("header-effort");
+		visualElement.Add(fluidHeader);
+		visualElement.Add(effortHeader);
 		tooltipElement.Add(visualElement);
-		FluidPrototypeId[] decrypterNodeFluidTypes = Constants.decrypterNodeFluidTypes;
-		foreach (FluidPrototypeId fluidPrototypeId in decrypterNodeFluidTypes)
+		foreach (FluidPrototypeId fluidPrototypeId in Constants.decrypterNodeFluidTypes)
 		{
-			int value = Constants.decrypterNodeValues[fluidPrototypeId].value;
+			int effort = Constants.decrypterNodeValues[fluidPrototypeId].value;
 			ConnectionPointStatusElement connectionPointStatusElement = new ConnectionPointStatusElement();
 			connectionPointStatusElement.AddToClassList("tooltip-fluid-item");
 			connectionPointStatusElement.direction = "";
 			connectionPointStatusElement.SetFluid(fluidPrototypeId);
-			connectionPointStatusElement.msg = $"{value}";
+			connectionPointStatusElement.msg = $"{effort}";
 			connectionPointStatusElement.SetNeutral();
 			tooltipElement.Add(connectionPointStatusElement);
 		}
@@ -183,11 +177,11 @@ public class DecrypterTooltipProvider : PropTooltipProvider
 
 	public unsafe static void UpdateFluidListTooltip(TooltipElement tooltip, ConnectionPoint* inputPoint)
 	{
-		FluidPrototypeId fluidPrototypeId = ((inputPoint->connectedTo != null) ? PiperMain.p.game.world.get(inputPoint->connectedTo)->currentItemType : FluidPrototypeId.None);
+		FluidPrototypeId connectedFluid = ((inputPoint->connectedTo != null) ? PiperMain.p.game.world.get(inputPoint->connectedTo)->currentItemType : FluidPrototypeId.None);
 		List<ConnectionPointStatusElement> list = tooltip.Query<ConnectionPointStatusElement>(null, "tooltip-fluid-item").ToList();
 		for (int i = 0; i < Constants.decrypterNodeFluidTypes.Length; i++)
 		{
-			bool highlighted = Constants.decrypterNodeFluidTypes[i] == fluidPrototypeId;
+			bool highlighted = Constants.decrypterNodeFluidTypes[i] == connectedFluid;
 			list[i].SetNeutral();
 			list[i].SetHighlighted(highlighted);
 		}

@@ -35,7 +35,7 @@ public class ColdBoosterTooltipProvider : PropTooltipProvider
 			bool satisfied = propHandle.p->getNode(0).p->satisfied;
 			_propTooltip.Q<StatusElement>("satisfied").status = (satisfied ? "Active" : "Inactive");
 			_propTooltip.Q<StatusElement>("satisfied").SetCorrectness(satisfied);
-			_propTooltip.Q<Label>("capacityContribution").text = (satisfied ? $"Contributing +{3} Fridge Zone capacity" : $"Would contribute +{3} Fridge Zone capacity");
+			_propTooltip.Q<Label>("capacityContribution").text = (satisfied ? $"Contributing +{Constants.fridgeZoneColdBoosterCapacityBonus} Fridge Zone capacity" : $"Would contribute +{Constants.fridgeZoneColdBoosterCapacityBonus} Fridge Zone capacity");
 		}
 	}
 }

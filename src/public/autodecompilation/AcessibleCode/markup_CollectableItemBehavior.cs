@@ -21,9 +21,9 @@ public class CollectableItemBehavior : PropBehaviour, IInteractable
 	public unsafe virtual void GetPrimaryVerb(out string text, out bool actionEnabled, out string errorMessage)
 	{
 		text = "Take " + InventoryItemPrototypes.instance[propHandle.p->data.collectable.givenItem].name;
-		string str = ErrorMessage();
-		actionEnabled = (str == "");
-		errorMessage = str;
+		string error = ErrorMessage();
+		actionEnabled = (error == "");
+		errorMessage = error;
 	}
 
 	public unsafe string ErrorMessage()

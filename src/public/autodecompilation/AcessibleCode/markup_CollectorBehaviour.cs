@@ -81,11 +81,11 @@ public class CollectorBehaviour : SlotCrafterBehavior, IAmMovable
 	private unsafe void RefreshLinkState()
 	{
 		World world = PiperMain.p.game.world;
-		Prop* ptr = PropLogic.findLinkedScrubber(world, propHandle.p);
-		_active = ptr != null && PropLogic.collectorActive(world, propHandle.p);
-		if (ptr != null)
+		Prop* scrubber = PropLogic.findLinkedScrubber(world, propHandle.p);
+		_active = scrubber != null && PropLogic.collectorActive(world, propHandle.p);
+		if (scrubber != null)
 		{
-			_targetPoint = ReactorLinks.scrubberTargetPoint(ptr);
+			_targetPoint = ReactorLinks.scrubberTargetPoint(scrubber);
 		}
 		if (laserEffect != null)
 		{
@@ -98,8 +98,8 @@ public class CollectorBehaviour : SlotCrafterBehavior, IAmMovable
 		base.Update();
 		if (!(laserHead == null))
 		{
-			float num = ((headTweenDuration > 0f) ? (Time.deltaTime / headTweenDuration) : 1f);
-			_blend = Mathf.MoveTowards(_blend, _active ? 1f : 0f, num);
+			float step = ((headTweenDuration > 0f) ? (Time.deltaTime / headTweenDuration) : 1f);
+			_blend = Mathf.MoveTowards(_blend, _active ? 1f : 0f, step);
 			ApplyHeadPose();
 		}
 	}
@@ -110,10 +110,10 @@ public class CollectorBehaviour : SlotCrafterBehavior, IAmMovable
 		{
 			float t = Mathf.SmoothStep(0f, 1f, _blend);
 			Transform parent = laserHead.parent;
-			Vector3 to = parent.InverseTransformPoint(linkPoint.position);
-			Quaternion to2 = (_active || _blend > 0f) ? (Quaternion.Inverse(parent.rotation) * Quaternion.LookRotation((_targetPoint - linkPoint.position).normalized)) : _headStartLocalRot;
-			laserHead.localPosition = Vector3.Lerp(_headStartLocalPos, to, t);
-			laserHead.localRotation = Quaternion.Slerp(_headStartLocalRot, to2, t);
+			Vector3 targetLocalPos = parent.InverseTransformPoint(linkPoint.position);
+			Quaternion targetLocalRot = (_active || _blend > 0f) ? (Quaternion.Inverse(parent.rotation) * Quaternion.LookRotation((_targetPoint - linkPoint.position).normalized)) : _headStartLocalRot;
+			laserHead.localPosition = Vector3.Lerp(_headStartLocalPos, targetLocalPos, t);
+			laserHead.localRotation = Quaternion.Slerp(_headStartLocalRot, targetLocalRot, t);
 			if (laserEffect != null && laserEffect.activeSelf)
 			{
 				ApplyLaser();
@@ -124,13 +124,13 @@ public class CollectorBehaviour : SlotCrafterBehavior, IAmMovable
 	private void ApplyLaser()
 	{
 		Vector3 position = laserHead.position;
-		Vector3 vector = _targetPoint - position;
-		float magnitude = vector.magnitude;
+		Vector3 toTarget = _targetPoint - position;
+		float magnitude = toTarget.magnitude;
 		if (!(magnitude < 0.01f))
 		{
-			float intensity = Mathf.InverseLerp(5f, 100f, magnitude);
-			Quaternion rotation = Quaternion.LookRotation(vector / magnitude) * Quaternion.Euler(90f, 0f, 0f);
-			Vector3 mid = position + vector * 0.5f;
+			float intensity = Mathf.InverseLerp(Constants.collectorMinDistance, Constants.collectorMaxDistance, magnitude);
+			Quaternion rotation = Quaternion.LookRotation(toTarget / magnitude) * Quaternion.Euler(90f, 0f, 0f);
+			Vector3 mid = position + toTarget * 0.5f;
 			PlaceLaserCylinder(laserOuter, mid, rotation, outerWidth, magnitude, intensity);
 			PlaceLaserCylinder(laserCore, mid, rotation, coreWidth, magnitude, intensity);
 		}
@@ -140,17 +140,17 @@ public class CollectorBehaviour : SlotCrafterBehavior, IAmMovable
 	{
 		if (!(cylinder == null))
 		{
-			float x = laserEffect.transform.lossyScale.x;
+			float effectScale = laserEffect.transform.lossyScale.x;
 			cylinder.SetPositionAndRotation(mid, rotation);
-			cylinder.localScale = new Vector3(width, length * 0.5f, width) / x;
+			cylinder.localScale = new Vector3(width, length * 0.5f, width) / effectScale;
 			if (_laserProps == null)
 			{
 				_laserProps = new MaterialPropertyBlock();
 			}
-			Renderer component = cylinder.GetComponent<Renderer>();
-			component.GetPropertyBlock(_laserProps);
+			Renderer cylinderRenderer = cylinder.GetComponent<Renderer>();
+			cylinderRenderer.GetPropertyBlock(_laserProps);
 			_laserProps.SetFloat(IntensityId, intensity);
-			component.SetPropertyBlock(_laserProps);
+			cylinderRenderer.SetPropertyBlock(_laserProps);
 		}
 	}
 }

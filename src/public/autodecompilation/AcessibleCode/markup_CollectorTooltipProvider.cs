@@ -15,18 +15,18 @@ public class CollectorTooltipProvider : SlotCrafterTooltipProvider
 		{
 			return result;
 		}
-		Label label = new Label
+		Label statusLabel = new Label
 		{
 			name = "link-status"
 		};
-		label.AddToClassList("hudtext");
-		_propTooltip.extraContent.Add(label);
-		Label label2 = new Label
+		statusLabel.AddToClassList("hudtext");
+		_propTooltip.extraContent.Add(statusLabel);
+		Label speedLabel = new Label
 		{
 			name = "link-speed"
 		};
-		label2.AddToClassList("hudtext");
-		_propTooltip.extraContent.Add(label2);
+		speedLabel.AddToClassList("hudtext");
+		_propTooltip.extraContent.Add(speedLabel);
 		return result;
 	}
 
@@ -36,16 +36,16 @@ public class CollectorTooltipProvider : SlotCrafterTooltipProvider
 		if (_propTooltip != null && requestedTags.HasFlag(TooltipRequestTags.Normal))
 		{
 			World world = PiperMain.p.game.world;
-			Prop* ptr = PropLogic.findLinkedScrubber(world, propHandle.p);
-			Label label = _propTooltip.extraContent.Q<Label>("link-status");
-			if (label != null)
+			Prop* scrubber = PropLogic.findLinkedScrubber(world, propHandle.p);
+			Label statusLabel = _propTooltip.extraContent.Q<Label>("link-status");
+			if (statusLabel != null)
 			{
-				label.text = ((ptr == null) ? "Not linked to a Scrubber" : (PropLogic.scrubberActive(world, ptr) ? "Linked: Scrubber active" : "Linked: Scrubber inactive"));
+				statusLabel.text = ((scrubber == null) ? "Not linked to a Scrubber" : (PropLogic.scrubberActive(world, scrubber) ? "Linked: Scrubber active" : "Linked: Scrubber inactive"));
 			}
-			Label label2 = _propTooltip.extraContent.Q<Label>("link-speed");
-			if (label2 != null)
+			Label speedLabel = _propTooltip.extraContent.Q<Label>("link-speed");
+			if (speedLabel != null)
 			{
-				label2.text = ((ptr == null) ? "" : $"Speed x{PropLogic.getCollectorSpeedMod(world, propHandle.p):0.00}");
+				speedLabel.text = ((scrubber == null) ? "" : $"Speed x{PropLogic.getCollectorSpeedMod(world, propHandle.p):0.00}");
 			}
 		}
 	}

@@ -26,10 +26,10 @@ public class CongealerBehaviour : AnimatedMachineBehaviour, IAmMovable
 
 	protected unsafe override bool IsSatisfied()
 	{
-		Node* p = propHandle.p->getNode(0).p;
-		for (int i = 0; i < p->connectionPointCount; i++)
+		Node* node = propHandle.p->getNode(0).p;
+		for (int i = 0; i < node->connectionPointCount; i++)
 		{
-			if (PiperMain.p.game.world.get(p->getConnectionPoint(i))->consuming)
+			if (PiperMain.p.game.world.get(node->getConnectionPoint(i))->consuming)
 			{
 				return true;
 			}

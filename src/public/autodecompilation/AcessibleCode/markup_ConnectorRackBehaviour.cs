@@ -26,19 +26,19 @@ public abstract class ConnectorRackBehaviour : PropBehaviour
 
 	public unsafe override void resetVisualisation(bool isNewlyPlacedByPlayer)
 	{
-		Prop* ptr = propHandle.tryGetPointer();
-		if (ptr != null)
+		Prop* prop = propHandle.tryGetPointer();
+		if (prop != null)
 		{
-			ConnectorRacks.applyLayout(base.PropPrototypeId, bar, end, connectorNodeTransforms(), (Vector3)ptr->position, Quaternion.Euler((Vector3)ptr->eulerRotation), (Vector3)ptr->data.connectorRack.farPos, ptr->data.connectorRack.activeCount);
+			ConnectorRacks.applyLayout(base.PropPrototypeId, bar, end, connectorNodeTransforms(), (Vector3)prop->position, Quaternion.Euler((Vector3)prop->eulerRotation), (Vector3)prop->data.connectorRack.farPos, prop->data.connectorRack.activeCount);
 		}
 		base.resetVisualisation(isNewlyPlacedByPlayer);
-		float num = ConnectorRacks.pipeRadius(base.PropPrototypeId);
+		float radius = ConnectorRacks.pipeRadius(base.PropPrototypeId);
 		foreach (NodeBody myNodeBody in myNodeBodies)
 		{
-			SphereCollider component = myNodeBody.GetComponent<SphereCollider>();
-			if (component != null)
+			SphereCollider sphereCollider = myNodeBody.GetComponent<SphereCollider>();
+			if (sphereCollider != null)
 			{
-				component.radius = num;
+				sphereCollider.radius = radius;
 			}
 		}
 	}

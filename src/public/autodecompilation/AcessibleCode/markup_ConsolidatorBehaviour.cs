@@ -25,25 +25,25 @@ public class ConsolidatorBehaviour : AnimatedMachineBehaviour, IAmMovable
 		{
 			return;
 		}
-		Prop* ptr = PiperMain.p.game.world.tryGet(propHandle, PropPrototypeId.Consolidator);
-		if (ptr == null)
+		Prop* prop = PiperMain.p.game.world.tryGet(propHandle, PropPrototypeId.Consolidator);
+		if (prop == null)
 		{
 			return;
 		}
-		int num = 0;
-		for (int i = 0; i < ptr->nodeCount; i++)
+		int satisfiedNodes = 0;
+		for (int i = 0; i < prop->nodeCount; i++)
 		{
-			if (PiperMain.p.game.world.get(ptr->getNode(i))->satisfied)
+			if (PiperMain.p.game.world.get(prop->getNode(i))->satisfied)
 			{
-				num++;
+				satisfiedNodes++;
 			}
 		}
-		int num2 = 300;
-		outputSlot.SetAmount(ptr->data.itemMaker.storedCount);
-		outputSlot.maxAmount = num2;
+		int maxAmount = 300;
+		outputSlot.SetAmount(prop->data.itemMaker.storedCount);
+		outputSlot.maxAmount = maxAmount;
 		if (workingIndicator != null)
 		{
-			workingIndicator.SetState(num > 0, false);
+			workingIndicator.SetState(satisfiedNodes > 0, false);
 		}
 	}
 
