@@ -24,15 +24,15 @@ public class FridgeZoneBehavior : PropBehaviour
 		if (!(boundsObject == null) && !(boundsObject == base.gameObject))
 		{
 			FridgeZoneExtraData fridgeZone = propHandle.p->data.fridgeZone;
-			Transform transform = boundsObject.transform;
-			transform.SetPositionAndRotation(fridgeZone.worldCenter, Quaternion.Euler(fridgeZone.boxRotation));
-			transform.localScale = Vector3.one;
-			Vector3 lossyScale = transform.lossyScale;
-			Vector3 vector = fridgeZone.halfExtents * 2f;
-			BoxCollider component = boundsObject.GetComponent<BoxCollider>();
-			component.center = Vector3.zero;
-			component.size = new Vector3(vector.x / lossyScale.x, vector.y / lossyScale.y, vector.z / lossyScale.z);
-			fitSnowToBounds(component);
+			Transform boundsTransform = boundsObject.transform;
+			boundsTransform.SetPositionAndRotation(fridgeZone.worldCenter, Quaternion.Euler(fridgeZone.boxRotation));
+			boundsTransform.localScale = Vector3.one;
+			Vector3 lossyScale = boundsTransform.lossyScale;
+			Vector3 size = fridgeZone.halfExtents * 2f;
+			BoxCollider boxCollider = boundsObject.GetComponent<BoxCollider>();
+			boxCollider.center = Vector3.zero;
+			boxCollider.size = new Vector3(size.x / lossyScale.x, size.y / lossyScale.y, size.z / lossyScale.z);
+			fitSnowToBounds(boxCollider);
 		}
 	}
 
@@ -43,23 +43,23 @@ public class FridgeZoneBehavior : PropBehaviour
 			return;
 		}
 		Vector3 v = Vector3.Scale(col.size, col.transform.lossyScale);
-		float num = Mathf.Max(v.y / snowFallSpeed, 0.1f);
-		float num2 = v.x * v.z * snowFlakesPerSquareMetrePerSecond;
+		float lifetime = Mathf.Max(v.y / snowFallSpeed, 0.1f);
+		float emissionRate = v.x * v.z * snowFlakesPerSquareMetrePerSecond;
 		snow.Stop(withChildren: true, ParticleSystemStopBehavior.StopEmittingAndClear);
 		ParticleSystem.MainModule main = snow.main;
-		main.startLifetime = num;
-		main.maxParticles = Mathf.CeilToInt(num2 * num * 1.1f) + 1;
+		main.startLifetime = lifetime;
+		main.maxParticles = Mathf.CeilToInt(emissionRate * lifetime * 1.1f) + 1;
 		ParticleSystem.EmissionModule emission = snow.emission;
-		emission.rateOverTime = num2;
+		emission.rateOverTime = emissionRate;
 		ParticleSystem.ShapeModule shape = snow.shape;
 		shape.position = col.center + Vector3.up * (col.size.y * 0.5f);
 		shape.scale = new Vector3(col.size.x, 0f, col.size.z);
-		Vector3 vector = Physics.gravity.normalized * snowFallSpeed;
+		Vector3 velocity = Physics.gravity.normalized * snowFallSpeed;
 		ParticleSystem.VelocityOverLifetimeModule velocityOverLifetime = snow.velocityOverLifetime;
 		velocityOverLifetime.space = ParticleSystemSimulationSpace.World;
-		velocityOverLifetime.x = vector.x;
-		velocityOverLifetime.y = vector.y;
-		velocityOverLifetime.z = vector.z;
+		velocityOverLifetime.x = velocity.x;
+		velocityOverLifetime.y = velocity.y;
+		velocityOverLifetime.z = velocity.z;
 		snow.Play();
 	}
 }

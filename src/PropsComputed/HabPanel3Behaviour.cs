@@ -16,41 +16,39 @@ public class HabPanel3Behaviour : MultiPartCollectable
 	public unsafe override void updateVisualisation()
 	{
 		base.updateVisualisation();
-		BaseIndicator[] array = panelRemovedIndicators;
-		foreach (BaseIndicator obj in array)
+		foreach (BaseIndicator indicator in panelRemovedIndicators)
 		{
-			obj.SetState(propHandle.p->data.multiPart.getCollected(0));
+			indicator.SetState(propHandle.p->data.multiPart.getCollected(0));
 		}
-		int num = 0;
+		int satisfiedNodes = 0;
 		for (int j = 0; j < propHandle.p->nodeCount; j++)
 		{
 			if (PiperMain.p.game.world.get(propHandle.p->getNode(j))->satisfied)
 			{
-				num++;
+				satisfiedNodes++;
 			}
 		}
-		doorAnimator.SetInteger("openness", num);
-		doorAccessIndicator.SetState(num == 4);
+		doorAnimator.SetInteger("openness", satisfiedNodes);
+		doorAccessIndicator.SetState(satisfiedNodes == 4);
 	}
 
 	public unsafe override void resetVisualisation(bool isNewlyPlacedByPlayer)
 	{
 		base.resetVisualisation(isNewlyPlacedByPlayer);
 		bool collected = propHandle.p->data.multiPart.getCollected(0);
-		BaseIndicator[] array = panelRemovedIndicators;
-		foreach (BaseIndicator obj in array)
+		foreach (BaseIndicator indicator in panelRemovedIndicators)
 		{
-			obj.SetState(collected, instant: true);
+			indicator.SetState(collected, instant: true);
 		}
 		doorAccessIndicator.SetState(false, instant: true);
-		int num = 0;
+		int satisfiedNodes = 0;
 		for (int j = 0; j < propHandle.p->nodeCount; j++)
 		{
 			if (PiperMain.p.game.world.get(propHandle.p->getNode(j))->satisfied)
 			{
-				num++;
+				satisfiedNodes++;
 			}
 		}
-		doorAnimator.SetInteger("openness", num);
+		doorAnimator.SetInteger("openness", satisfiedNodes);
 	}
 }

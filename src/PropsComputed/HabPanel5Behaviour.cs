@@ -18,20 +18,18 @@ public class HabPanel5Behaviour : MultiPartCollectable
 		base.updateVisualisation();
 		panelRemovedIndicator.SetState(propHandle.p->data.multiPart.getCollected(0) && !propHandle.p->getUpgraded(0));
 		replacedCell.SetActive(propHandle.p->getUpgraded(0));
-		BaseIndicator[] array = powerCellWorkingIndicator;
-		foreach (BaseIndicator obj in array)
+		foreach (BaseIndicator indicator in powerCellWorkingIndicator)
 		{
-			obj.SetState(propHandle.p->getUpgraded(0));
+			indicator.SetState(propHandle.p->getUpgraded(0));
 		}
 	}
 
 	public unsafe override void resetVisualisation(bool isNewlyPlacedByPlayer)
 	{
 		base.resetVisualisation(isNewlyPlacedByPlayer);
-		BaseIndicator[] array = powerCellWorkingIndicator;
-		foreach (BaseIndicator obj in array)
+		foreach (BaseIndicator indicator in powerCellWorkingIndicator)
 		{
-			obj.SetState(propHandle.p->getUpgraded(0), instant: true);
+			indicator.SetState(propHandle.p->getUpgraded(0), instant: true);
 		}
 		panelRemovedIndicator.SetState(propHandle.p->data.multiPart.getCollected(0) && !propHandle.p->getUpgraded(0), instant: true);
 		replacedCell.SetActive(propHandle.p->getUpgraded(0));

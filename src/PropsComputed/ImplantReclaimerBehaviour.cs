@@ -57,22 +57,22 @@ public class ImplantReclaimerBehaviour : PropBehaviour, IAmMovable
 
 	private unsafe void Apply(bool skip)
 	{
-		Prop* ptr = propHandle.tryGetPointer();
-		if (ptr != null)
+		Prop* prop = propHandle.tryGetPointer();
+		if (prop != null)
 		{
 			World world = PiperMain.p.game.world;
-			State = ((!PropLogic.inputsConnected(world, ptr)) ? ReclaimerState.Offline : (ptr->getUpgraded(0) ? (ptr->getUpgraded(1) ? ReclaimerState.IdleSatisfied : ReclaimerState.Working) : ReclaimerState.NeedsImplant));
-			bool up = State == ReclaimerState.IdleSatisfied || (State == ReclaimerState.Working && WorkingPodUp(world, ptr));
+			State = ((!PropLogic.inputsConnected(world, prop)) ? ReclaimerState.Offline : (prop->getUpgraded(0) ? (prop->getUpgraded(1) ? ReclaimerState.IdleSatisfied : ReclaimerState.Working) : ReclaimerState.NeedsImplant));
+			bool up = State == ReclaimerState.IdleSatisfied || (State == ReclaimerState.Working && WorkingPodUp(world, prop));
 			SetPodTarget(up, skip);
 		}
 	}
 
 	private unsafe bool WorkingPodUp(World world, Prop* prop)
 	{
-		float num = (podUpY - podDownY) / Mathf.Max(podSpeed, 0.01f);
-		float num2 = PropLogic.implantReclaimerCycleProgress(world, prop, out ulong _);
-		float num3 = num / 5f;
-		return num2 < Mathf.Max(0.5f, 1f - num3);
+		float travelTime = (podUpY - podDownY) / Mathf.Max(podSpeed, 0.01f);
+		float cycleProgress = PropLogic.implantReclaimerCycleProgress(world, prop, out ulong _);
+		float travelFraction = travelTime / 5f;
+		return cycleProgress < Mathf.Max(0.5f, 1f - travelFraction);
 	}
 
 	private void SetPodTarget(bool up, bool skip)
@@ -81,17 +81,17 @@ public class ImplantReclaimerBehaviour : PropBehaviour, IAmMovable
 		{
 			_podTargetSet = true;
 			_podTargetUp = up;
-			float num = (up ? podUpY : podDownY);
+			float targetY = (up ? podUpY : podDownY);
 			_podTween?.Kill();
 			Vector3 localPosition = pod.localPosition;
 			if (skip)
 			{
-				localPosition.y = num;
+				localPosition.y = targetY;
 				pod.localPosition = localPosition;
 				return;
 			}
-			float duration = Mathf.Abs(localPosition.y - num) / Mathf.Max(podSpeed, 0.01f);
-			_podTween = pod.DOLocalMoveY(num, duration).SetEase(Ease.InOutSine);
+			float duration = Mathf.Abs(localPosition.y - targetY) / Mathf.Max(podSpeed, 0.01f);
+			_podTween = pod.DOLocalMoveY(targetY, duration).SetEase(Ease.InOutSine);
 		}
 	}
 }

@@ -30,12 +30,12 @@ public class JunkObjectBehavior : PropBehaviour, IDisintegrate
 
 	public unsafe bool CanBeDisintegrated(InteractionMode interactionMode)
 	{
-		InventoryItemPrototypeId junk_neededItem = propHandle.p->data.junk.neededItem;
-		if (junk_neededItem == InventoryItemPrototypeId.None)
+		InventoryItemPrototypeId neededItem = propHandle.p->data.junk.neededItem;
+		if (neededItem == InventoryItemPrototypeId.None)
 		{
 			return true;
 		}
-		return PiperMain.p.game.world.data.inventory.getCount(junk_neededItem) > 0;
+		return PiperMain.p.game.world.data.inventory.getCount(neededItem) > 0;
 	}
 
 	public unsafe InventoryItemPrototypeId GetCost(InteractionMode interactionMode)
@@ -51,7 +51,6 @@ public class JunkObjectBehavior : PropBehaviour, IDisintegrate
 	public override unsafe void resetVisualisation(bool isNewlyPlacedByPlayer)
 	{
 		base.resetVisualisation(isNewlyPlacedByPlayer);
-		int junk_meshIndex = propHandle.p->data.junk.meshIndex;
-		base.GetComponent<MeshFilter>().mesh = meshes[junk_meshIndex];
+		base.GetComponent<MeshFilter>().mesh = meshes[propHandle.p->data.junk.meshIndex];
 	}
 }

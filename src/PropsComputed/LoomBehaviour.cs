@@ -21,17 +21,16 @@ public class LoomBehaviour : AnimatedMachineBehaviour, IAmMovable
 
 	protected unsafe override bool IsConnected()
 	{
-		Node* ptr = propHandle.p->getNode(0).p;
-		return ptr->satisfied;
+		return propHandle.p->getNode(0).p->satisfied;
 	}
 
 	protected unsafe override bool IsSatisfied()
 	{
-		Node* ptr = propHandle.p->getNode(0).p;
-		for (int i = 0; i < ptr->connectionPointCount; i++)
+		Node* node = propHandle.p->getNode(0).p;
+		for (int i = 0; i < node->connectionPointCount; i++)
 		{
-			ConnectionPoint* ptr2 = PiperMain.p.game.world.get(ptr->getConnectionPoint(i));
-			if (ptr2->consuming)
+			ConnectionPoint* point = PiperMain.p.game.world.get(node->getConnectionPoint(i));
+			if (point->consuming)
 			{
 				return true;
 			}

@@ -13,20 +13,17 @@ public class MultiPartCollectable : PropBehaviour
 	public unsafe override void resetVisualisation(bool isNewlyPlacedByPlayer)
 	{
 		base.resetVisualisation(isNewlyPlacedByPlayer);
-		IEnumerable<CollectablePart> enumerable = parts.OfType<CollectablePart>();
-		foreach (CollectablePart item in enumerable)
+		foreach (CollectablePart part in parts.OfType<CollectablePart>())
 		{
-			item.gameObject.SetActive(value: true);
+			part.gameObject.SetActive(value: true);
 		}
-		IEnumerable<CollectablePart> enumerable2 = parts.OfType<CollectablePart>();
-		foreach (CollectablePart item2 in enumerable2)
+		foreach (CollectablePart part in parts.OfType<CollectablePart>())
 		{
-			item2.Init();
+			part.Init();
 		}
-		IEnumerable<CollectablePart> enumerable3 = parts.OfType<CollectablePart>();
-		foreach (CollectablePart item3 in enumerable3)
+		foreach (CollectablePart part in parts.OfType<CollectablePart>())
 		{
-			item3.gameObject.SetActive(!propHandle.p->data.multiPart.getCollected(item3.partIndex));
+			part.gameObject.SetActive(!propHandle.p->data.multiPart.getCollected(part.partIndex));
 		}
 	}
 
@@ -56,47 +53,46 @@ public class MultiPartCollectable : PropBehaviour
 	public unsafe override void updateVisualisation()
 	{
 		base.updateVisualisation();
-		IEnumerable<CollectablePart> enumerable = parts.OfType<CollectablePart>();
-		foreach (CollectablePart item in enumerable)
+		foreach (CollectablePart part in parts.OfType<CollectablePart>())
 		{
-			if (item.gameObject.activeSelf && propHandle.p->data.multiPart.getCollected(item.partIndex))
+			if (part.gameObject.activeSelf && propHandle.p->data.multiPart.getCollected(part.partIndex))
 			{
-				item.PlayRemoteTakenEffect();
-				item.gameObject.SetActive(value: false);
+				part.PlayRemoteTakenEffect();
+				part.gameObject.SetActive(value: false);
 			}
 		}
 	}
 
 	protected unsafe void placePartsInRandomSlots(Transform[] slotPool, int groupSize = 1, int partCount = -1)
 	{
-		CollectablePart[] array = (from p in parts.OfType<CollectablePart>()
+		CollectablePart[] orderedParts = (from p in parts.OfType<CollectablePart>()
 			orderby p.partIndex
 			select p).ToArray();
-		if (partCount >= 0 && partCount < array.Length)
+		if (partCount >= 0 && partCount < orderedParts.Length)
 		{
-			array = array.Take(partCount).ToArray();
+			orderedParts = orderedParts.Take(partCount).ToArray();
 		}
-		int[] array2 = Enumerable.Range(0, slotPool.Length).ToArray();
-		int num = array.Length / groupSize;
-		for (int num2 = slotPool.Length - 1; num2 >= slotPool.Length - num; num2--)
+		int[] slotOrder = Enumerable.Range(0, slotPool.Length).ToArray();
+		int groupCount = orderedParts.Length / groupSize;
+		for (int slotIndex = slotPool.Length - 1; slotIndex >= slotPool.Length - groupCount; slotIndex--)
 		{
-			int stableRange = StableRandom.GetStableRange(propHandle.p->position, 0, num2, true, (uint)num2);
-			int num3 = array2[num2];
-			array2[num2] = array2[stableRange];
-			array2[stableRange] = num3;
+			int swapIndex = StableRandom.GetStableRange(propHandle.p->position, 0, slotIndex, true, (uint)slotIndex);
+			int swapped = slotOrder[slotIndex];
+			slotOrder[slotIndex] = slotOrder[swapIndex];
+			slotOrder[swapIndex] = swapped;
 		}
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < groupCount; i++)
 		{
-			Transform transform = slotPool[array2[slotPool.Length - num + i]];
-			if (transform != null)
+			Transform slot = slotPool[slotOrder[slotPool.Length - groupCount + i]];
+			if (slot != null)
 			{
 				for (int j = 0; j < groupSize; j++)
 				{
-					CollectablePart collectablePart = array[i * groupSize + j];
+					CollectablePart collectablePart = orderedParts[i * groupSize + j];
 					if (!(collectablePart == null))
 					{
-						collectablePart.transform.position = transform.position;
-						collectablePart.transform.rotation = transform.rotation;
+						collectablePart.transform.position = slot.position;
+						collectablePart.transform.rotation = slot.rotation;
 					}
 				}
 			}

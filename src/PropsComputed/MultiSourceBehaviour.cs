@@ -15,11 +15,11 @@ public class MultiSourceBehaviour : PropBehaviour
     public unsafe override void updateVisualisation()
     {
         base.updateVisualisation();
-        List<ConnectionPointBody> list = this.myNodeBodies[0].myConnectionPointBodies;
-        for (int i = 0; i < list.Count; ++i)
+        List<ConnectionPointBody> pointBodies = this.myNodeBodies[0].myConnectionPointBodies;
+        for (int i = 0; i < pointBodies.Count; ++i)
         {
             bool upgraded = this.propHandle.p->getUpgraded(i);
-            list[i].transform.parent.gameObject.SetActive(upgraded);
+            pointBodies[i].transform.parent.gameObject.SetActive(upgraded);
         }
     }
 }

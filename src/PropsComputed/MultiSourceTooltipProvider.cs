@@ -15,14 +15,14 @@ public class MultiSourceTooltipProvider : PropTooltipProvider
     /// <returns>The view of the tooltips we wish to be shown</returns>
 	public override System.Collections.Generic.List<VisualElement> createTooltips(TooltipRequestTags requestedTags)
 	{
-        System.Collections.Generic.List<VisualElement> list = base.createTooltips(requestedTags);
+        System.Collections.Generic.List<VisualElement> tooltips = base.createTooltips(requestedTags);
 		if (!requestedTags.HasFlag(TooltipRequestTags.Normal))
 		{
-			return list;
+			return tooltips;
 		}
 		PropTooltipProvider.addActiveStatusTooltip(_propTooltip);
 		PropTooltipProvider.addFluidOnlyNeedTooltip(propHandle, _propTooltip, true);
-		return list;
+		return tooltips;
 	}
 
     /// <summary>
@@ -37,8 +37,8 @@ public class MultiSourceTooltipProvider : PropTooltipProvider
 			return;
 		}
 		PropTooltipProvider.updateFluidOnlyNeedTooltip(propHandle, _propTooltip);
-		Node* ptr = propHandle.p->getNode(0).p;
-		_propTooltip.Q<StatusElement>("satisfied").status = (ptr->satisfied ? "Active" : "Inactive");
-		_propTooltip.Q<StatusElement>("satisfied").SetCorrectness(ptr->satisfied);
+		Node* node = propHandle.p->getNode(0).p;
+		_propTooltip.Q<StatusElement>("satisfied").status = (node->satisfied ? "Active" : "Inactive");
+		_propTooltip.Q<StatusElement>("satisfied").SetCorrectness(node->satisfied);
 	}
 }

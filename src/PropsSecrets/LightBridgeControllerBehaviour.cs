@@ -60,19 +60,19 @@ public class LightBridgeControllerBehaviour : PropBehaviour, IInteractable, IGet
 
 	private unsafe void updateScreen()
 	{
-		if (!(displayRenderer == null) && displayRenderer.sharedMaterials.Length > 1)
+		if (!(displayRenderer == null) && displayRenderer.sharedMaterials.Length > AccessScreenMaterialIndex)
 		{
 			ref LightBridgeControllerExtraData lightBridgeController = ref propHandle.p->data.lightBridgeController;
-			Color value = (Constants.sectorColors.TryGetValue(lightBridgeController.sector, out var value2) ? value2 : Color.white);
+			Color sectorColor = (Constants.sectorColors.TryGetValue(lightBridgeController.sector, out var color) ? color : Color.white);
 			if (_screenBlock == null)
 			{
 				_screenBlock = new MaterialPropertyBlock();
 			}
-			displayRenderer.GetPropertyBlock(_screenBlock, 1);
+			displayRenderer.GetPropertyBlock(_screenBlock, AccessScreenMaterialIndex);
 			_screenBlock.SetFloat(SectorPropertyID, Mathf.Max((sbyte)lightBridgeController.sector, 0));
 			_screenBlock.SetFloat(AccessLevelPropertyID, lightBridgeController.active ? 7 : Mathf.Max(lightBridgeController.accessLevel, 0));
-			_screenBlock.SetColor(ColorPropertyID, lightBridgeController.active ? Color.lawnGreen : value);
-			displayRenderer.SetPropertyBlock(_screenBlock, 1);
+			_screenBlock.SetColor(ColorPropertyID, lightBridgeController.active ? Color.lawnGreen : sectorColor);
+			displayRenderer.SetPropertyBlock(_screenBlock, AccessScreenMaterialIndex);
 		}
 	}
 

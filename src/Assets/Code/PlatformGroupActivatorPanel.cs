@@ -29,7 +29,7 @@ public class PlatformGroupActivatorPanel : MonoBehaviour, IInteractable, IGetHig
 
     private bool _highlighted;
 
-    private bool researched => PiperMain.p.game.world.data.researchData.getUnlocked(ResearchId.Keysmith);
+    private bool researched => PiperMain.p.game.world.data.researchData.getUnlocked(Constants.platformGroupActivatorResearch);
 
     private void Awake()
     {
@@ -89,7 +89,7 @@ public class PlatformGroupActivatorPanel : MonoBehaviour, IInteractable, IGetHig
     {
         text = "Activate";
         actionEnabled = researched;
-        errorMessage = actionEnabled ? "" : $"Requires research {ResearchId.Keysmith}";
+        errorMessage = actionEnabled ? "" : $"Requires research {Constants.platformGroupActivatorResearch}";
     }
 
     public void Interact(InteractionMode interactionMode)

@@ -33,7 +33,7 @@ public class ResearchNodeTooltipProvider : PropTooltipProvider
         name.AddToClassList("hudtext");
         _propTooltip.extraContent.Add(name);
         
-        var description = Constants.researchDescriptions.TryGetValue(propHandle.p->data.researchNode.researchId, out var val) ? val.description : "";
+        var description = Constants.researchDescriptions.TryGetValue(propHandle.p->data.researchNode.researchId, out var researchInfo) ? researchInfo.description : "";
         var desc = new Label { text = description };
         desc.AddToClassList("hudtext");
         _propTooltip.extraContent.Add(desc);

@@ -50,7 +50,7 @@ public class CollectorLinkInteraction : InteractionMode {
         return "Link Mode";
     }
     private void Awake() {
-        _interactDistance = 200f;
+        _interactDistance = Constants.collectorLinkModeRange;
     }
 
     public override void ActivateMode() {
@@ -147,14 +147,14 @@ public class CollectorLinkInteraction : InteractionMode {
         _candidates.Clear();
 
         HashSet<Vec3f> linkedElsewhere = ReactorLinks.linkedScrubberPositions(world, collectorProp);
-        bool selfLinked = (*collectorProp).data.slotCrafter.scrubberLinked;
-        Vec3f selfTarget = (*collectorProp).data.slotCrafter.linkedScrubberPos;
+        bool selfLinked = collectorProp->data.slotCrafter.scrubberLinked;
+        Vec3f selfTarget = collectorProp->data.slotCrafter.linkedScrubberPos;
 
         foreach (PropHandle handle in ReactorLinks.allScrubbers(world)) {
             Prop* scrubProp = world.tryGet(handle);
             if (scrubProp == null) continue;
 
-            Vec3f scrubPosition = (*scrubProp).position;
+            Vec3f scrubPosition = scrubProp->position;
             Vector3 target = ReactorLinks.scrubberTargetPoint(scrubProp);
 
             bool taken = linkedElsewhere.Contains(scrubPosition);

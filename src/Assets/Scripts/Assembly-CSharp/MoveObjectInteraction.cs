@@ -82,8 +82,7 @@ public class MoveObjectInteraction : InteractionMode
     private void CreateHologram(PropPrototypeId prototypeId, bool forStack, byte upgradeMask = 0)
     {
         DestroyActiveHologram();
-        GameObject original = forStack ? stackingPropPrefab : movedPropPrefab;
-        _activeHologram = UnityEngine.Object.Instantiate(original, base.transform);
+        _activeHologram = UnityEngine.Object.Instantiate(forStack ? stackingPropPrefab : movedPropPrefab, base.transform);
         _activeHologramProp = _activeHologram.GetComponentInChildren<HologramProp>();
         _activeHologramStack = (forStack ? _activeHologram.GetComponentInChildren<HologramStack>() : null);
         _activeHologramProp.SpawnHologram(prototypeId, upgradeMask);
@@ -124,11 +123,11 @@ public class MoveObjectInteraction : InteractionMode
             return null;
         }
         RaycastHit raycastHit = playerObject.raycastHits[0];
-        if ((double)raycastHit.distance > (double)interactionRange)
+        if (raycastHit.distance > interactionRange)
         {
             return null;
         }
-        return ((Component)raycastHit.transform).GetComponent<IAmMovable>();
+        return raycastHit.transform.GetComponent<IAmMovable>();
     }
 
     public unsafe void StartMovingPropByHandle(PropHandle handle)
@@ -136,7 +135,7 @@ public class MoveObjectInteraction : InteractionMode
         Prop* prop = PiperMain.p.game.world.get(handle);
         currentlyMoving = new PropNetworkIdentifier(prop);
         selectedSomething = true;
-        CreateHologram(currentlyMoving.propPrototypeId, false, (*prop).upgradeFlags);
+        CreateHologram(currentlyMoving.propPrototypeId, false, prop->upgradeFlags);
         Constants.propPlacementSettings.TryGetValue(currentlyMoving.propPrototypeId, out _settings);
         _excludedRoots = BuildExclusionSet(handle);
     }
@@ -145,31 +144,31 @@ public class MoveObjectInteraction : InteractionMode
     {
         World world = PiperMain.p.game.world;
         Prop* prop = world.get(handle);
-        HashSet<GameObject> hashSet = new HashSet<GameObject>();
+        HashSet<GameObject> excludedRoots = new HashSet<GameObject>();
         PropBehaviour propBehaviour = PiperMain.p.game.syncer.propSyncer.tryGet(handle);
         if (propBehaviour != null)
         {
-            hashSet.Add(propBehaviour.gameObject);
+            excludedRoots.Add(propBehaviour.gameObject);
         }
-        for (int i = 0; i < (*prop).nodeCount; i++)
+        for (int i = 0; i < prop->nodeCount; i++)
         {
-            Node* node = world.get((*prop).getNode(i));
-            for (int j = 0; j < (*node).connectionPointCount; j++)
+            Node* node = world.get(prop->getNode(i));
+            for (int j = 0; j < node->connectionPointCount; j++)
             {
-                ConnectionPointHandle connectionPoint = (*node).getConnectionPoint(j);
-                ConnectionPoint* connectionPoint2 = world.get(connectionPoint);
-                if (!((*connectionPoint2).connectedTo == null))
+                ConnectionPointHandle connectionPoint = node->getConnectionPoint(j);
+                ConnectionPoint* cp = world.get(connectionPoint);
+                if (!(cp->connectedTo == null))
                 {
-                    ConnectionPair key = new ConnectionPair(world, connectionPoint, (*connectionPoint2).connectedTo);
-                    PipeBody pipeBody = PiperMain.p.game.syncer.pipeSyncer.tryGet(key);
+                    ConnectionPair connectionPair = new ConnectionPair(world, connectionPoint, cp->connectedTo);
+                    PipeBody pipeBody = PiperMain.p.game.syncer.pipeSyncer.tryGet(connectionPair);
                     if (pipeBody != null)
                     {
-                        hashSet.Add(pipeBody.gameObject);
+                        excludedRoots.Add(pipeBody.gameObject);
                     }
                 }
             }
         }
-        return hashSet;
+        return excludedRoots;
     }
 
     public override void UpdateHighlight()
@@ -200,26 +199,26 @@ public class MoveObjectInteraction : InteractionMode
                 UnityEngine.Object.FindObjectOfType<InteractionModeSelector>().SkipToMode(0);
             }
             IAmMovable iAmMovable = CheckMovableEndUnderCursor();
-            bool flag = false;
+            bool deleteHoldReset = false;
             if (_deleteHoldTarget != null && (iAmMovable != _deleteHoldTarget || !InputFixed.GetMouseButton(1)))
             {
                 _deleteHoldTarget = null;
                 _deleteHoldTimer = 0f;
                 gameHud.ClearCrosshairProgress();
-                flag = true;
+                deleteHoldReset = true;
             }
             if (iAmMovable != null)
             {
                 World world = PiperMain.p.game.world;
                 PropHandle handle = iAmMovable.GetHandle();
                 PropPrototypeId prototypeId = world.get(handle)->prototypeId;
-                bool flag2 = iAmMovable is IAmStackGrabZone;
-                gameHud.ChangeLeftClickPrompt(flag2 ? "Take from stack" : $"Move ({prototypeId})");
+                bool isStackGrabZone = iAmMovable is IAmStackGrabZone;
+                gameHud.ChangeLeftClickPrompt(isStackGrabZone ? "Take from stack" : $"Move ({prototypeId})");
                 if (iAmMovable.CanBeDeletedViaMove())
                 {
                     string name = PropPrototypes.instance[prototypeId].name;
                     gameHud.ChangeRightClickPrompt("Remove " + name, canDo: true, "", true);
-                    if (_deleteHoldTarget == null && !flag && InputFixed.GetMouseButtonDown(1))
+                    if (_deleteHoldTarget == null && !deleteHoldReset && InputFixed.GetMouseButtonDown(1))
                     {
                         _deleteHoldTarget = iAmMovable;
                         _deleteHoldTimer = 0f;
@@ -227,8 +226,8 @@ public class MoveObjectInteraction : InteractionMode
                     if (_deleteHoldTarget == iAmMovable)
                     {
                         _deleteHoldTimer += Time.deltaTime;
-                        gameHud.SetCrosshairProgress(_deleteHoldTimer / 1.5f);
-                        if (_deleteHoldTimer >= 1.5f)
+                        gameHud.SetCrosshairProgress(_deleteHoldTimer / deleteHoldTime);
+                        if (_deleteHoldTimer >= deleteHoldTime)
                         {
                             PiperMain.p.game.inputActionManager.add(new RemovePropWithCraftCostRefundData
                             {
@@ -242,7 +241,7 @@ public class MoveObjectInteraction : InteractionMode
                 }
                 if (InputFixed.GetMouseButtonDown(0))
                 {
-                    if (flag2)
+                    if (isStackGrabZone)
                     {
                         Prop* prop = world.get(handle);
                         _sourceStackIdentifier = new PropNetworkIdentifier(prop);
@@ -286,28 +285,28 @@ public class MoveObjectInteraction : InteractionMode
                 return true;
             }
             StackableCrateBehaviour stackableCrateBehaviour = null;
-            bool flag3 = false;
+            bool targetStackFull = false;
             if (_isStackGrab)
             {
                 FirstPersonController playerObject = PiperMain.p.game.playerObject;
                 if (playerObject.raycastHitsCount > 0 && playerObject.raycastHits[0].distance <= interactionRange)
                 {
-                    IAmMovable iAmMovable2 = ((Component)playerObject.raycastHits[0].transform).GetComponent<IAmMovable>();
-                    StackableCrateBehaviour stackableCrateBehaviour2 = ((iAmMovable2 != null && iAmMovable2.isStackable) ? iAmMovable2.GetGameObject().GetComponent<StackableCrateBehaviour>() : null);
-                    if (stackableCrateBehaviour2 != null && !stackableCrateBehaviour2.propHandle.Equals(PropHandle.Null))
+                    IAmMovable movableUnderCursor = playerObject.raycastHits[0].transform.GetComponent<IAmMovable>();
+                    StackableCrateBehaviour crateUnderCursor = ((movableUnderCursor != null && movableUnderCursor.isStackable) ? movableUnderCursor.GetGameObject().GetComponent<StackableCrateBehaviour>() : null);
+                    if (crateUnderCursor != null && !crateUnderCursor.propHandle.Equals(PropHandle.Null))
                     {
-                        World world2 = PiperMain.p.game.world;
-                        Prop* prop2 = world2.tryGet(stackableCrateBehaviour2.propHandle);
-                        Prop* prop3 = _sourceStackIdentifier.tryGet(world2);
-                        if (prop2 != null && prop3 != null && prop2->prototypeId == _stackGrabPrototype && !stackableCrateBehaviour2.propHandle.Equals(prop3->getHandleToSelf()))
+                        World world = PiperMain.p.game.world;
+                        Prop* targetStack = world.tryGet(crateUnderCursor.propHandle);
+                        Prop* sourceStack = _sourceStackIdentifier.tryGet(world);
+                        if (targetStack != null && sourceStack != null && targetStack->prototypeId == _stackGrabPrototype && !crateUnderCursor.propHandle.Equals(sourceStack->getHandleToSelf()))
                         {
-                            if (prop2->data.stackable.stackSize + _stackGrabAmount <= prop2->data.stackable.maxStackSize)
+                            if (targetStack->data.stackable.stackSize + _stackGrabAmount <= targetStack->data.stackable.maxStackSize)
                             {
-                                stackableCrateBehaviour = stackableCrateBehaviour2;
+                                stackableCrateBehaviour = crateUnderCursor;
                             }
                             else
                             {
-                                flag3 = true;
+                                targetStackFull = true;
                             }
                         }
                     }
@@ -315,22 +314,22 @@ public class MoveObjectInteraction : InteractionMode
             }
             if (stackableCrateBehaviour != null)
             {
-                Prop* prop4 = PiperMain.p.game.world.tryGet(stackableCrateBehaviour.propHandle);
-                int size = ((prop4 != null) ? prop4->data.stackable.stackSize : 0);
+                Prop* targetProp = PiperMain.p.game.world.tryGet(stackableCrateBehaviour.propHandle);
+                int size = ((targetProp != null) ? targetProp->data.stackable.stackSize : 0);
                 _activeHologram.SetActive(value: true);
-                _activeHologram.transform.position = ((Component)stackableCrateBehaviour).transform.position;
-                _activeHologram.transform.rotation = ((Component)stackableCrateBehaviour).transform.rotation;
+                _activeHologram.transform.position = stackableCrateBehaviour.transform.position;
+                _activeHologram.transform.rotation = stackableCrateBehaviour.transform.rotation;
                 _activeHologramStack.SetVisibleRange(size, _stackGrabAmount);
                 _activeHologramProp.SetState(newState: true);
                 gameHud.ChangeLeftClickPrompt("Stack");
                 if (InputFixed.GetMouseButtonDown(0))
                 {
-                    if (prop4 != null)
+                    if (targetProp != null)
                     {
                         PiperMain.p.game.inputActionManager.add(new StackToStackData
                         {
                             sourceStack = _sourceStackIdentifier,
-                            targetStack = new PropNetworkIdentifier(prop4),
+                            targetStack = new PropNetworkIdentifier(targetProp),
                             amount = _stackGrabAmount
                         });
                     }
@@ -345,7 +344,7 @@ public class MoveObjectInteraction : InteractionMode
                     selectedSomething = false;
                 }
             }
-            else if (flag3)
+            else if (targetStackFull)
             {
                 _activeHologram.SetActive(value: false);
                 gameHud.ChangeLeftClickPrompt("Stack", canDo: false, "Not enough space in stack");
@@ -371,32 +370,32 @@ public class MoveObjectInteraction : InteractionMode
                     }
                 }
                 PropPrototypeId propPrototypeId = (_isStackGrab ? _stackGrabPrototype : currentlyMoving.propPrototypeId);
-                string text = Utils.SurfaceError(attachSurfaceAtCursor.placeTypes, propPrototypeId);
-                bool flag4 = text == "" && distanceVisuals.IsPlacementAllowed(attachSurfaceAtCursor.position, _settings, out text, ignore);
-                Vector3 vector = attachSurfaceAtCursor.position + attachSurfaceAtCursor.normal * 0.01f;
+                string placementError = Utils.SurfaceError(attachSurfaceAtCursor.placeTypes, propPrototypeId);
+                bool placementAllowed = placementError == "" && distanceVisuals.IsPlacementAllowed(attachSurfaceAtCursor.position, _settings, out placementError, ignore);
+                Vector3 hologramPosition = attachSurfaceAtCursor.position + attachSurfaceAtCursor.normal * 0.01f;
                 Quaternion rotation = Utils.ComputeHologramRotation(attachSurfaceAtCursor.normal, rotationAmount);
-                if (flag4)
+                if (placementAllowed)
                 {
-                    List<PlacementBlock> list = PlacementCollision.Check(propPrototypeId, vector, rotation, _excludedRoots);
-                    if (list.Count > 0)
+                    List<PlacementBlock> placementBlocks = PlacementCollision.Check(propPrototypeId, hologramPosition, rotation, _excludedRoots);
+                    if (placementBlocks.Count > 0)
                     {
-                        flag4 = false;
-                        text = PlacementCollision.DescribeBlock(list);
+                        placementAllowed = false;
+                        placementError = PlacementCollision.DescribeBlock(placementBlocks);
                     }
                 }
-                rotationAmount += InputFixed.mouseScrollDelta.y * 6f;
+                rotationAmount += InputFixed.mouseScrollDelta.y * rotateSpeed;
                 _activeHologram.SetActive(value: true);
-                _activeHologram.transform.position = vector;
+                _activeHologram.transform.position = hologramPosition;
                 _activeHologram.transform.rotation = rotation;
                 if (_isStackGrab)
                 {
                     _activeHologramStack.SetVisibleRange(0, _stackGrabAmount);
                 }
-                _activeHologramProp.SetState(flag4);
+                _activeHologramProp.SetState(placementAllowed);
                 HologramInInteractionRange();
-                string clickBlockedReason = (flag4 ? "" : ((text.Length > 0) ? text : "Can't place here"));
-                gameHud.ChangeLeftClickPrompt("Place", flag4, clickBlockedReason);
-                if (!flag4)
+                string clickBlockedReason = (placementAllowed ? "" : ((placementError.Length > 0) ? placementError : "Can't place here"));
+                gameHud.ChangeLeftClickPrompt("Place", placementAllowed, clickBlockedReason);
+                if (!placementAllowed)
                 {
                     return false;
                 }
@@ -448,6 +447,6 @@ public class MoveObjectInteraction : InteractionMode
     public override bool ObjectOfInterestUnderCursor()
     {
         FirstPersonController playerObject = PiperMain.p.game.playerObject;
-        return playerObject.raycastHitsCount > 0 && !(playerObject.raycastHits[0].distance > base.interactDistance) && ((Component)playerObject.raycastHits[0].collider).GetComponent<IAmMovable>() != null && ((Component)playerObject.raycastHits[0].collider).GetComponent<IAmMovable>().isSuperAccessable();
+        return playerObject.raycastHitsCount > 0 && !(playerObject.raycastHits[0].distance > base.interactDistance) && playerObject.raycastHits[0].collider.GetComponent<IAmMovable>() != null && playerObject.raycastHits[0].collider.GetComponent<IAmMovable>().isSuperAccessable();
     }
 }

@@ -71,34 +71,34 @@ public abstract class ObjectPlacerBase : InteractionMode
         bool canAfford = PropLogic.canAffordCopy(PiperMain.p.game.world, currentlyPlacing, copyUpgradeMask);
         Utils.PlacementInfo attachSurfaceAtCursor = Utils.GetAttachSurfaceAtCursor(maxPlacementDistance);
         OnPlacementUpdate(attachSurfaceAtCursor);
-        bool flag = true;
-        string text = "";
+        bool placementAllowed = true;
+        string placementError = "";
         if (attachSurfaceAtCursor.valid)
         {
-            text = Utils.SurfaceError(attachSurfaceAtCursor.placeTypes, currentlyPlacing);
-            flag = text == "" && IsPlacementAllowed(attachSurfaceAtCursor, out text);
-            if (flag && Utils.CheckPropUnderCursor(Vector3.Distance(Camera.main.transform.position, attachSurfaceAtCursor.position)) != null)
+            placementError = Utils.SurfaceError(attachSurfaceAtCursor.placeTypes, currentlyPlacing);
+            placementAllowed = placementError == "" && IsPlacementAllowed(attachSurfaceAtCursor, out placementError);
+            if (placementAllowed && Utils.CheckPropUnderCursor(Vector3.Distance(Camera.main.transform.position, attachSurfaceAtCursor.position)) != null)
             {
-                flag = false;
-                text = "Placement blocked";
+                placementAllowed = false;
+                placementError = "Placement blocked";
             }
-            if (flag)
+            if (placementAllowed)
             {
                 Vector3 position = attachSurfaceAtCursor.position + attachSurfaceAtCursor.normal * 0.01f;
                 Quaternion quat = Utils.ComputeHologramRotation(attachSurfaceAtCursor.normal, rotationAmount);
-                List<PlacementBlock> list = PlacementCollision.Check(currentlyPlacing, position, quat);
-                if (list.Count > 0)
+                List<PlacementBlock> placementBlocks = PlacementCollision.Check(currentlyPlacing, position, quat);
+                if (placementBlocks.Count > 0)
                 {
-                    flag = false;
-                    text = PlacementCollision.DescribeBlock(list);
+                    placementAllowed = false;
+                    placementError = PlacementCollision.DescribeBlock(placementBlocks);
                 }
             }
         }
-        bool flag2 = attachSurfaceAtCursor.valid && canAfford && flag;
-        string clickBlockedReason = (canAfford ? ((!flag) ? text : "") : "Can't afford");
-        gameHud.ChangeLeftClickPrompt("Place", flag2, clickBlockedReason);
-        gameHud.SetCrosshairStyle(flag2 ? CrosshairStyle.Placement : CrosshairStyle.PlacementCantPlace);
-        hologramInstance.GetComponentInChildren<HologramProp>().SetState(canAfford && flag);
+        bool canPlace = attachSurfaceAtCursor.valid && canAfford && placementAllowed;
+        string clickBlockedReason = (canAfford ? ((!placementAllowed) ? placementError : "") : "Can't afford");
+        gameHud.ChangeLeftClickPrompt("Place", canPlace, clickBlockedReason);
+        gameHud.SetCrosshairStyle(canPlace ? CrosshairStyle.Placement : CrosshairStyle.PlacementCantPlace);
+        hologramInstance.GetComponentInChildren<HologramProp>().SetState(canAfford && placementAllowed);
         if (cameFromSuperTool && InputFixed.GetMouseButtonDown(1))
         {
             UnityEngine.Object.FindObjectOfType<InteractionModeSelector>().SkipToMode(0);
@@ -111,12 +111,12 @@ public abstract class ObjectPlacerBase : InteractionMode
             return false;
         }
         gameHud.ChangeScrollWheelPrompt("Rotate");
-        rotationAmount += InputFixed.mouseScrollDelta.y * 6f;
+        rotationAmount += InputFixed.mouseScrollDelta.y * rotateSpeed;
         hologramInstance.SetActive(value: true);
         hologramInstance.transform.position = attachSurfaceAtCursor.position + attachSurfaceAtCursor.normal * 0.01f;
         hologramInstance.transform.rotation = Utils.ComputeHologramRotation(attachSurfaceAtCursor.normal, rotationAmount);
         hologramInstance.transform.localScale = Vector3.one;
-        if (!flag || !canAfford)
+        if (!placementAllowed || !canAfford)
         {
             return false;
         }

@@ -45,8 +45,8 @@ public class ConnectionPointTooltip : TooltipElement
         unsafe
         {
             var cp = handle.p;
-            var prop = (*(*cp).owner.p).owner.p;
-            tooltip.Configure((*cp).staticItemType, (*cp).connectionType, PropPrototypes.instance[(*prop).prototypeId].name, isOmni);
+            var prop = cp->owner.p->owner.p;
+            tooltip.Configure(cp->staticItemType, cp->connectionType, PropPrototypes.instance[prop->prototypeId].name, isOmni);
         }
         tooltip.UpdateState(handle);
         return tooltip;
@@ -104,9 +104,9 @@ public class ConnectionPointTooltip : TooltipElement
     {
         var cp = handle.p;
 
-        if ((*cp).connectionType == ConnectionPointType.HiddenIntermediateOuter)
+        if (cp->connectionType == ConnectionPointType.HiddenIntermediateOuter)
         {
-            var fluidType = (*cp).currentItemType;
+            var fluidType = cp->currentItemType;
             if (fluidType == FluidPrototypeId.None)
             {
                 _statusElement.fluid = "No fluid";
@@ -118,15 +118,15 @@ public class ConnectionPointTooltip : TooltipElement
             _statusElement.msg = "";
             _statusElement.SetNeutral();
         }
-        else if ((*cp).connectionType == ConnectionPointType.Output)
+        else if (cp->connectionType == ConnectionPointType.Output)
         {
             bool satisfied = PropLogic.outputPointSatisfied(PiperMain.p.game.world, cp);
             _statusElement.msg = satisfied ? "Active" : "Inactive";
             _statusElement.SetCorrectness(satisfied);
         }
-        else if ((*cp).connectionType == ConnectionPointType.Input)
+        else if (cp->connectionType == ConnectionPointType.Input)
         {
-            bool isConnected = (*cp).connectedTo != null;
+            bool isConnected = cp->connectedTo != null;
             if (_isOmni)
             {
                 if (!isConnected)
@@ -136,7 +136,7 @@ public class ConnectionPointTooltip : TooltipElement
                 }
                 else
                 {
-                    FluidPrototypeId fluidType = (*PiperMain.p.game.world.get((*cp).connectedTo)).currentItemType;
+                    FluidPrototypeId fluidType = PiperMain.p.game.world.get(cp->connectedTo)->currentItemType;
                     if (fluidType == FluidPrototypeId.None)
                     {
                         _statusElement.msg = "Empty Pipe";
@@ -161,7 +161,7 @@ public class ConnectionPointTooltip : TooltipElement
             }
             else
             {
-                bool isRight = isConnected && (*PiperMain.p.game.world.get((*cp).connectedTo)).currentItemType == (*cp).staticItemType;
+                bool isRight = isConnected && PiperMain.p.game.world.get(cp->connectedTo)->currentItemType == cp->staticItemType;
                 _statusElement.msg = !isConnected ? "Not Connected" : isRight ? "Connected" : "Wrong Fluid";
                 _statusElement.SetCorrectness(isConnected && isRight);
             }
