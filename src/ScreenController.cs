@@ -74,7 +74,7 @@ public class ScreenController : MonoBehaviour {
         ;
     }
     protected virtual void UpdateScreen() {
-        currentTime = shipLaunchTime + 3405997728 + (PiperMain.p.game.world.data.currentTick / 60ul);
+        currentTime = shipLaunchTime + Constants.timeAlreadyUnderway + (PiperMain.p.game.world.data.currentTick / Constants.TICKS_PER_SECOND);
         System.DateTimeOffset dt = System.DateTimeOffset.FromUnixTimeSeconds((long)currentTime);
         string gameDate = dt.ToString("hh:mm dd/MM/yyyy");
         doc.rootVisualElement.Q<Label>("shipdate").text = gameDate;

@@ -2,7 +2,7 @@
 // gives the same bio.
 public static class CrewGenerator
 {
-    const ulong CrewCount = 5000000000UL;
+    const ulong CrewCount = Constants.humansOnBoard;
     // The ship left on 2080.11.3 (CrewMembers): ages are counted to then.
     const int DepartureYear = 2080, DepartureMonth = 11, DepartureDay = 3;
     const int MinAge = 18, MaxAge = 70;

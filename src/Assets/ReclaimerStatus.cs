@@ -212,11 +212,11 @@ public unsafe class ReclaimerStatus : UpgradeSlotScreen {
                     break;
                 }
                 timer += Time.deltaTime;
-                if (timer >= 15f) {
+                if (timer >= Constants.slotConfirmTimeout) {
                     Send(LoadedSlot, false);
                     break;
                 }
-                float timeTillRevert = 1f - timer / 15f;
+                float timeTillRevert = 1f - timer / Constants.slotConfirmTimeout;
                 confirmBeginRing.progress = timeTillRevert;
                 confirmSureRing.progress = timeTillRevert;
                 break;

@@ -506,7 +506,7 @@ public unsafe partial class PipeInteraction : InteractionMode
 		var playerObject = PiperMain.p.game.playerObject;
 		for (int i = 0; i < playerObject.raycastHitsCount; i++)
 		{
-			if ((1 << playerObject.raycastHits[i].collider.gameObject.layer & -20482) == 0)
+			if ((1 << playerObject.raycastHits[i].collider.gameObject.layer & Constants.LAYER_NORMAL_COLLISION) == 0)
 				continue;
 			if (playerObject.raycastHits[i].distance >= interactDistance)
 				return null;
@@ -550,7 +550,7 @@ public unsafe partial class PipeInteraction : InteractionMode
 		for (int i = 0; i < playerObject.raycastHitsCount; i++)
 		{
 
-			if ((1 << playerObject.raycastHits[i].collider.gameObject.layer & -20482) == 0)
+			if ((1 << playerObject.raycastHits[i].collider.gameObject.layer & Constants.LAYER_NORMAL_COLLISION) == 0)
 				continue;
 			if (playerObject.raycastHits[i].distance >= interactDistance)
 				break;
@@ -1002,7 +1002,7 @@ public unsafe partial class PipeInteraction : InteractionMode
 		if (len < 0.001f)
 			return true;
 		dir /= len;
-		var hits = Physics.SphereCastAll(from, pipeRadius * 0.5f, dir, len, -20482);
+		var hits = Physics.SphereCastAll(from, pipeRadius * 0.5f, dir, len, Constants.LAYER_NORMAL_COLLISION);
 		foreach (var hit in hits)
 		{
 			var pipeBody = hit.transform.GetComponentInParent<PipeBody>();

@@ -37,7 +37,7 @@ public class RackConnectInteraction : InteractionMode
     {
         base.SetupMode(root);
         SUtil.DebugAssert(pipeHologramPrefab != null, "");
-        preview = new RackBridge.Preview(pipeHologramPrefab, goodPlacement, badPlacement, 6);
+        preview = new RackBridge.Preview(pipeHologramPrefab, goodPlacement, badPlacement, Constants.connectorRackMaxConnectors);
     }
 
     public override void DeactivateMode()

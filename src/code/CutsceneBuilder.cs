@@ -51,7 +51,7 @@ public class CutsceneBuilder {
     private readonly List<int> pendingRestore = new List<int>();
 
     public CutsceneBuilder(float stepSeconds, int skipSteps) {
-        this.stepIntervalTicks = Mathf.Max(1, Mathf.RoundToInt(stepSeconds * 60f));
+        this.stepIntervalTicks = Mathf.Max(1, Mathf.RoundToInt(stepSeconds * Constants.TICKS_PER_SECOND));
         this.stepsToSkip = skipSteps;
     }
 

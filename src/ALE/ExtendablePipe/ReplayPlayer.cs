@@ -35,7 +35,7 @@ public class ReplayPlayer : IDisposable
             NativeFuncs.memcpy((IntPtr)dstPlayerDataList, (IntPtr)srcBuffer, sizeof(PlayerDataList));
         }
         // The local spectator entry is left untouched.
-        for (int i = 0; i < 32; i++)
+        for (int i = 0; i < Constants.MAX_PLAYER_COUNT; i++)
         {
             var readPlayerData = playerDataList[0].get(i);
             if (readPlayerData.id != Constants.spectatorGuid)

@@ -16,7 +16,7 @@ public static class PortableWorkshops
     public static int slotCount(float length)
     {
         float step = 0.75f;
-        int count = Mathf.FloorToInt((length + 0.5f) / step + 0.0001f);
+        int count = Mathf.FloorToInt((length + Constants.portableWorkshopSlotGap) / step + 0.0001f);
         return count < MinSlotCount ? 0 : count;
     }
 
@@ -69,7 +69,7 @@ public static class PortableWorkshops
                 Mathf.Max(0.0001f, Vector3.Distance(near, far)));
         }
         Quaternion slotRot = slotRotation(rotation);
-        Vector3 lift = rotation * Vector3.up * 0.3f;
+        Vector3 lift = rotation * Vector3.up * Constants.portableWorkshopSlotSurfaceOffset;
         for (int i = 0; i < slots.Count; ++i)
         {
             Transform slotObject = slots[i];

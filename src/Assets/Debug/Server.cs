@@ -85,7 +85,7 @@ public partial class Server : NetworkManager {
     */
     UInt64 serverToClientPacketIndex = 1;
 
-    byte[] authSecret = new byte[32];
+    byte[] authSecret = new byte[Constants.MULTIPLAYER_AUTH_KEY_LENGTH];
 
     public struct ClientLagInfo {
         public string name;

@@ -349,7 +349,7 @@ public class PipeVisionRenderPass : ScriptableRenderPass, IDisposable
         Vector3 pos = camera.transform.position;
         for (int rayIndex = 0; rayIndex < 200; rayIndex++)
         {
-            var hitCount = Physics.RaycastNonAlloc(new Ray(pos, Random.onUnitSphere), hits, 100, 64);
+            var hitCount = Physics.RaycastNonAlloc(new Ray(pos, Random.onUnitSphere), hits, 100, Constants.LAYER_TERRAIN);
             for (int i = 0; i < hitCount; i++)
                 scannerPointsBatch.addLivePoint(hits[i].point, ScannerPointsBatch.isFloorNormal(hits[i].normal));
         }
@@ -401,7 +401,7 @@ public class PipeVisionRenderPass : ScriptableRenderPass, IDisposable
         Color32 yellow = Color.yellow;
         var localPlayer = PiperMain.p.game.playerObject;
         
-        for (int i = 0; i < 32; i++)
+        for (int i = 0; i < Constants.MAX_PLAYER_COUNT; i++)
         {
             var player = PiperMain.p.game.world.data.players.get(i);
             if (player.id.Equals(NetUid.Empty))

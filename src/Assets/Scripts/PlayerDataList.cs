@@ -1,6 +1,6 @@
 // The world's player slots (Constants.MAX_PLAYER_COUNT); a slot whose id is NetUid.Empty is free.
 public unsafe struct PlayerDataList {
-    public const int COUNT = 32;
+    public const int COUNT = Constants.MAX_PLAYER_COUNT;
 
     fixed byte slots[COUNT * 108]; // a PlayerData (108 bytes, PiperMain asserts it) each
 

@@ -9,7 +9,7 @@ using UnityEngine;
 // near than a half holds, every n-th is taken.
 public class ScannerPointsPrebake : IDisposable
 {
-    private const int ScanLayerMask = 64; // the layer that the live rays scan too
+    private const int ScanLayerMask = Constants.LAYER_TERRAIN; // the layer that the live rays scan too
     private const float OriginSpacing = 8f;
     private const int RaysPerOrigin = 256;
     private const int OriginsPerStep = 4;

@@ -49,7 +49,7 @@ public class UpgradeProximityPart : MachinePart
                     cam.position,
                     toPart / dist,
                     dist - TerrainRayMargin,
-                    64,
+                    Constants.LAYER_TERRAIN,
                     QueryTriggerInteraction.Ignore
                 ))
             {

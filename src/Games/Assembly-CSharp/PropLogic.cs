@@ -48,14 +48,14 @@ public static class PropLogic {
                 break;
             case PropPrototypeId.Sublimator:
                 prop->data.itemMaker.nextMakeTick = ulong.MaxValue;
-                prop->data.itemMaker.maxStored = 5;
+                prop->data.itemMaker.maxStored = Constants.sublimatorMaxStored;
                 break;
             case PropPrototypeId.VendingMachine:
                 prop->data.itemMaker.maxInput = 100;
                 break;
             case PropPrototypeId.Consolidator:
                 prop->data.itemMaker.nextMakeTick = ulong.MaxValue;
-                prop->data.itemMaker.maxStored = prop->getUpgraded(0) ? 300 : 100;
+                prop->data.itemMaker.maxStored = prop->getUpgraded(0) ? 300 : Constants.consolidatorStorage;
                 break;
             case PropPrototypeId.ResearchNode: {
                 ResearchId researchId = prop->data.researchNode.researchId;
@@ -101,7 +101,7 @@ public static class PropLogic {
                 prop->data.unpackerPlatform.nextUnpackTick = world.data.currentTick;
                 prop->data.unpackerPlatform.cycleRunning = false;
                 prop->data.unpackerPlatform.lastEffort = 0;
-                prop->data.unpackerPlatform.lastCycleLength = 54000;
+                prop->data.unpackerPlatform.lastCycleLength = Constants.UNPACKER_CYCLE_LENGTH_MAX;
                 prop->data.unpackerPlatform.resourcesStored = 0;
                 break;
             case PropPrototypeId.UnpackerOutlet:
@@ -153,7 +153,7 @@ public static class PropLogic {
             return 1.0 / 1000000000000000000.0; // basically cannot die
         }
 
-        double percentageOfMax = Math.Min(calculateGoalJuicePerSecond(world, lifePropSupport->getHandleToSelf()), 2000000f) / 2000000.0;
+        double percentageOfMax = Math.Min(calculateGoalJuicePerSecond(world, lifePropSupport->getHandleToSelf()), Constants.lifeSupportMaxRequiredGoalJuice) / 2000000.0;
         double maxDuration = 30 * 24 * 60 * 60;
         double minDuration = 400.0 * 365 * 24 * 60 * 60;
 
@@ -301,7 +301,7 @@ public static class PropLogic {
                 if (goalSink->getUpgraded(0)) jps *= 2;
                 if (goalSink->getUpgraded(1)) jps *= 2;
                 // Each claimed substrate divides the juice/s by 2.5.
-                for (int sl = 0; sl < world.data.goalData.substratesClaimed; sl++) jps /= 2.5f;
+                for (int sl = 0; sl < world.data.goalData.substratesClaimed; sl++) jps /= Constants.substrateIncrementalIncreaseFactor;
                 result += jps;
             }
         }
@@ -537,7 +537,7 @@ public static class PropLogic {
             switch (prop->prototypeId) {
                 case PropPrototypeId.Consolidator:
                     tryCollectItems(world, prop);
-                    prop->data.itemMaker.maxStored = 100;
+                    prop->data.itemMaker.maxStored = Constants.consolidatorStorage;
                     prop->data.itemMaker.nextMakeTick = ulong.MaxValue;
                     break;
                 case PropPrototypeId.OverheadLocker:
@@ -730,7 +730,7 @@ public static class PropLogic {
     public static unsafe float implantReclaimerCycleProgress(World world, Prop* reclaimer, out ulong cycleIndex) {
         ulong offset = reclaimer->data.implantReclaimer.tickOffset;
         ulong elapsed = world.data.currentTick > offset ? world.data.currentTick - offset : 0;
-        ulong period = 300;
+        ulong period = Constants.implantReclaimerTicksPerHuman;
         cycleIndex = elapsed / period;
         return (float)(elapsed % period) / period;
     }
@@ -755,7 +755,7 @@ public static class PropLogic {
     // Humans not yet wasted out of the total.
     public static ulong humansRemaining(World world) {
         ulong wasted = world.data.humansWasted;
-        return wasted < 5000000000UL ? 5000000000UL - wasted : 0;
+        return wasted < Constants.humansOnBoard ? Constants.humansOnBoard - wasted : 0;
     }
 
     // CPS bonus from the collector's linked Scrubber distance — 1.0× when unlinked, scales toward 300× at far distance.
@@ -766,8 +766,8 @@ public static class PropLogic {
         Vector3 delta = collector->position - scrubber->position;
         float distance = delta.magnitude;
 
-        float normalised = Mathf.InverseLerp(5f, 100f, distance);
-        return Mathf.Lerp(1.0f, 300.0f, normalised);
+        float normalised = Mathf.InverseLerp(Constants.collectorMinDistance, Constants.collectorMaxDistance, distance);
+        return Mathf.Lerp(Constants.collectorMinSpeedMod, Constants.collectorMaxSpeedMod, normalised);
     }
 
     // Unlink any Collector pointing at the given scrubber position. Called on demolish/move-out to drop dangling refs before the scrubber is gone.
@@ -998,7 +998,7 @@ public static class PropLogic {
 
     internal static unsafe int calculateBoosterEffort(World world, Prop* platform) {
         int total = 0;
-        float boosterRange = 20f;
+        float boosterRange = Constants.UNPACKER_BOOSTER_MAX_DISTANCE;
         float rangeSq = boosterRange * boosterRange;
 
         for (int i = 0; i < world.props.slabs.size; i++) {
@@ -1031,8 +1031,8 @@ public static class PropLogic {
 
     internal static int calculateUnpackerCycleLength(int effort) {
         float range = 46800f;
-        float falloffPoint = 2400f;
-        return 7200 +
+        float falloffPoint = Constants.UNPACKER_EFFORT_TO_REACH_50_PERCENT;
+        return Constants.UNPACKER_CYCLE_LENGTH_MIN +
             (int)(range * falloffPoint / (effort + falloffPoint));
     }
 
@@ -1186,14 +1186,14 @@ public static class PropLogic {
 
     // a zone's slots: 2 base + the zone's capacity bonus + satisfied cold boosters in it.
     public static unsafe int GetFridgeZoneCapacity(World world, PropHandle zoneHandle) {
-        int capacity = 2;
+        int capacity = Constants.fridgeZoneBaseCapacity;
         Prop* zone = world.tryGet(zoneHandle);
         if (zone != null) capacity += zone->data.fridgeZone.capacityBonus;
         foreach (KeyValuePair<PropHandle, PropHandle> kv in world.coldNeederToZoneMap) {
             if (!kv.Value.Equals(zoneHandle)) continue;
             Prop* feeder = world.tryGet(kv.Key);
             if (feeder != null && feeder->prototypeId == PropPrototypeId.ColdBooster && world.get(feeder->getNode(0))->satisfied) {
-                capacity += 3;
+                capacity += Constants.fridgeZoneColdBoosterCapacityBonus;
             }
         }
         return capacity;
@@ -1316,7 +1316,7 @@ public static class PropLogic {
         // Socket Station half-time bonus
         if (prop->prototypeId == PropPrototypeId.SocketStation && prop->nodeCount > 1
                 && world.get(prop->getNode(1))->satisfied) {
-            return (int)(recipe.craftTime * 0.5f);
+            return (int)(recipe.craftTime * Constants.socketStationBoostSpeedMod);
         }
         if (prop->prototypeId == PropPrototypeId.Collector) {
             return (int)(recipe.craftTime / getCollectorSpeedMod(world, prop));
@@ -1353,7 +1353,7 @@ public static class PropLogic {
 
     internal static unsafe Prop* findAvailableOutlet(World world, Prop* platform) {
         // outlet searches within 20 units (distance² = 400) of the platform
-        const float maxDistSq = 20f * 20f;
+        const float maxDistSq = Constants.UNPACKER_OUTLET_MAX_DISTANCE * Constants.UNPACKER_OUTLET_MAX_DISTANCE;
         for (int i = 0; i < world.props.slabs.size; i++) {
             Prop* p = world.props.slabs.get(i);
             if (!p->slabHeader.allocated || p->prototypeId != PropPrototypeId.UnpackerOutlet) continue;
@@ -1376,11 +1376,11 @@ public static class PropLogic {
         }
 
         int makeTime = (int)(1800 / count * 0.8f);
-        if (prop->getUpgraded(0)) makeTime = (int)(makeTime * 0.8f);
+        if (prop->getUpgraded(0)) makeTime = (int)(makeTime * Constants.consolidatorSpeedUpgradeMod);
         prop->data.itemMaker.nextMakeTick = (ulong)makeTime + world.data.currentTick;
     }
 
     internal static unsafe void scheduleSublimator(World world, Prop* prop, int count) {
-        prop->data.itemMaker.nextMakeTick = count == 0 ? ulong.MaxValue : 36000UL + world.data.currentTick;
+        prop->data.itemMaker.nextMakeTick = count == 0 ? ulong.MaxValue : Constants.sublimatorTicksPerSlate + world.data.currentTick;
     }
 }

@@ -106,7 +106,7 @@ public class SubstrateMakerScreen : ScreenController
         var substrateReady = activeSubstrates > 0;
         if (
             !appliedFinalStyles &&
-            world.data.goalData.substratesClaimed > 7 &&
+            world.data.goalData.substratesClaimed > Constants.FINAL_SUBSTRATE &&
             finalStyles != null
         )
         {

@@ -27,7 +27,7 @@ public class FridgeZoneColdEffectDriver : MonoBehaviour
         Vector3 playerPos = PiperMain.p.game.playerObject.transform.position;
         bool inFridgeZone = PropLogic.TryGetFridgeZoneAt(PiperMain.p.game.world, playerPos, out PropHandle _);
         const float FADE_RATE = 0.008333334f; // per second, full 0->1 in 2 min
-        _intensity += Time.deltaTime * (inFridgeZone ? FADE_RATE : -FADE_RATE * 5);
+        _intensity += Time.deltaTime * (inFridgeZone ? FADE_RATE : -FADE_RATE * Constants.coldVignetteRampDownMultiplier);
         _intensity  = Mathf.Clamp01(_intensity);
         screenEffectsController.SetColdIntensity(_intensity);
     }

@@ -6,7 +6,7 @@ using UnityEngine.UIElements;
 // It also says when the substrate progress row is worth showing: once the Substrate Maker has been found.
 public class QuestLogElement : VisualElement
 {
-    private const int SubstratesToClaim = 7;
+    private const int SubstratesToClaim = Constants.FINAL_SUBSTRATE;
     private const long SlideMs = 300;
 
     private readonly Label titleLabel;

@@ -170,7 +170,7 @@ public class TooltipManagerElement : VisualElement
             return null;
 
         var hit = player.raycastHits[0];
-        if ((1 << hit.collider.gameObject.layer) == 64)
+        if ((1 << hit.collider.gameObject.layer) == Constants.LAYER_TERRAIN)
             return null;
 
         return hit.collider.GetComponent<TooltipProvider>();

@@ -69,7 +69,7 @@ public class RefreshableLootTooltipProvider : PropTooltipProvider
 
         var non_collected_count = (prop->data.refreshable.maxAmount - collectedCount); 
 
-        var nextItemTime = 1800 * prop->data.refreshable.amountPerPull;
+        var nextItemTime = Constants.respawnTicksPerScrap * prop->data.refreshable.amountPerPull;
         var firstItemTime = nextItemTime;
         var fullTime = firstItemTime + (nextItemTime * (non_collected_count - 1));
 

@@ -18,7 +18,7 @@ public struct PostGameStats
         // The journey length is a fixed base plus the elapsed game time plus
         // the remaining time until arrival.
         ShipVoyage.ArrivalEstimate estimate = ShipVoyage.EstimateArrival();
-        double journeySeconds = 3405997728d +
+        double journeySeconds = Constants.timeAlreadyUnderway +
                                 ShipVoyage.ElapsedGameSeconds +
                                 estimate.TimeUntilArrival;
 
@@ -27,7 +27,7 @@ public struct PostGameStats
         return new PostGameStats
         {
             journeySeconds = journeySeconds,
-            humansSurvived = 5000000000ul - deaths,
+            humansSurvived = Constants.humansOnBoard - deaths,
             deaths = deaths,
         };
     }
@@ -36,10 +36,10 @@ public struct PostGameStats
     // arrival, each active reclaimer adds one more, capped at the total.
     public static ulong HumansWastedAtArrival(World world, double shipSecondsUntilArrival, int reclaimers)
     {
-        double extraSeconds = Math.Floor(Math.Max(0d, shipSecondsUntilArrival) / 5d);
+        double extraSeconds = Math.Floor(Math.Max(0d, shipSecondsUntilArrival) / Constants.implantReclaimerSecondsPerHuman);
         double deaths = world.data.humansWasted + reclaimers * extraSeconds;
-        return deaths >= 5e9
-            ? 5000000000ul
+        return deaths >= Constants.humansOnBoard
+            ? Constants.humansOnBoard
             : (ulong)deaths;
     }
 }

@@ -73,7 +73,7 @@ public class UnpackerPlatformTooltipProvider : PropTooltipProvider
         World world = PiperMain.p.game.world;
         var extra = propHandle.p->data.unpackerPlatform;
 
-        _propTooltip.Q<Label>("buffer").text = $"Buffer: {extra.resourcesStored} / {100}";
+        _propTooltip.Q<Label>("buffer").text = $"Buffer: {extra.resourcesStored} / {Constants.RESOURCES_PER_CRATE}";
 
         if (extra.cycleRunning)
         {

@@ -102,7 +102,7 @@ public class DebugHudPanelElement : VisualElement
             titleLabel.text = "net";
             syncRowCount(1);
             ulong behind = client.getTicksBehind();
-            float seconds = (float)behind / 60f;
+            float seconds = (float)behind / Constants.TICKS_PER_SECOND;
             ((Label)netSection[0]).text = $"behind server: {seconds,6:F2}s ({behind,4} ticks)";
         }
         else

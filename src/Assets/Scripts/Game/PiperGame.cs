@@ -452,7 +452,7 @@ public class PiperGame : MonoBehaviour
             LevelStatsLogger.LogStats(world, "on load");
 
             var playerMoved = false;
-            for (int playerIndex = 0; playerIndex < 32; ++playerIndex) {
+            for (int playerIndex = 0; playerIndex < Constants.MAX_PLAYER_COUNT; ++playerIndex) {
                 var plData = world.data.players.get(playerIndex);
                 if (plData.id == playerId) {
                     playerObject.setPosition(plData.position, plData.rotation);
@@ -468,7 +468,7 @@ public class PiperGame : MonoBehaviour
                 }
             }
             lastAutosaveTimeMs = autosaveStopwatch.ElapsedMilliseconds;
-            Debug.Log("Current playtime on save: " + Utils.formatSecondsAsTime(world.data.currentTick / 60));
+            Debug.Log("Current playtime on save: " + Utils.formatSecondsAsTime(world.data.currentTick / Constants.TICKS_PER_SECOND));
         } else {
             Debug.Log("Cannot load save file, no saves available");
         }
@@ -498,7 +498,7 @@ public class PiperGame : MonoBehaviour
             world.data.dirty = true; // forces autosave
 
             lastAutosaveTimeMs = autosaveStopwatch.ElapsedMilliseconds;
-            Debug.Log("Current playtime on save: " + Utils.formatSecondsAsTime(world.data.currentTick / 60));
+            Debug.Log("Current playtime on save: " + Utils.formatSecondsAsTime(world.data.currentTick / Constants.TICKS_PER_SECOND));
         } else {
             Debug.Log("Cannot load save file, no saves available");
         }
@@ -550,7 +550,7 @@ public class PiperGame : MonoBehaviour
     public int ActivePlayerCount()
     {
         var result = 0;
-        for (int plIndex = 0; plIndex < 32; ++plIndex)
+        for (int plIndex = 0; plIndex < Constants.MAX_PLAYER_COUNT; ++plIndex)
         {
             var pl = world.data.players.get(plIndex);
             if (!pl.id.Equals(NetUid.Empty) && !pl.id.Equals(Constants.spectatorGuid))

@@ -298,7 +298,7 @@ public class PiperMain : MonoBehaviour
     }
 
     unsafe void doAsserts() {
-        SUtil.ReleaseAssert(Math.Abs(60f - 1f / Time.fixedDeltaTime) < 0.001f);
+        SUtil.ReleaseAssert(Math.Abs(Constants.TICKS_PER_SECOND - 1f / Time.fixedDeltaTime) < 0.001f);
         SUtil.ReleaseAssertEqual(sizeof(PlayerData), 108);
         SUtil.ReleaseAssertEqual(sizeof(BasicPlayerData), 44);
         SUtil.ReleaseAssertEqual(sizeof(ClientToServerPacket), 1328); // bump magic numbers in NetworkingBackend for this to be OK.

@@ -7,7 +7,7 @@ public class PostGameStats {
 
     public static PostGameStats Capture(World world) {
         return new PostGameStats {
-            playtimeSeconds = world.data.currentTick / 60,
+            playtimeSeconds = world.data.currentTick / Constants.TICKS_PER_SECOND,
             pipesUsed = world.data.goalData.pipesUsedIncludingReverted,
             pipeMetres = (int)LevelStatsLogger.CalculatePipeMetres(world),
             podsConstructed = world.data.goalData.podsConstructed,

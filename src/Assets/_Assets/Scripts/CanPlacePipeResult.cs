@@ -73,7 +73,7 @@ public static class CanPlacePipe
         float distance = Vector3.Distance(fromPos, toPos);
         Vector3 direction = Vector3.Normalize(toPos - fromPos);
 
-        RaycastHit[] hits = Physics.SphereCastAll(fromPos, radius * 0.5f, direction, distance, -20482, QueryTriggerInteraction.Ignore);
+        RaycastHit[] hits = Physics.SphereCastAll(fromPos, radius * 0.5f, direction, distance, Constants.LAYER_NORMAL_COLLISION, QueryTriggerInteraction.Ignore);
 
         foreach (var hit in hits)
         {

@@ -50,7 +50,7 @@ public class LoadGamePanel : MenuViewPanel {
                 details.text = $"Save version {version}, this build loads version {Constants.saveVersion}";
                 entry.SetEnabled(false);
             } else {
-                details.text = save.LastWriteTime.ToString("yyyy-MM-dd HH:mm") + "  " + Utils.formatSecondsAsTime(currentTick / 60);
+                details.text = save.LastWriteTime.ToString("yyyy-MM-dd HH:mm") + "  " + Utils.formatSecondsAsTime(currentTick / Constants.TICKS_PER_SECOND);
             }
             list.Add(entry);
         }

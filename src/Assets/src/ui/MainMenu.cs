@@ -289,7 +289,7 @@ public class MainMenu : MonoBehaviour {
     static bool IsSaveCompatible(string path) {
         try {
             World.TryReadSaveVersion(File.ReadAllBytes(path), out int fileVersion, out _);
-            return fileVersion == 5;
+            return fileVersion == Constants.saveVersion;
         } catch (Exception) {
             return false;
         }

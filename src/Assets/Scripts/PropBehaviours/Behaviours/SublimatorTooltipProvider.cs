@@ -51,7 +51,7 @@ public class SublimatorTooltipProvider : PropTooltipProvider
         label.style.display = showNext ? DisplayStyle.Flex : DisplayStyle.None;
         if (showNext)
         {
-            label.text = $"Time until next: {Utils.formatSecondsAsTime((prop->data.itemMaker.nextMakeTick - world.data.currentTick) / 60UL)}";
+            label.text = $"Time until next: {Utils.formatSecondsAsTime((prop->data.itemMaker.nextMakeTick - world.data.currentTick) / Constants.TICKS_PER_SECOND)}";
         }
         
         updateFluidOnlyNeedTooltip(propHandle, _propTooltip);

@@ -21,13 +21,13 @@ public class SubstrateMakerBehaviour : PropBehaviour, IInteractable
 
     private static bool WillGrantShards(World world)
     {
-        return world.data.goalData.substratesClaimed >= 7;
+        return world.data.goalData.substratesClaimed >= Constants.FINAL_SUBSTRATE;
     }
 
     // True once this save has already granted shards.
     public static bool HasRevealed(World world)
     {
-        return world.data.goalData.substratesClaimed > 7;
+        return world.data.goalData.substratesClaimed > Constants.FINAL_SUBSTRATE;
     }
 
     // The late-unlock visuals: the crystal and the accent lights change colour.

@@ -32,7 +32,7 @@ public class OtherPlayerSyncer
 
     public void sync()
     {
-        for (int playerIndex = 0; playerIndex < 32; playerIndex++)
+        for (int playerIndex = 0; playerIndex < Constants.MAX_PLAYER_COUNT; playerIndex++)
         {
             PlayerData playerData = world.data.players.get(playerIndex);
             if (playerData.id.Equals(NetUid.Empty)) continue;
@@ -66,7 +66,7 @@ public class OtherPlayerSyncer
         {
             LivePlayer player = livePlayers[i];
             bool found = false;
-            for (int playerIndex = 0; playerIndex < 32; playerIndex++)
+            for (int playerIndex = 0; playerIndex < Constants.MAX_PLAYER_COUNT; playerIndex++)
             {
                 if (world.data.players.get(playerIndex).id.Equals(player.playerId))
                 {

@@ -31,7 +31,7 @@ public static class ConnectorRacks
     // Pipe centers are lifted this far above the bar so the cylinders clear it.
     public static float connectorHeight(PropPrototypeId id)
     {
-        return pipeRadius(id) + 0.001f;
+        return pipeRadius(id) + Constants.connectorRackHeightOffset;
     }
 
     // The far end node faces the opposite way to the near end.
@@ -52,7 +52,7 @@ public static class ConnectorRacks
     // by how many fit in its length.
     public static int effectiveCount(PropPrototypeId id, int requested, float length)
     {
-        int fit = Mathf.Min(maxCountForLength(id, length), 6);
+        int fit = Mathf.Min(maxCountForLength(id, length), Constants.connectorRackMaxConnectors);
         return Mathf.Min(requested, fit);
     }
 

@@ -4,23 +4,23 @@ using UnityEngine;
 public static class ShipVoyage
 {
     public static readonly double startDistance = RelativisticVoyage.GetDistanceAtTime(
-        RelativisticVoyage.LightYearsToMetres(163), 0,
-        RelativisticVoyage.GravityToMs2(0.005),
-        1.49896229e+8, 3.405997728e+9);
+        RelativisticVoyage.LightYearsToMetres(Constants.originalTripDistance), 0,
+        RelativisticVoyage.GravityToMs2(Constants.minAcceleration),
+        1.49896229e+8, Constants.timeAlreadyUnderway);
 
     public static readonly double startSpeed = RelativisticVoyage.GetSpeedAtTime(
-        RelativisticVoyage.LightYearsToMetres(163), 0,
-        RelativisticVoyage.GravityToMs2(0.005),
-        1.49896229e+8, 3.405997728e+9).SpeedMs;
+        RelativisticVoyage.LightYearsToMetres(Constants.originalTripDistance), 0,
+        RelativisticVoyage.GravityToMs2(Constants.minAcceleration),
+        1.49896229e+8, Constants.timeAlreadyUnderway).SpeedMs;
 
-    public static double RemainingDistance => RelativisticVoyage.LightYearsToMetres(163.0) - startDistance;
+    public static double RemainingDistance => RelativisticVoyage.LightYearsToMetres(Constants.originalTripDistance) - startDistance;
 
-    public static double ElapsedGameSeconds => PiperMain.p.game.world.data.currentTick / 60UL;
-    private static readonly double acceleration = RelativisticVoyage.GravityToMs2(0.005);
+    public static double ElapsedGameSeconds => PiperMain.p.game.world.data.currentTick / Constants.TICKS_PER_SECOND;
+    private static readonly double acceleration = RelativisticVoyage.GravityToMs2(Constants.minAcceleration);
     private static readonly double maxSpeed = 1.49896229e+8;
 
     // Exponential regression: t_fail = 1,409,659,200 * 1.265^reclaimers
-    public static double CryoFailureDuration => 1_409_659_200.0000002 * Math.Pow(1.265, ActiveImplantReclaimers);
+    public static double CryoFailureDuration => Constants.cryoFailureDuration * Math.Pow(Constants.cryoFailureModPerReclaimer, ActiveImplantReclaimers);
 
     private const float collectorRecountInterval = 2f;
     private static bool neverCached;
@@ -38,7 +38,7 @@ public static class ShipVoyage
             neverFrame = Time.frameCount;
             ArrivalEstimate estimate = EstimateArrival();
             neverCached =
-                PostGameStats.HumansWastedAtArrival(PiperMain.p.game.world, estimate.ShipTimeUntilArrival, ActiveImplantReclaimers) >= 5_000_000_000UL ||
+                PostGameStats.HumansWastedAtArrival(PiperMain.p.game.world, estimate.ShipTimeUntilArrival, ActiveImplantReclaimers) >= Constants.humansOnBoard ||
                 RawSecondsUntilCryoFailure > estimate.ShipTimeUntilArrival;
             return neverCached;
         }
@@ -94,8 +94,8 @@ public static class ShipVoyage
 
     public static double TimeUntilCorruption(int collectors)
     {
-        var percentageFilled = Math.Min(collectors, 20) / 20.0;
-        var totalSeconds = 6_307_200_000 + (-6_149_520_000 * percentageFilled);
+        var percentageFilled = Math.Min(collectors, Constants.corruptionMaxCollectors) / 20.0;
+        var totalSeconds = Constants.maxCorruptionTime + (-6_149_520_000 * percentageFilled);
         return Math.Max(0, totalSeconds - ElapsedGameSeconds);
     }
 
@@ -158,7 +158,7 @@ public static class ShipVoyage
             currentDistance, currentSpeed, currentGravity, maxSpeed, targetGameTime).SpeedMs;
         var uncapped = RelativisticVoyage.Calculate(
             remainingAfterTarget, speedAtTarget,
-            RelativisticVoyage.GravityToMs2(0.2), uncappedSpeed);
+            RelativisticVoyage.GravityToMs2(Constants.corruptedAcceleration), uncappedSpeed);
 
         return new ArrivalEstimate(
             targetGameTime - currentGameTime + uncapped.TimeUntilArrival,

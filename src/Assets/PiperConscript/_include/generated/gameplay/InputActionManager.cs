@@ -556,8 +556,8 @@ public class InputActionManager {
                 }
                 case InputActionType.CollectSubstrate: {
                     var count = PropLogic.getAvailableSubstrates(world);
-                    if (world.data.goalData.substratesClaimed >= 7) {
-                        world.data.inventory.adjustCount(InventoryItemPrototypeId.Shard, count * 20);
+                    if (world.data.goalData.substratesClaimed >= Constants.FINAL_SUBSTRATE) {
+                        world.data.inventory.adjustCount(InventoryItemPrototypeId.Shard, count * Constants.shardsPerFinalSubstrate);
                     }
                     else {
                         world.data.inventory.adjustCount(InventoryItemPrototypeId.Substrate, count);
@@ -744,7 +744,7 @@ public class InputActionManager {
                 }
                 case InputActionType.Respawn: {
                     var playerDataIndex = allocatorContext.data.playerIndex;
-                    if (playerDataIndex >= 0 && playerDataIndex < 32)
+                    if (playerDataIndex >= 0 && playerDataIndex < Constants.MAX_PLAYER_COUNT)
                     {
                         PlayerData pd = world.data.players.get(playerDataIndex);
                         pd.basicData.position = inputActionBox.v.data.respawn.respawnPosition;
