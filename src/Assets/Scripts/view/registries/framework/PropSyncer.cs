@@ -63,12 +63,13 @@ public class PropSyncer
         eulerRotation = prop->eulerRotation,
     };
 
-    private unsafe bool isStillAlive(PropBehaviour liveObject)
+    private unsafe bool isStillAlive(LiveKey key, PropBehaviour liveObject)
     {
         Prop* prop = world.tryGet(liveObject.propHandle);
         if (prop == null
             || prop->prototypeId != liveObject.PropPrototypeId
             || prop->position != liveObject.transform.position
+            || !getLiveKey(prop).Equals(key)
             || ((Vector3)prop->position - PiperMain.p.game.playerObject.realPosition).sqrMagnitude > 22500f)
         {
             return false;
@@ -82,7 +83,7 @@ public class PropSyncer
         // There's probably a better way of doing this than iterating
         foreach (var pair in liveObjects)
         {
-            if (!isStillAlive(pair.Value) || !getLiveKey(world.tryGet(pair.Value.propHandle)).Equals(pair.Key))
+            if (!isStillAlive(pair.Key, pair.Value))
             {
                 PropBehaviour b = pair.Value;
                 b.PrepareForPool();
